@@ -20,6 +20,11 @@ namespace Autodesk.Connectivity.WebServicesTools
             SecurityHeaderInfo = new SecurityHeaderInfo();
         }
 
+        public AnonymousCredentials(ServerIdentities serverIdentities)
+            : this(serverIdentities.DataServer)
+        {
+        }
+
         public string ServerName { get; private set; }
 
         /// <summary>

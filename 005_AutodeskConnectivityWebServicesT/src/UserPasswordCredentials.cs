@@ -20,6 +20,18 @@ namespace Autodesk.Connectivity.WebServicesTools
 		{
 		}
 
+		/// <summary>
+		/// Signs in to the data server of the identities given; the licensing agent says who takes
+		/// the licence.
+		/// </summary>
+		public UserPasswordCredentials(ServerIdentities serverIdentities, string vaultName, string userName, string password, LicensingAgent licensingAgent)
+			: this(serverIdentities.DataServer, vaultName, userName, password)
+		{
+			LicensingAgent = licensingAgent;
+		}
+
+		public LicensingAgent LicensingAgent { get; private set; }
+
 		public UserPasswordCredentials(string serverName, string vaultName, string userName, string password, bool readOnly)
 		{
 			ServerName = serverName;

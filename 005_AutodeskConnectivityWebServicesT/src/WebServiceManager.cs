@@ -23,6 +23,9 @@ using PropertySvc = Autodesk.Connectivity.WebServices.PropertySvc;
 using ReplicationSvc = Autodesk.Connectivity.WebServices.ReplicationSvc;
 using RevisionSvc = Autodesk.Connectivity.WebServices.RevisionSvc;
 using WinAuthSvc = Autodesk.Connectivity.WebServices.WinAuthSvc;
+using AuthSvc = Autodesk.Connectivity.WebServices.AuthSvc;
+using FilestoreSvc = Autodesk.Connectivity.WebServices.FilestoreSvc;
+using FilestoreVaultSvc = Autodesk.Connectivity.WebServices.FilestoreVaultSvc;
 
 using Autodesk.Connectivity.Extensibility.Framework;
 
@@ -73,6 +76,9 @@ namespace Autodesk.Connectivity.WebServicesTools
         WebServices.PropertyService m_propertyService;
         WebServices.ReplicationService m_replicationService;
         WebServices.RevisionService m_revisionService;
+        WebServices.AuthService m_authService;
+        WebServices.FilestoreService m_filestoreService;
+        WebServices.FilestoreVaultService m_filestoreVaultService;
 
         X509CertificateCollection m_ClientCertificates;
 
@@ -655,6 +661,51 @@ namespace Autodesk.Connectivity.WebServicesTools
                 return m_revisionService;
             }
         }
+
+        public WebServices.AuthService AuthService
+        {
+            get
+            {
+                if (m_authService == null)
+                    m_authService = GetService<WebServices.AuthService>(typeof(WebServices.AuthService), typeof(AuthSvc.SecurityHeader));
+                return m_authService;
+            }
+        }
+
+        public WebServices.FilestoreService FilestoreService
+        {
+            get
+            {
+                if (m_filestoreService == null)
+                    m_filestoreService = GetService<WebServices.FilestoreService>(typeof(WebServices.FilestoreService), typeof(FilestoreSvc.SecurityHeader));
+                return m_filestoreService;
+            }
+        }
+
+        public WebServices.FilestoreVaultService FilestoreVaultService
+        {
+            get
+            {
+                if (m_filestoreVaultService == null)
+                    m_filestoreVaultService = GetService<WebServices.FilestoreVaultService>(typeof(WebServices.FilestoreVaultService), typeof(FilestoreVaultSvc.SecurityHeader));
+                return m_filestoreVaultService;
+            }
+        }
+        #endregion
+
+        #region Server Identities
+
+        /// <summary>
+        /// Asks the server given, before any sign-in, which servers hold its data and its files;
+        /// the credentials are then built from the answer.
+        /// </summary>
+        public static WebServices.ServerIdentities GetServerIdentities(string serverName)
+        {
+            WebServices.InformationService infoSvc = new WebServices.InformationService();
+            infoSvc.Url = AdjustWebMethodUrlHostName(infoSvc.Url, serverName);
+            return infoSvc.GetServerIdentities();
+        }
+
         #endregion
 
         #region Client Certificates Properties/Methods

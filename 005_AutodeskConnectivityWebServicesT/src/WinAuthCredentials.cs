@@ -23,6 +23,17 @@ namespace Autodesk.Connectivity.WebServicesTools
             ReadOnly = readOnly;
         }
 
+        /// <summary>
+        /// Signs in to the data server of the identities given; a null readOnly means false.
+        /// </summary>
+        public WinAuthCredentials(ServerIdentities serverIdentities, string vaultName, bool? readOnly, LicensingAgent licensingAgent)
+            : this(serverIdentities.DataServer, vaultName, readOnly ?? false)
+        {
+            LicensingAgent = licensingAgent;
+        }
+
+        public LicensingAgent LicensingAgent { get; private set; }
+
         public WinAuthCredentials(string serverName, string vaultName)
             : this(serverName, vaultName, false)
         {

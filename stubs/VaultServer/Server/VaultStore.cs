@@ -1,0 +1,218 @@
+// Stand-in for the vault server: the store behind every web service of this assembly. It is one
+// in-memory model, read from and written back to one XML file after each change, so that every
+// program on this machine (the console, the explorer, the web client) sees the same vault.
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Xml.Serialization;
+
+namespace VaultServer
+{
+    /// <summary>
+    /// The store's contents as they are written to the data file.
+    /// </summary>
+    [XmlRoot("VaultServer")]
+    public class VaultData
+    {
+        public long NextId = 1;
+        public List<UserRecord> Users = new List<UserRecord>();
+        public List<VaultRecord> Vaults = new List<VaultRecord>();
+        public List<FolderRecord> Folders = new List<FolderRecord>();
+        public List<SessionRecord> Sessions = new List<SessionRecord>();
+
+        public long NewId()
+        {
+            return NextId++;
+        }
+
+        public UserRecord User(long id)
+        {
+            return Users.FirstOrDefault(u => u.Id == id);
+        }
+
+        public VaultRecord Vault(string name)
+        {
+            return Vaults.FirstOrDefault(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    public class UserRecord
+    {
+        [XmlAttribute] public long Id;
+        [XmlAttribute] public string Name;
+        [XmlAttribute] public string PasswordSalt;
+        [XmlAttribute] public string PasswordHash;
+        [XmlAttribute] public bool IsActive = true;
+        public List<long> Permissions = new List<long>();
+
+        public void SetPassword(string password)
+        {
+            PasswordSalt = Guid.NewGuid().ToString("N");
+            PasswordHash = Hash(PasswordSalt, password);
+        }
+
+        public bool CheckPassword(string password)
+        {
+            return PasswordHash == Hash(PasswordSalt, password ?? string.Empty);
+        }
+
+        private static string Hash(string salt, string password)
+        {
+            using (var sha = SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(salt + password)));
+        }
+    }
+
+    public class VaultRecord
+    {
+        [XmlAttribute] public long Id;
+        [XmlAttribute] public string Name;
+        [XmlAttribute] public Guid Guid;
+        [XmlAttribute] public string FileStorePath;
+        [XmlAttribute] public long RootFolderId;
+    }
+
+    public class FolderRecord
+    {
+        [XmlAttribute] public long Id;
+        [XmlAttribute] public long VaultId;
+        [XmlAttribute] public long ParentId;
+        [XmlAttribute] public string Name;
+    }
+
+    public class SessionRecord
+    {
+        [XmlAttribute] public string Ticket;
+        [XmlAttribute] public long UserId;
+        [XmlAttribute] public long VaultId;
+        [XmlAttribute] public bool ReadOnly;
+        [XmlAttribute] public DateTime LastUsed;
+    }
+
+    /// <summary>
+    /// Opens the data file for the length of one call, so that programs sharing it take turns.
+    /// </summary>
+    internal static class VaultStore
+    {
+        /// <summary>The administration permission; the console requires it.</summary>
+        public const long AdministrationPermission = 46;
+
+        /// <summary>A ticket not used for this long is expired.</summary>
+        private static readonly TimeSpan SessionTimeout = TimeSpan.FromHours(8);
+
+        private static readonly object s_lock = new object();
+        private static readonly XmlSerializer s_serializer = new XmlSerializer(typeof(VaultData));
+
+        public static string DataFile
+        {
+            get
+            {
+                string path = ConfigurationManager.AppSettings["VaultServerDataFile"];
+                if (string.IsNullOrEmpty(path))
+                    return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "VaultServer", "VaultServer.xml");
+                return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path));
+            }
+        }
+
+        /// <summary>
+        /// Runs one call against the store; what the call changed is written back when writes is
+        /// set.
+        /// </summary>
+        public static T Run<T>(bool writes, Func<VaultData, T> call)
+        {
+            string path = DataFile;
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            lock (s_lock)
+            {
+                using (FileStream file = OpenExclusive(path))
+                {
+                    VaultData data = file.Length == 0 ? NewServer(path) : (VaultData)s_serializer.Deserialize(file);
+                    T result = call(data);
+                    if (writes || file.Length == 0)
+                    {
+                        file.SetLength(0);
+                        s_serializer.Serialize(file, data);
+                    }
+                    return result;
+                }
+            }
+        }
+
+        private static FileStream OpenExclusive(string path)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException) when (attempt < 200)
+                {
+                    // another program is in a call; wait for it
+                    Thread.Sleep(25);
+                }
+            }
+        }
+
+        /// <summary>
+        /// What a freshly installed server holds: the administrator with an empty password and
+        /// one vault whose file store is a folder beside the data file.
+        /// </summary>
+        private static VaultData NewServer(string path)
+        {
+            var data = new VaultData();
+            var admin = new UserRecord { Id = data.NewId(), Name = "Administrator" };
+            admin.SetPassword(string.Empty);
+            admin.Permissions.Add(AdministrationPermission);
+            data.Users.Add(admin);
+            AddVault(data, "Vault", Path.Combine(Path.GetDirectoryName(path), "FileStore"));
+            return data;
+        }
+
+        public static VaultRecord AddVault(VaultData data, string name, string fileStoreRoot)
+        {
+            var vault = new VaultRecord { Id = data.NewId(), Name = name, Guid = Guid.NewGuid() };
+            vault.FileStorePath = Path.Combine(fileStoreRoot, name);
+            Directory.CreateDirectory(vault.FileStorePath);
+            var root = new FolderRecord { Id = data.NewId(), VaultId = vault.Id, Name = "$" };
+            vault.RootFolderId = root.Id;
+            data.Vaults.Add(vault);
+            data.Folders.Add(root);
+            return vault;
+        }
+
+        /// <summary>
+        /// The session of a ticket; an unknown or expired ticket is refused with error 300.
+        /// </summary>
+        public static SessionRecord Authenticate(VaultData data, string ticket)
+        {
+            DateTime now = DateTime.UtcNow;
+            data.Sessions.RemoveAll(s => now - s.LastUsed > SessionTimeout);
+            SessionRecord session = data.Sessions.FirstOrDefault(s => s.Ticket == ticket);
+            if (session == null)
+                throw ServerFault.Create(ServerFault.InvalidTicket, "The session has expired or its ticket is not valid.");
+            session.LastUsed = now;
+            return session;
+        }
+
+        public static SessionRecord OpenSession(VaultData data, UserRecord user, string vaultName, bool readOnly)
+        {
+            long vaultId = 0;
+            if (!string.IsNullOrEmpty(vaultName))
+            {
+                VaultRecord vault = data.Vault(vaultName);
+                if (vault == null)
+                    throw ServerFault.Create(ServerFault.UnknownVault, "There is no vault named '" + vaultName + "'.");
+                vaultId = vault.Id;
+            }
+            var session = new SessionRecord { Ticket = Guid.NewGuid().ToString(), UserId = user.Id, VaultId = vaultId, ReadOnly = readOnly, LastUsed = DateTime.UtcNow };
+            data.Sessions.Add(session);
+            return session;
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the vault server: the entities its web services return.
+namespace Autodesk.Connectivity.WebServices
+{
+    public class User
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class UserInfo
+    {
+        public User User { get; set; }
+    }
+
+    public class Permission
+    {
+        public long Id { get; set; }
+    }
+
+    public class Session
+    {
+        /// <summary>The token that authorizes calls of the server's other services.</summary>
+        public string Authorization { get; set; }
+        public User User { get; set; }
+    }
+
+    public class KnowledgeVault
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>The servers that hold a site's data and its files.</summary>
+    public class ServerIdentities
+    {
+        public string DataServer { get; set; }
+        public string FileServer { get; set; }
+    }
+
+    /// <summary>Who takes the licence for a sign-in.</summary>
+    public enum LicensingAgent
+    {
+        Client
+    }
+}
