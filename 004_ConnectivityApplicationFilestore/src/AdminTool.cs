@@ -3,7 +3,6 @@ using System.Collections;
 using System.Windows.Forms;
 using Connectivity.Common;
 using Connectivity.Explorer.Framework;
-using Connectivity.Request.Foundation.Currency;
 
 namespace Connectivity.Application.FilestoreConsole
 {

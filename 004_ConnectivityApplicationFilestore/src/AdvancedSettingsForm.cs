@@ -6,7 +6,6 @@ using Connectivity.Common;
 using Connectivity.Core.Objects;
 using Connectivity.Explorer.Framework;
 using Connectivity.Server.Common.Util;
-using Resource;
 using Path = System.IO.Path;
 
 namespace Connectivity.Application.FilestoreConsole
@@ -377,7 +376,7 @@ namespace Connectivity.Application.FilestoreConsole
 				|| HasStateChanged(ConfigurationState.LogFileConfiguration))
 			{
 				DialogResult result = ManagerMessageBox.Show(
-					ResourceUtil.GetString("confirmCancelMsg"),
+					Resource.ResourceUtil.GetString("confirmCancelMsg"),
 					ButtonConfiguration.YesNo);
 
 				if (result == DialogResult.Yes)
@@ -745,7 +744,7 @@ namespace Connectivity.Application.FilestoreConsole
 			try
 			{
 				if (userObj == null)
-					throw new Exception(ResourceUtil.GetString("undefinedImpersonatingUser"));
+					throw new Exception(Resource.ResourceUtil.GetString("undefinedImpersonatingUser"));
 
 				m_textBoxImpersonationUserName.Text = userObj.UserName;
 				m_textBoxImpersonationPassword.Text = userObj.Password;
@@ -768,7 +767,7 @@ namespace Connectivity.Application.FilestoreConsole
 			try
 			{
 				if (connObj == null)
-					throw new Exception(ResourceUtil.GetString("undefinedConnectionParameter"));
+					throw new Exception(Resource.ResourceUtil.GetString("undefinedConnectionParameter"));
 
 				m_textBoxConnectionTimeout.Text = connObj.ExecutionTimeout.TotalSeconds.ToString();
 

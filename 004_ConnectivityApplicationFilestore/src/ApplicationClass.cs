@@ -6,8 +6,7 @@ using System.IO;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
-using Autodesk.DataManagement.Client.Framework.Vault.Forms.Currency;
-using Autodesk.DataManagement.Client.Framework.Vault.Library;
+using static Autodesk.DataManagement.Client.Framework.Vault.Library;
 using Connectivity.Branding.Vault;
 using Connectivity.Common;
 using Connectivity.Common.Vault;
@@ -15,21 +14,19 @@ using Connectivity.Common.Windows;
 using Connectivity.ClientShared.VaultManager;
 using Connectivity.Explorer.Admin;
 using Connectivity.Explorer.Framework;
-using Connectivity.Request.Foundation;
 using Connectivity.Request.Vault;
 using Connectivity.Request.Vault.Currency;
-using Resource = Connectivity.Request.Vault.Resource;
 using Connectivity.Application.VaultBase;
 using System.Security.Principal;
-using Connectivity.Server.Common.ONLINE.SITE;
 using Connectivity.Server.Common.Admin;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security;
-using Autodesk.DataManagement.Client.Framework.Forms.Library;
+using static Autodesk.DataManagement.Client.Framework.Forms.Library;
 using Autodesk.DataManagement.Client.Framework.Forms.Interfaces;
 using System.Security.Cryptography.X509Certificates;
 using Connectivity.Server.Common.Currency;
+using VaultProduct = Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections.VaultProduct;
 
 namespace Connectivity.Application.FilestoreConsole
 {

@@ -7,7 +7,6 @@ using Connectivity.Server.Common.Currency;
 using Connectivity.Server.Common.Util;
 using Connectivity.Server.Common.Common;
 using Connectivity.ClientShared.VaultManager;
-using Connectivity.ContentSourceProperties.Utils;
 
 namespace Connectivity.Application.FilestoreConsole
 {
@@ -45,7 +44,7 @@ namespace Connectivity.Application.FilestoreConsole
         /// </summary>
         /// <param name="isDefault"></param>
         /// <returns></returns>
-        public static LogFile GetServerLog(bool isDefault = false)
+        public static Connectivity.Core.Objects.LogFile GetServerLog(bool isDefault = false)
         {
             // isDefault picks the shipped defaults instead of the user's current settings, which
             // lets the console offer a reset to defaults.

@@ -1,10 +1,12 @@
+using Connectivity.Explorer.Framework;
+
 namespace Connectivity.Application.FilestoreConsole
 {
     /// <summary>
     /// Because we have both Vault and Folder entities we put them in one container.
     /// This allows for helper methods and more code reuse.
     /// </summary>
-    interface IBrowseInfo
+    interface IBrowseInfo : IExplorerTreenode
     {
         // Get the explorer command line argument based on this browse info type.
         string ExplorerCommandLine { get; }

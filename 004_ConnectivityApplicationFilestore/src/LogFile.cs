@@ -2,15 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
-using Common = Connectivity.Common.Windows.Finder;
-using Connectivity.Common.Windows.Forms;
-using Connectivity.Common.Windows.Finder;
 using Connectivity.Explorer.Framework;
-using Connectivity.Explorer.Framework.BrowserOptions;
-using Connectivity.Request.Foundation.Currency;
-using Connectivity.Request.Foundation.Util;
-using Connectivity.Server.Common.Log;
-using Connectivity.Server.Common.Utility;
 
 namespace Connectivity.Application.FilestoreConsole
 {

@@ -1,6 +1,7 @@
 namespace Connectivity.Application.FilestoreConsole
 {
     using System;
+    using System.Drawing;
     using System.Windows.Forms;
 
     using Common;

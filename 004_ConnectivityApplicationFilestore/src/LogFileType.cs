@@ -1,11 +1,9 @@
 using System;
 using Connectivity.Common.Windows;
 using Connectivity.Explorer.Framework;
-using Connectivity.Request.Foundation.Util.EnumValueAttribute;
 
 namespace Connectivity.Application.FilestoreConsole
 {
-    using Connectivity.Explorer.Framework.ViewOptions;
 
     /// <summary>
     /// Explorer type for LogFile nodes; it supplies the single shared log viewer as their content

@@ -4,15 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
 using Connectivity.ClientShared.VaultManager;
-using Connectivity.Common.Windows.Controls;
-using Connectivity.Common.Windows.Finder;
 using Connectivity.Explorer.Framework;
-using Connectivity.Explorer.Framework.BrowserOptions;
-using Connectivity.Request.Foundation.Currency;
-using Connectivity.Request.Foundation.Util;
 using Connectivity.Server.Common;
-using Connectivity.Server.Common.Log;
-using Connectivity.Server.Common.Utility;
 
 namespace Connectivity.Application.FilestoreConsole
 {

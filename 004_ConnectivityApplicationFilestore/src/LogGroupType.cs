@@ -1,7 +1,6 @@
 using System;
 using Connectivity.Common.Windows;
 using Connectivity.Explorer.Framework;
-using Connectivity.Request.Foundation.Util.EnumValueAttribute;
 
 namespace Connectivity.Application.FilestoreConsole
 {

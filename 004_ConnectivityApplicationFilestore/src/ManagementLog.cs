@@ -2,18 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Jobs;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Locks;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Subsets;
-using Autodesk.DataManagement.Client.Framework.Vault.Forms.Currency;
-using Common = Connectivity.Common.Windows.Finder;
-using Connectivity.Common.Windows.Finder;
 using Connectivity.Explorer.Framework;
-using Connectivity.Explorer.Framework.BrowserOptions;
-using Connectivity.Request.Foundation.Currency;
-using Connectivity.Request.Foundation.Util;
-using Connectivity.Server.Common.Log;
 
 namespace Connectivity.Application.FilestoreConsole
 {

@@ -2,19 +2,8 @@ using System;
 using System.Collections;
 using System.Linq;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Jobs;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Locks;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Subsets;
-using Autodesk.DataManagement.Client.Framework.Vault.Forms.Currency;
 using Connectivity.ClientShared.VaultManager;
-using Connectivity.Common.Windows.Finder;
 using Connectivity.Explorer.Framework;
-using Connectivity.Explorer.Framework.BrowserOptions;
-using Connectivity.Modules.Security.Vault;
-using Connectivity.Request.Foundation.Currency;
-using Connectivity.Request.Foundation.Util;
-using Connectivity.Request.Foundation.Util.EnumValueAttribute;
 using Connectivity.Server.Common;
 
 namespace Connectivity.Application.FilestoreConsole

@@ -4,13 +4,11 @@ using System.ServiceModel;
 using System.Threading;
 using Connectivity.ClientShared.VaultManager;
 using Connectivity.Core.Util;
-using Connectivity.ContentSourceProperties.Utils;
 using Connectivity.Server.Common.Currency;
 using Connectivity.Server.Common.Util;
 using Connectivity.Server.Proxies;
 using Connectivity.Server.Proxies.SiteService;
 using Connectivity.Core.Exceptions;
-using Connectivity.ContentSourceProperties.Exceptions;
 using SiteServiceContract = Connectivity.Server.Proxies.SiteService.SiteService;
 
 namespace Connectivity.Application.FilestoreConsole

@@ -3,23 +3,10 @@ using System.Collections;
 using System.Linq;
 using Autodesk.Connectivity.WebServices;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Jobs;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Locks;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Subsets;
-using Autodesk.DataManagement.Client.Framework.Vault.Forms.Currency;
 using Connectivity.ClientShared.VaultManager;
-using Common = Connectivity.Common.Windows.Finder;
-using Connectivity.Common.Windows.Finder;
 using Connectivity.Explorer.Framework;
-using Connectivity.Explorer.Framework.BrowserOptions;
-using Connectivity.Modules.Security.Vault;
-using Connectivity.Request.Foundation.Currency;
-using Connectivity.Request.Foundation.Util;
-using Connectivity.Request.Foundation.Util.EnumValueAttribute;
 using Connectivity.Server.Common;
 using Connectivity.Server.Common.Currency;
-using Connectivity.Server.Common.Utility;
 
 namespace Connectivity.Application.FilestoreConsole
 {

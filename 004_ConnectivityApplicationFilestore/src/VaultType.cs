@@ -1,11 +1,9 @@
 using System;
 using Connectivity.Common.Windows;
 using Connectivity.Explorer.Framework;
-using Connectivity.Request.Foundation.Util.EnumValueAttribute;
 
 namespace Connectivity.Application.FilestoreConsole
 {
-    using Connectivity.Explorer.Framework.ViewOptions;
 
     /// <summary>
     /// Explorer type for a single vault. One report control is created per type instance and reused

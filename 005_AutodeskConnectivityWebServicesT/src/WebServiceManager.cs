@@ -230,11 +230,12 @@ namespace Autodesk.Connectivity.WebServicesTools
                 winAuthSvc.SecurityHeaderValue.UserId = secHeaderInfo.UserId;
                 winAuthSvc.SecurityHeaderValue.Ticket = secHeaderInfo.Ticket;
             }
-            catch
+            catch (Exception ex)
             {
-                // Every failure, including a null header from the credentials, is replaced by this
-                // message and the inner exception is dropped.
-                throw new Exception("Logon failed.");
+                // Every failure, including a null header from the credentials, is reported with
+                // this message; the cause, such as the server's error, is kept as the inner
+                // exception.
+                throw new Exception("Logon failed.", ex);
             }
         }
 

@@ -10,7 +10,7 @@ namespace VaultServer
         public const int IncorrectCredentials = 154;
         public const int InvalidTicket = 300;
         public const int WrongAuthType = 311;
-        public const int UnknownVault = 1300;
+        public const int UnknownVault = Connectivity.Server.Common.Currency.ErrorEnums.KnowledgeVaultDoesNotExist;
 
         private const string Namespace = "http://AutodeskDM/Services";
 

@@ -24,6 +24,10 @@ namespace VaultServer
         public List<VaultRecord> Vaults = new List<VaultRecord>();
         public List<FolderRecord> Folders = new List<FolderRecord>();
         public List<SessionRecord> Sessions = new List<SessionRecord>();
+        public List<SiteRecord> Sites = new List<SiteRecord>();
+
+        /// <summary>The data server this machine's file server is joined to, once it is.</summary>
+        public LocalSiteRecord LocalSite;
 
         public long NewId()
         {
@@ -38,6 +42,11 @@ namespace VaultServer
         public VaultRecord Vault(string name)
         {
             return Vaults.FirstOrDefault(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public SiteRecord Site(string name)
+        {
+            return Sites.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 
@@ -75,6 +84,35 @@ namespace VaultServer
         [XmlAttribute] public Guid Guid;
         [XmlAttribute] public string FileStorePath;
         [XmlAttribute] public long RootFolderId;
+        [XmlAttribute] public long CreateUserId;
+        [XmlAttribute] public DateTime CreateDate;
+        [XmlAttribute] public bool FilestoreEnabled = true;
+        [XmlAttribute] public bool IndexingEnabled = true;
+        public List<ScheduleRecord> Schedules = new List<ScheduleRecord>();
+    }
+
+    public class ScheduleRecord
+    {
+        [XmlAttribute] public string EventName;
+        [XmlAttribute] public DateTime Start;
+        [XmlAttribute] public long TimeOfDayTicks;
+        [XmlAttribute] public long IntervalTicks;
+    }
+
+    public class SiteRecord
+    {
+        [XmlAttribute] public long Id;
+        [XmlAttribute] public string Name;
+        [XmlAttribute] public int Port;
+        [XmlAttribute] public bool SslRequired;
+        [XmlAttribute] public string FullyQualifiedDomainName;
+        [XmlAttribute] public int UtcOffsetInMinutes;
+    }
+
+    public class LocalSiteRecord
+    {
+        [XmlAttribute] public string SiteName;
+        [XmlAttribute] public string DataManagerUri;
     }
 
     public class FolderRecord
@@ -116,6 +154,17 @@ namespace VaultServer
                 if (string.IsNullOrEmpty(path))
                     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "VaultServer", "VaultServer.xml");
                 return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path));
+            }
+        }
+
+        /// <summary>The folder of the data file, where the server keeps its other files.</summary>
+        public static string DataFolder
+        {
+            get
+            {
+                string folder = Path.GetDirectoryName(DataFile);
+                Directory.CreateDirectory(folder);
+                return folder;
             }
         }
 
@@ -176,7 +225,7 @@ namespace VaultServer
 
         public static VaultRecord AddVault(VaultData data, string name, string fileStoreRoot)
         {
-            var vault = new VaultRecord { Id = data.NewId(), Name = name, Guid = Guid.NewGuid() };
+            var vault = new VaultRecord { Id = data.NewId(), Name = name, Guid = Guid.NewGuid(), CreateUserId = data.Users[0].Id, CreateDate = DateTime.Now };
             vault.FileStorePath = Path.Combine(fileStoreRoot, name);
             Directory.CreateDirectory(vault.FileStorePath);
             var root = new FolderRecord { Id = data.NewId(), VaultId = vault.Id, Name = "$" };

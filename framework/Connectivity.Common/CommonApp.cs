@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+using Connectivity.Explorer.Framework;
+
+namespace Connectivity.Common
+{
+    public delegate void HelpRequestedHandler(object sender, Point location, string helpNamespace, string topic);
+
+    public delegate void HelpRequestedNewHandler(string productName, string topic);
+
+    /// <summary>
+    /// What every client application of the suite has: its main window, its help and the context
+    /// menus bound to its object types. There is one per process.
+    /// </summary>
+    public abstract class CommonApp
+    {
+        private readonly ContextManager m_contextManager = new ContextManager();
+
+        protected CommonApp()
+        {
+            Instance = this;
+            HelpRequested_New = ShowHelpTopic;
+        }
+
+        public static CommonApp Instance { get; private set; }
+
+        public Form MainForm { get; protected set; }
+
+        /// <summary>The product whose help the topics belong to.</summary>
+        public string HelpProductName { get; set; }
+
+        public string DialogHelpNamespace
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help", HelpProductName ?? string.Empty); }
+        }
+
+        public ContextManager ContextManager
+        {
+            get { return m_contextManager; }
+        }
+
+        /// <summary>Shows a help topic of a help namespace at a point of the screen.</summary>
+        public HelpRequestedHandler HelpRequested;
+
+        /// <summary>Shows a help topic of a product.</summary>
+        public HelpRequestedNewHandler HelpRequested_New;
+
+        /// <summary>
+        /// Opens a web address as it is, and a topic from the product's help folder beside the
+        /// program.
+        /// </summary>
+        private void ShowHelpTopic(string productName, string topic)
+        {
+            if (string.IsNullOrEmpty(topic))
+                return;
+
+            string target = topic;
+            if (!Uri.IsWellFormedUriString(topic, UriKind.Absolute))
+            {
+                target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help", productName ?? string.Empty, topic);
+                if (!File.Exists(target))
+                {
+                    MessageBox.Show(MainForm, "The help topic '" + topic + "' is not installed.", productName);
+                    return;
+                }
+            }
+
+            try
+            {
+                Process.Start(target);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(MainForm, ex.Message, productName);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The context menus shown for each kind of explorer object.
+    /// </summary>
+    public class ContextManager
+    {
+        private readonly Dictionary<Type, ExplorerContextMenu[]> m_menus = new Dictionary<Type, ExplorerContextMenu[]>();
+
+        public void CreateDefaultConfiguration(Type objectType, ExplorerContextMenu[] menus)
+        {
+            m_menus[objectType] = menus;
+        }
+
+        /// <summary>The menus bound to the object's class, or to the nearest base class.</summary>
+        public ExplorerContextMenu[] GetContextMenus(Type objectType)
+        {
+            for (Type type = objectType; type != null; type = type.BaseType)
+            {
+                ExplorerContextMenu[] menus;
+                if (m_menus.TryGetValue(type, out menus))
+                    return menus;
+            }
+            return new ExplorerContextMenu[0];
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+using System.Security.Principal;
+
+using Connectivity.Core.Objects;
+using Connectivity.Server.Common.Common;
+
+namespace Connectivity.Common
+{
+    /// <summary>
+    /// Works as the file server's impersonation account (system.web/identity of its
+    /// configuration) between Login and Logout; with no account configured it works as the
+    /// current user.
+    /// </summary>
+    public class ImpersonateUser
+    {
+        private const int LOGON32_LOGON_INTERACTIVE = 2;
+        private const int LOGON32_PROVIDER_DEFAULT = 0;
+
+        private static readonly ImpersonateUser s_instance = new ImpersonateUser();
+
+        private ImpersonatingUser m_account;
+        private WindowsImpersonationContext m_context;
+
+        public static ImpersonateUser Instance
+        {
+            get { return s_instance; }
+        }
+
+        /// <summary>Logs on as the configured account, if there is one.</summary>
+        public void Login()
+        {
+            if (m_account == null)
+                m_account = ConfigServiceUtil.GetImpersonatingUser(new ConfigReader(ConfigReader.ConfigSource.User));
+            if (!string.IsNullOrEmpty(m_account.UserName))
+                Login(m_account.UserName, m_account.Password);
+        }
+
+        /// <summary>Logs on as the account given ("domain\user" or "user") and works as it.</summary>
+        public void Login(string userName, string password)
+        {
+            string domain = ".";
+            int slash = userName.IndexOf('\\');
+            if (slash >= 0)
+            {
+                domain = userName.Substring(0, slash);
+                userName = userName.Substring(slash + 1);
+            }
+
+            IntPtr token;
+            if (!LogonUser(userName, domain, password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, out token))
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            try
+            {
+                Logout();
+                m_context = new WindowsIdentity(token).Impersonate();
+            }
+            finally
+            {
+                CloseHandle(token);
+            }
+        }
+
+        /// <summary>Works as the current user again.</summary>
+        public void Logout()
+        {
+            if (m_context != null)
+            {
+                m_context.Undo();
+                m_context = null;
+            }
+        }
+
+        /// <summary>Reads the configured account again at the next Login.</summary>
+        public void ResetUserInfo()
+        {
+            m_account = null;
+        }
+
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out IntPtr token);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
+    }
+}
+
+namespace Connectivity.Common.Windows
+{
+    public static class Api
+    {
+        /// <summary>The target of a DOS device name such as "Z:", as QueryDosDevice gives it.</summary>
+        public static int QueryDosDevice(string deviceName, out string targetPath)
+        {
+            var buffer = new char[65536];
+            int count = QueryDosDeviceW(deviceName, buffer, buffer.Length);
+            targetPath = new string(buffer, 0, Math.Max(0, count));
+            return count;
+        }
+
+        [DllImport("kernel32.dll", EntryPoint = "QueryDosDeviceW", SetLastError = true, CharSet = CharSet.Unicode)]
+        private static extern int QueryDosDeviceW(string deviceName, [Out] char[] targetPath, int max);
+    }
+}
+
+namespace Connectivity.Common.Vault
+{
+    public static class VaultCommon
+    {
+        /// <summary>Prepares the vault library for the application.</summary>
+        public static void Initialize()
+        {
+            Autodesk.DataManagement.Client.Framework.Vault.Library.Initialize();
+        }
+    }
+}
