@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Xml.Serialization;
 
+using Autodesk.Connectivity.WebServices;
+using VaultServer;
 using Xunit;
 
 namespace Connectivity.Tests
@@ -16,6 +19,24 @@ namespace Connectivity.Tests
             string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VaultServer");
             if (Directory.Exists(folder))
                 Directory.Delete(folder, true);
+        }
+
+        /// <summary>Adds a user to the server's store, as an administrator would have.</summary>
+        public static void AddUser(string name, string password, bool administrator)
+        {
+            new FilestoreVaultService().GetAllKnowledgeVaults();
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VaultServer", "VaultServer.xml");
+            var serializer = new XmlSerializer(typeof(VaultData));
+            VaultData data;
+            using (var stream = File.OpenRead(file))
+                data = (VaultData)serializer.Deserialize(stream);
+            var user = new UserRecord { Id = data.NewId(), Name = name };
+            user.SetPassword(password);
+            if (administrator)
+                user.Permissions.Add(46);
+            data.Users.Add(user);
+            using (var stream = File.Create(file))
+                serializer.Serialize(stream, data);
         }
     }
 
