@@ -769,7 +769,7 @@ namespace Autodesk.Connectivity.WebServicesTools
         /// Keeps the path of the proxy's built-in URL and replaces scheme, host and port with those
         /// from remoteHost. A bare host keeps the proxy's scheme, but its default port.
         /// </summary>
-        private static string AdjustWebMethodUrlHostName(string url, string remoteHost)
+        public static string AdjustWebMethodUrlHostName(string url, string remoteHost)
         {
             UriBuilder builder = new UriBuilder(url);
 

@@ -115,3 +115,26 @@ namespace Connectivity.Common.Vault
         }
     }
 }
+
+namespace Connectivity.Common.Vault
+{
+    public static class Utilities
+    {
+        /// <summary>Whether a vault server answers on this machine.</summary>
+        public static bool IsAutodeskDataManagementServerInstalled
+        {
+            get
+            {
+                try
+                {
+                    Autodesk.Connectivity.WebServicesTools.WebServiceManager.GetServerIdentities("localhost");
+                    return true;
+                }
+                catch (System.Exception)
+                {
+                    return false;
+                }
+            }
+        }
+    }
+}

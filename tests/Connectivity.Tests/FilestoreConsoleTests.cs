@@ -88,8 +88,8 @@ namespace Connectivity.Tests
             SecurityService.SignIn2(Server, "Administrator", "");
             SiteService.AddCurrentSite("localhost", SecurityService.Manager.AuthService.Session);
             var store = SiteService.GetResourceStores(false).Single(s => s.VaultName == "Vault");
-            File.WriteAllBytes(Path.Combine(store.NTFSRoot, "a.dat"), new byte[3000]);
-            File.WriteAllBytes(Path.Combine(store.NTFSRoot, "b.dat"), new byte[72]);
+            System.IO.File.WriteAllBytes(Path.Combine(store.NTFSRoot, "a.dat"), new byte[3000]);
+            System.IO.File.WriteAllBytes(Path.Combine(store.NTFSRoot, "b.dat"), new byte[72]);
 
             var site = new AdminTool();
             var vault = (Vault)site.MasterVault.GetChildren()[0];

@@ -28,14 +28,14 @@ namespace Connectivity.Tests
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VaultServer", "VaultServer.xml");
             var serializer = new XmlSerializer(typeof(VaultData));
             VaultData data;
-            using (var stream = File.OpenRead(file))
+            using (var stream = System.IO.File.OpenRead(file))
                 data = (VaultData)serializer.Deserialize(stream);
             var user = new UserRecord { Id = data.NewId(), Name = name };
             user.SetPassword(password);
             if (administrator)
                 user.Permissions.Add(46);
             data.Users.Add(user);
-            using (var stream = File.Create(file))
+            using (var stream = System.IO.File.Create(file))
                 serializer.Serialize(stream, data);
         }
     }

@@ -1,9 +1,7 @@
 using System;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
 
 using Connectivity.Services.Document;
 using Connectivity.WebClient.Framework;
-using Connectivity.Services.Job;
 using Autodesk.Connectivity.WebServices;
 
 namespace Connectivity.WebClient.Application
@@ -60,7 +58,7 @@ namespace Connectivity.WebClient.Application
             {
                 // Print view does not save the page index, so printing never changes the page
                 // shown in normal view.
-                if (!GenericUtil.IsPrintView())
+                if (!Framework.GenericUtil.IsPrintView())
                 {
                     this.BasePage.FrameWorkGenericUtil.SetCookie(m_pageIndexCookie, value.ToString());
                 }
@@ -92,7 +90,7 @@ namespace Connectivity.WebClient.Application
             gridDriver.SetSortColumn = this.GridState.SetSortColumn;
             // In print view the driver gets no page-index setter, so paging in print view is not
             // saved.
-            if (!GenericUtil.IsPrintView())
+            if (!Framework.GenericUtil.IsPrintView())
             {
                 gridDriver.SetPageIndex = this.GridState.SetPageIndex;
             }

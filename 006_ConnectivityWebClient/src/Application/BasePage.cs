@@ -16,8 +16,8 @@ namespace Connectivity.WebClient.Application
     {
         #region GlobalMemberDeclare
 
-        private static ResourceUtil m_resourceUtil = new ResourceUtil("Resource");
-        private GenericUtil m_genericUtil = new GenericUtil();
+        private static Connectivity.WebClient.Framework.ResourceUtil m_resourceUtil = new Connectivity.WebClient.Framework.ResourceUtil("Resource");
+        private Connectivity.WebClient.Framework.GenericUtil m_genericUtil = new Connectivity.WebClient.Framework.GenericUtil();
         private FileGateway m_fileGateway;
         private ItemGateway m_itemGateway;
         private SecurityGateway m_securityGateway;
@@ -267,7 +267,7 @@ namespace Connectivity.WebClient.Application
                 return false;
             }
         }
-        public GenericUtil FrameWorkGenericUtil
+        public Connectivity.WebClient.Framework.GenericUtil FrameWorkGenericUtil
         {
             get
             {

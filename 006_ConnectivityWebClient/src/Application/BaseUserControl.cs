@@ -38,7 +38,7 @@ public class BaseUserControl : System.Web.UI.UserControl
     {
         get
         {
-            if (GenericUtil.IsPrintView())
+            if (Framework.GenericUtil.IsPrintView())
             {
                 return "000000";
             }
@@ -59,7 +59,7 @@ public class BaseUserControl : System.Web.UI.UserControl
     {
         get
         {
-            if (GenericUtil.IsPrintView())
+            if (Framework.GenericUtil.IsPrintView())
             {
                 return "FFFFFF";
             }

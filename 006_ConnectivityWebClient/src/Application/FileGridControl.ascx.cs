@@ -10,7 +10,7 @@ using System.Web.UI.HtmlControls;
 using Connectivity.WebClient.Framework;
 using Janus.Web.GridEX;
 using Connectivity.Services.Document;
-using Connectivity.Services.Document.FileVersion;
+using static Connectivity.Services.Document.FileVersion;
 
 namespace Connectivity.WebClient.Application
 {

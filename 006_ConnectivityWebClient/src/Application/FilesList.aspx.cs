@@ -17,7 +17,7 @@ namespace Connectivity.WebClient.Application
     /// <summary>
     /// Summary description for FilesList.
     /// </summary>
-    public class FilesList : BasePage, IFileGridProvider, IPrintPreviewConsumer
+    public class FilesList : BasePage, IFileGridProvider, IGridProviderFactory, IPrintPreviewConsumer
 
     {
 

@@ -58,7 +58,8 @@ namespace Connectivity.WebClient.Application
 
         protected void Session_Start(Object sender, EventArgs e)
         {
-
+            // Every new session is marked valid as soon as it starts, before any page runs.
+            Session["sessionvalid"] = true;
         }
 
         protected void Application_BeginRequest(Object sender, EventArgs e)
@@ -79,10 +80,8 @@ namespace Connectivity.WebClient.Application
             {
                 HttpApplication app = sender as HttpApplication;
                 HttpContext context = app.Context;
-                // The worker request is reached through a non-public property by reflection, so
-                // this depends on the internals of the ASP.NET runtime in use.
-                HttpWorkerRequest wr = (HttpWorkerRequest)context.GetType().GetProperty("WorkerRequest",
-                                   BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context, null);
+                // The worker request is the one the context serves as a service provider.
+                HttpWorkerRequest wr = (HttpWorkerRequest)((IServiceProvider)context).GetService(typeof(HttpWorkerRequest));
                 if (wr.HasEntityBody())
                 {
                     //discard the buffer data
@@ -168,7 +167,7 @@ namespace Connectivity.WebClient.Application
             string additionalInformation = string.Empty;
             // Every unhandled error redirects to the not-found page with the error message in the
             // query string.
-            Response.Redirect("FileNotFound.aspx?error=" + ExplorerMessageBox.GetErrorMessage(Server.GetLastError().GetBaseException(), ref additionalInformation));
+            Response.Redirect("~/FileNotFound.aspx?error=" + ExplorerMessageBox.GetErrorMessage(Server.GetLastError().GetBaseException(), ref additionalInformation));
         }
 
         protected void Session_End(Object sender, EventArgs e)

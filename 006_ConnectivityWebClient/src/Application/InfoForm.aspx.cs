@@ -53,7 +53,7 @@ namespace Connectivity.WebClient.Application
 
                 this.m_errMsgLable.Text = _err_msg;
                     
-                this.m_errIcon.ImageUrl = Path.Combine(GenericUtil.GetImagePath(), GetLocalizedString(_icon));
+                this.m_errIcon.ImageUrl = Path.Combine(Framework.GenericUtil.GetImagePath(), GetLocalizedString(_icon));
             }
             catch
             {

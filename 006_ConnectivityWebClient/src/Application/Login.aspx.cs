@@ -13,7 +13,6 @@ using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
 using Connectivity.Proxies.Utils;
 using Connectivity.Common.Vault;
 
-using Connectivity.WebClient.Services;
 using Connectivity.WebClient.Framework;
 
 namespace Connectivity.WebClient.Application
@@ -312,9 +311,11 @@ namespace Connectivity.WebClient.Application
             HttpCookie authenticationCookie = new HttpCookie(FormsAuthentication.FormsCookieName, encrypted);
             Response.Cookies.Add(authenticationCookie);
 
-            // Redirect back to the originally requested page
+            // Redirect back to the originally requested page. The response is not ended here: on
+            // Mono the thread abort of an ending redirect from this page leaves a later request
+            // on the same worker failing.
             string redirect = FormsAuthentication.GetRedirectUrl(m_userTextBox.Text, false);
-            Response.Redirect(redirect);
+            Response.Redirect(redirect, false);
         }
 
         /// <summary>

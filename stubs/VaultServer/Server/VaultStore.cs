@@ -25,6 +25,11 @@ namespace VaultServer
         public List<FolderRecord> Folders = new List<FolderRecord>();
         public List<SessionRecord> Sessions = new List<SessionRecord>();
         public List<SiteRecord> Sites = new List<SiteRecord>();
+        public List<PropertyDefRecord> PropertyDefinitions = new List<PropertyDefRecord>();
+        public List<CategoryRecord> Categories = new List<CategoryRecord>();
+        public List<LifeCycleStateRecord> LifeCycleStates = new List<LifeCycleStateRecord>();
+        public List<FileMasterRecord> FileMasters = new List<FileMasterRecord>();
+        public List<FileVersionRecord> FileVersions = new List<FileVersionRecord>();
 
         /// <summary>The data server this machine's file server is joined to, once it is.</summary>
         public LocalSiteRecord LocalSite;
@@ -181,8 +186,9 @@ namespace VaultServer
                 using (FileStream file = OpenExclusive(path))
                 {
                     VaultData data = file.Length == 0 ? NewServer(path) : (VaultData)s_serializer.Deserialize(file);
+                    bool upgraded = DocumentStore.EnsureBaseDefinitions(data);
                     T result = call(data);
-                    if (writes || file.Length == 0)
+                    if (writes || upgraded || file.Length == 0)
                     {
                         file.SetLength(0);
                         s_serializer.Serialize(file, data);

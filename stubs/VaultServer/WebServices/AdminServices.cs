@@ -39,9 +39,7 @@ namespace Autodesk.Connectivity.WebServices
         }
     }
 
-    public class FilestoreService : WebServiceBase<FilestoreSvc.SecurityHeader> { public FilestoreService() : base("FilestoreService.svc") { } }
     public class KnowledgeVaultService : WebServiceBase<KnowledgeVaultSvc.SecurityHeader> { public KnowledgeVaultService() : base("KnowledgeVaultService.asmx") { } }
-    public class DocumentService : WebServiceBase<DocumentSvc.SecurityHeader> { public DocumentService() : base("DocumentService.asmx") { } }
     public class DocumentServiceExtensions : WebServiceBase<DocumentExSvc.SecurityHeader> { public DocumentServiceExtensions() : base("DocumentServiceExtensions.asmx") { } }
     public class BehaviorService : WebServiceBase<BehaviorSvc.SecurityHeader> { public BehaviorService() : base("BehaviorService.asmx") { } }
     public class CategoryService : WebServiceBase<CategorySvc.SecurityHeader> { public CategoryService() : base("CategoryService.asmx") { } }
@@ -50,7 +48,6 @@ namespace Autodesk.Connectivity.WebServices
     public class ItemService : WebServiceBase<ItemSvc.SecurityHeader> { public ItemService() : base("ItemService.asmx") { } }
     public class JobService : WebServiceBase<JobSvc.SecurityHeader> { public JobService() : base("JobService.asmx") { } }
     public class PackageService : WebServiceBase<PackageSvc.SecurityHeader> { public PackageService() : base("PackageService.asmx") { } }
-    public class PropertyService : WebServiceBase<PropertySvc.SecurityHeader> { public PropertyService() : base("PropertyService.asmx") { } }
     public class ReplicationService : WebServiceBase<ReplicationSvc.SecurityHeader> { public ReplicationService() : base("ReplicationService.asmx") { } }
     public class RevisionService : WebServiceBase<RevisionSvc.SecurityHeader> { public RevisionService() : base("RevisionService.asmx") { } }
 }

@@ -132,7 +132,22 @@ namespace Autodesk.Connectivity.WebServices
     /// <summary>Answers without a session: what the server is.</summary>
     public class InformationService : WebServiceBase<InformationSvc.SecurityHeader>
     {
+        /// <summary>This server's version, which clients check for compatibility.</summary>
+        public const string ServerVersion = "27.0";
+
         public InformationService() : base("InformationService.asmx") { }
+
+        /// <summary>The server's version.</summary>
+        public string Discover()
+        {
+            return (string)Invoke("Discover", new object[0], () => new object[] { ServerVersion })[0];
+        }
+
+        /// <summary>The products this server runs; this one is the base vault server, without items.</summary>
+        public string[] GetSupportedProducts()
+        {
+            return (string[])Invoke("GetSupportedProducts", new object[0], () => new object[] { new[] { "Vault" } })[0];
+        }
 
         public ServerIdentities GetServerIdentities()
         {

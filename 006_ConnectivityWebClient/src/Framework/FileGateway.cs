@@ -1,0 +1,281 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
+using Connectivity.Request.Document.Request.File;
+using Connectivity.Services.Document;
+using EDataType = Connectivity.Request.Foundation.Currency.PropertyDefinition.EDataType;
+using WS = Autodesk.Connectivity.WebServices;
+
+namespace Connectivity.WebClient.Framework
+{
+    /// <summary>A property a grid can show, and how.</summary>
+    [Serializable]
+    public class WebPropertyDefinition
+    {
+        private readonly List<WebEnumeratedValue> m_valueList = new List<WebEnumeratedValue>();
+
+        public WebPropertyDefinition()
+        {
+            FormatString = string.Empty;
+        }
+
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public string Key { get; set; }
+        public EDataType DataType { get; set; }
+
+        /// <summary>The property whose value this one shows differently; 0 for none.</summary>
+        public long DependencyId { get; set; }
+        public string FormatString { get; set; }
+
+        /// <summary>Whether the client works the value out from the object instead of asking the server.</summary>
+        public bool Internal { get; set; }
+        public bool Searchable { get; set; }
+
+        /// <summary>The values the property may take, when it has a list.</summary>
+        public List<WebEnumeratedValue> ValueList
+        {
+            get { return m_valueList; }
+        }
+
+        public override string ToString()
+        {
+            return DisplayName;
+        }
+    }
+
+    [Serializable]
+    public class WebEnumeratedValue
+    {
+        public string Display { get; set; }
+        public object Value { get; set; }
+    }
+
+    /// <summary>The value of a property of an object (a file or item version).</summary>
+    public class WebPropertyItem
+    {
+        public WebPropertyItem(long objectId, long propertyDefinitionId, object value)
+        {
+            ObjectId = objectId;
+            PropertyDefinitionId = propertyDefinitionId;
+            Value = value;
+        }
+
+        public long ObjectId { get; private set; }
+        public long PropertyDefinitionId { get; private set; }
+        public object Value { get; set; }
+    }
+
+    /// <summary>Property definitions by id.</summary>
+    public class PropertyDefinitionList : Dictionary<long, WebPropertyDefinition>
+    {
+        /// <summary>The definitions by display name.</summary>
+        public List<WebPropertyDefinition> SortProperties()
+        {
+            return Values.OrderBy(p => p.DisplayName, StringComparer.CurrentCultureIgnoreCase).ToList();
+        }
+    }
+
+    /// <summary>The web client's way to the vault's files and folders.</summary>
+    public class FileGateway
+    {
+        private const string FileClass = "FILE";
+
+        /// <summary>The properties whose values the client works out from the file version itself.</summary>
+        private static readonly string[] s_internal =
+            { "ClientFileName", "VersionNumber", "CreateUserName", "Comment", "FileReplicated", "File!VaultStatus", "Revision", "State", "CategoryName(Ver)" };
+
+        public static long CategoryGlyph, CategoryGlyphVer, CategoryName, CategoryNameVer, CheckInDate, CheckOutUserName, Comment,
+            ControlledByChangeOrder, CreatedByUserName, DocThumbnailPropId, FileHidden, FileName, FileReplicated, FileStatus, ItemLinked,
+            LatestReleasedRevision, LatestVersion, LifeCycleState, LifeCycleStateVer, NumAttachments, PropertyComplianceId,
+            PropertyComplianceVerId, RevisionConsumable, RevisionNumberVersion, VaultStatus, Version, VisualizationCompliance;
+
+        private readonly Connection m_connection;
+        private PropertyDefinitionList m_definitions;
+
+        /// <summary>Reads the server's file property definitions, which give the property ids.</summary>
+        public FileGateway(Connection connection)
+        {
+            m_connection = connection;
+            if (connection != null)
+                LoadDefinitions();
+        }
+
+        private WS.DocumentService Documents
+        {
+            get { return m_connection.WebServiceManager.DocumentService; }
+        }
+
+        private void LoadDefinitions()
+        {
+            m_definitions = new PropertyDefinitionList();
+            var ids = new Dictionary<string, long>();
+            foreach (WS.PropDef def in m_connection.WebServiceManager.PropertyService.GetPropertyDefinitionsByEntityClassId(FileClass))
+            {
+                ids[def.SysName] = def.Id;
+                m_definitions[def.Id] = new WebPropertyDefinition
+                {
+                    Id = def.Id,
+                    Name = def.SysName,
+                    Key = def.SysName,
+                    DisplayName = def.DispName,
+                    DataType = DataTypeOf(def.Typ),
+                    FormatString = def.Typ == WS.DataType.DateTime ? "g" : string.Empty,
+                    Internal = s_internal.Contains(def.SysName),
+                    Searchable = def.Typ != WS.DataType.Image
+                };
+            }
+            Func<string, long> id = name => ids.ContainsKey(name) ? ids[name] : 0;
+            FileName = id("ClientFileName"); Version = id("VersionNumber"); RevisionNumberVersion = id("Revision");
+            LifeCycleState = id("State"); LifeCycleStateVer = id("State(Ver)"); CreatedByUserName = id("CreateUserName");
+            CheckInDate = id("CheckInDate"); CheckOutUserName = id("CheckoutUserName"); Comment = id("Comment");
+            CategoryName = id("CategoryName"); CategoryNameVer = id("CategoryName(Ver)"); CategoryGlyph = id("CategoryGlyph");
+            CategoryGlyphVer = id("CategoryGlyph(Ver)"); DocThumbnailPropId = id("Thumbnail"); FileHidden = id("Hidden");
+            FileReplicated = id("FileReplicated"); FileStatus = id("Status"); ItemLinked = id("ItemLinked");
+            LatestReleasedRevision = id("LatestReleasedRevision"); LatestVersion = id("LatestVersion");
+            NumAttachments = id("NumManualAttachments"); PropertyComplianceId = id("PropertyCompliance");
+            PropertyComplianceVerId = id("PropertyCompliance(Ver)"); RevisionConsumable = id("RevisionConsumable");
+            VaultStatus = id("File!VaultStatus"); ControlledByChangeOrder = id("ControlledByChangeOrder");
+            VisualizationCompliance = id("VisualizationCompliance");
+        }
+
+        private static EDataType DataTypeOf(WS.DataType type)
+        {
+            switch (type)
+            {
+                case WS.DataType.Numeric: return EDataType.Numeric;
+                case WS.DataType.DateTime: return EDataType.DataType_DateTime;
+                case WS.DataType.Bool: return EDataType.Bool;
+                case WS.DataType.Image: return EDataType.Image;
+                default: return EDataType.Text;
+            }
+        }
+
+        public PropertyDefinitionList GetAllFilePropertyDefinitions()
+        {
+            return m_definitions;
+        }
+
+        public Folder GetRootFolder()
+        {
+            return Folder.FromWebService(Documents.GetFolderRoot());
+        }
+
+        public Folder GetFolder(long folderId)
+        {
+            return Folder.FromWebService(Documents.GetFolderById(folderId));
+        }
+
+        /// <summary>The folders directly in the folder given.</summary>
+        public List<Folder> GetFolders(Folder parent)
+        {
+            return Documents.GetFoldersByParentId(parent.Id, false).Select(Folder.FromWebService).ToList();
+        }
+
+        /// <summary>The folders at the paths given, skipping paths that are not there.</summary>
+        public List<Folder> GetFoldersByPaths(string[] paths)
+        {
+            return Documents.GetFoldersByPaths(paths).Where(f => f != null).Select(Folder.FromWebService).ToList();
+        }
+
+        /// <summary>The files in a folder, each with its latest version.</summary>
+        internal List<File> GetFilesByFolderId(long folderId)
+        {
+            return Documents.GetLatestFilesByFolderId(folderId, false).Select(f => File.FromWebService(m_connection, f)).ToList();
+        }
+
+        /// <summary>Adds a local file to a folder as a new file of the vault.</summary>
+        public void AddFile(long folderId, string localPath, string comment)
+        {
+            byte[] ticket = null;
+            using (System.IO.FileStream content = System.IO.File.OpenRead(localPath))
+            {
+                var buffer = new byte[m_connection.PartSizeInBytes];
+                do
+                {
+                    int read = content.Read(buffer, 0, buffer.Length);
+                    var part = new byte[read];
+                    Array.Copy(buffer, part, read);
+                    ticket = m_connection.WebServiceManager.FilestoreService.UploadFilePart(ticket, part);
+                }
+                while (content.Position < content.Length);
+            }
+            Documents.AddUploadedFile(folderId, System.IO.Path.GetFileName(localPath), comment, new WS.ByteArray { Bytes = ticket });
+        }
+
+        public File GetFileByVersionId(long versionId)
+        {
+            return File.FromWebService(m_connection, Documents.GetFileById(versionId));
+        }
+
+        /// <summary>Every version of the file, the first one first.</summary>
+        public List<FileVersion> GetFileVersions(File file)
+        {
+            return Documents.GetFilesByMasterId(file.MasterId).Select(file.VersionOf).ToList();
+        }
+
+        /// <summary>The dependencies of a version, in one list.</summary>
+        public List<List<FileVersion.Dependency>> GetFileDependencyAssociations(long versionId, FileVersion.DependencyRelationEnum relation)
+        {
+            File file = GetFileByVersionId(versionId);
+            FileVersion version = file.VersionOf(Documents.GetFileById(versionId));
+            var request = new GetDependencyAssociations(m_connection, new[] { version }, relation, false, false, File.Attributes.None, false);
+            Connectivity.Common.RequestRuntimeManager.Instance.RequestExecutor.Execute(request);
+            return request.Result;
+        }
+
+        /// <summary>The server's values of the properties given of the file versions given.</summary>
+        public List<WebPropertyItem> GetPropertyItems(List<long> versionIds, List<long> propertyDefinitionIds)
+        {
+            if (versionIds.Count == 0 || propertyDefinitionIds.Count == 0)
+                return new List<WebPropertyItem>();
+            return m_connection.WebServiceManager.PropertyService.GetProperties(FileClass, versionIds.ToArray(), propertyDefinitionIds.ToArray())
+                .Select(p => new WebPropertyItem(p.EntityId, p.PropDefId, p.Val)).ToList();
+        }
+
+        /// <summary>The same values, by file version.</summary>
+        public Dictionary<long, List<WebPropertyItem>> GetPropertyItemsDictionary(List<long> versionIds, List<long> propertyDefinitionIds)
+        {
+            var values = versionIds.Distinct().ToDictionary(id => id, id => new List<WebPropertyItem>());
+            foreach (WebPropertyItem item in GetPropertyItems(versionIds, propertyDefinitionIds))
+                values[item.ObjectId].Add(item);
+            return values;
+        }
+    }
+
+    /// <summary>The web client's way to the vault's items.</summary>
+    public class ItemGateway
+    {
+        private readonly Connection m_connection;
+
+        public ItemGateway(Connection connection)
+        {
+            m_connection = connection;
+        }
+    }
+
+    public static class FileUtil
+    {
+        /// <summary>The files in a folder, each with its latest version.</summary>
+        public static List<File> GetFilesByParentFolderId(FileGateway gateway, long folderId)
+        {
+            return gateway.GetFilesByFolderId(folderId);
+        }
+
+        /// <summary>The MIME type of a file, from its extension.</summary>
+        public static string GetContentType(string fileName)
+        {
+            return System.Web.MimeMapping.GetMimeMapping(fileName);
+        }
+
+        /// <summary>The address of a file version's thumbnail, the image given when it has none.</summary>
+        public static string GetThumbnailImage(long versionId, string defaultImage)
+        {
+            return "GetImage.ashx?fileid=" + versionId + "&DefaultImg=" + defaultImage;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+<%@ Page Language="C#" Inherits="FileNotFound" %>
+<!DOCTYPE html>
+<html>
+<head><title></title><link rel="stylesheet" type="text/css" href="site.css" /></head>
+<body></body>
+</html>

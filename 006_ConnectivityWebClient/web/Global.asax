@@ -1,0 +1,1 @@
+<%@ Application Inherits="Connectivity.WebClient.Application.Global" %>

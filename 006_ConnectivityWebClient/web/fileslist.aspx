@@ -1,0 +1,1 @@
+FilesList.aspx

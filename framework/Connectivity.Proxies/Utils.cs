@@ -1,0 +1,24 @@
+using Autodesk.Connectivity.WebServices;
+using Autodesk.Connectivity.WebServicesTools;
+
+namespace Connectivity.Proxies.Utils
+{
+    public static class SecurityUtilities
+    {
+        /// <summary>The web method's address moved to the server given (scheme, host and port).</summary>
+        public static string AdjustWebMethodUrlHostName(string url, string server)
+        {
+            return WebServiceManager.AdjustWebMethodUrlHostName(url, server);
+        }
+    }
+
+    public static class ServiceExtension
+    {
+        /// <summary>Points a web-service proxy at the server given.</summary>
+        public static void InitializeService(object proxy, string server)
+        {
+            var service = (IWebService)proxy;
+            service.Url = SecurityUtilities.AdjustWebMethodUrlHostName(service.Url, server);
+        }
+    }
+}

@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
+using Connectivity.Common;
+using Connectivity.Services.Document;
+using WS = Autodesk.Connectivity.WebServices;
+
+namespace Connectivity.Request.Document.Currency
+{
+
+    /// <summary>Whether a version's property values follow the property policies.</summary>
+    public enum ComplianceEnum
+    {
+        None = 0,
+        NonCompliantFormat = 1,
+        NonCompliantWriteBack = 2,
+        NonCompliantWriteBackAndFormat = 3,
+        Pending = 4,
+        Error = 5,
+        NotCalculated = 6
+    }
+
+    public static class PropertyValues
+    {
+        /// <summary>The texts of the compliance states.</summary>
+        public static class ComplianceStrings
+        {
+            public const string Compliant = "Compliant";
+            public const string NonCompliantFormat = "The value has the wrong format";
+            public const string NonCompliantWriteBack = "The value is not written back to the file";
+            public const string NonCompliantWriteBackAndFormat = "The value has the wrong format and is not written back to the file";
+            public const string CompliancePending = "Compliance is being checked";
+            public const string ComplianceError = "Compliance could not be checked";
+            public const string NotCalculated = "Compliance is not calculated";
+        }
+    }
+}
+
+namespace Connectivity.Request.Foundation.Currency
+{
+    /// <summary>Where a version is in its lifecycle, as far as using it goes.</summary>
+    public interface ILifecycleInfo
+    {
+        bool IsConsumable { get; }
+    }
+
+    /// <summary>A property definition, as the requests sort and search by it.</summary>
+    public class PropertyDefinition
+    {
+        public enum EDataType
+        {
+            Text,
+            Numeric,
+            DataType_DateTime,
+            Bool,
+            Image
+        }
+
+        public PropertyDefinition(long id, object entityClass, string name, string displayName, EDataType dataType)
+        {
+            Id = id;
+            Name = name;
+            DisplayName = displayName;
+            DataType = dataType;
+        }
+
+        public long Id { get; private set; }
+        public string Name { get; private set; }
+        public string DisplayName { get; private set; }
+        public EDataType DataType { get; private set; }
+    }
+
+    /// <summary>A property to sort search results by, and the direction.</summary>
+    public class PropertySortDefinition
+    {
+        public PropertySortDefinition(PropertyDefinition property, bool ascending)
+        {
+            Property = property;
+            Ascending = ascending;
+        }
+
+        public PropertyDefinition Property { get; private set; }
+        public bool Ascending { get; private set; }
+    }
+}
+
+namespace Connectivity.Request.Vault.Request.Information
+{
+    /// <summary>Whether a server's host name can be resolved.</summary>
+    public class DoesHostExist : RuntimeRequest
+    {
+        private readonly string m_server;
+
+        public DoesHostExist(string server)
+        {
+            m_server = server;
+        }
+
+        public bool Result { get; private set; }
+
+        protected internal override void Run()
+        {
+            string host = m_server ?? string.Empty;
+            if (host.Contains("://"))
+                host = new Uri(host).Host;
+            else if (host.Contains(":") && !host.Contains("["))
+                host = host.Substring(0, host.IndexOf(':'));
+            try
+            {
+                Result = host.Length > 0 && Dns.GetHostAddresses(host).Length > 0;
+            }
+            catch (Exception)
+            {
+                Result = false;
+            }
+        }
+    }
+}
+
+namespace Connectivity.Request.Vault.Request.Authentication
+{
+    /// <summary>Chooses the certificate store that client certificates for the web services come from.</summary>
+    public class SetCertificatesStoreLocation : RuntimeRequest
+    {
+        private readonly StoreLocation m_location;
+
+        public SetCertificatesStoreLocation(StoreLocation location)
+        {
+            m_location = location;
+        }
+
+        /// <summary>The store chosen last.</summary>
+        public static StoreLocation CurrentLocation { get; private set; }
+
+        protected internal override void Run()
+        {
+            CurrentLocation = m_location;
+        }
+    }
+}
+
+namespace Connectivity.Request.Document.Request.File
+{
+    using File = Connectivity.Services.Document.File;
+
+    /// <summary>The latest version of a file.</summary>
+    public class GetLatestVersion : RuntimeRequest
+    {
+        private readonly Connection m_connection;
+        private readonly File m_file;
+        private readonly bool m_skipCheckedOutVersions;
+
+        public GetLatestVersion(Connection connection, File file, bool skipCheckedOutVersions)
+        {
+            m_connection = connection;
+            m_file = file;
+            m_skipCheckedOutVersions = skipCheckedOutVersions;
+        }
+
+        public FileVersion Result { get; private set; }
+
+        /// <summary>
+        /// Every version the server keeps is checked in, so the latest one is the result whether
+        /// checked-out versions are skipped or not.
+        /// </summary>
+        protected internal override void Run()
+        {
+            WS.File latest = m_connection.WebServiceManager.DocumentService.GetLatestFileByMasterId(m_file.MasterId);
+            Result = m_file.VersionOf(latest);
+        }
+    }
+
+    /// <summary>The dependencies of versions: what they use or what uses them.</summary>
+    public class GetDependencyAssociations : RuntimeRequest
+    {
+        private readonly Connection m_connection;
+        private readonly FileVersion[] m_versions;
+        private readonly FileVersion.DependencyRelationEnum m_relation;
+        private readonly bool m_includeHidden;
+
+        public GetDependencyAssociations(Connection connection, FileVersion[] versions, FileVersion.DependencyRelationEnum relation,
+            bool includeHidden, bool includeLibraryFiles, File.Attributes attributes, bool includeAttachments)
+        {
+            m_connection = connection;
+            m_versions = versions;
+            m_relation = relation;
+            m_includeHidden = includeHidden;
+        }
+
+        /// <summary>One list of dependencies for each version, in the order given.</summary>
+        public List<List<FileVersion.Dependency>> Result { get; private set; }
+
+        protected internal override void Run()
+        {
+            bool parents = m_relation == FileVersion.DependencyRelationEnum.Secondary;
+            bool recurse = m_relation != FileVersion.DependencyRelationEnum.FirstLevel;
+            var files = new Dictionary<long, File>();
+            Result = new List<List<FileVersion.Dependency>>();
+            foreach (FileVersion version in m_versions)
+            {
+                var list = new List<FileVersion.Dependency>();
+                foreach (WS.FileAssoc link in m_connection.WebServiceManager.DocumentService.GetFileAssociationsByIds(new[] { version.VersionId }, parents, recurse))
+                {
+                    if (!m_includeHidden && (link.ParFile.Hidden || link.CldFile.Hidden))
+                        continue;
+                    list.Add(new FileVersion.Dependency(VersionOf(files, link.ParFile), VersionOf(files, link.CldFile)));
+                }
+                Result.Add(list);
+            }
+        }
+
+        private FileVersion VersionOf(Dictionary<long, File> files, WS.File version)
+        {
+            File file;
+            if (!files.TryGetValue(version.MasterId, out file))
+                files[version.MasterId] = file = File.FromWebService(m_connection, version);
+            return file.VersionOf(version);
+        }
+    }
+}

@@ -1,0 +1,421 @@
+// Stand-in for the Janus GridEX web grid: a WebControl that renders its data source as a plain
+// HTML table, with sortable column headers that post back.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace Janus.Web.GridEX
+{
+    public enum SortOrder
+    {
+        None,
+        Ascending,
+        Descending,
+        NoSort
+    }
+
+    public enum ColumnType
+    {
+        Text,
+        HyperLink,
+        Image
+    }
+
+    public enum OperationMode
+    {
+        Flat,
+        Synchronous
+    }
+
+    public enum GridEXBuiltInText
+    {
+        EmptyText
+    }
+
+    /// <summary>Colours of rows.</summary>
+    public class GridEXFormatStyle
+    {
+        public Color ForeColor { get; set; }
+        public Color BackColor { get; set; }
+
+        internal string Css()
+        {
+            string css = string.Empty;
+            if (!ForeColor.IsEmpty)
+                css += "color:" + ColorTranslator.ToHtml(ForeColor) + ";";
+            if (!BackColor.IsEmpty)
+                css += "background-color:" + ColorTranslator.ToHtml(BackColor) + ";";
+            return css;
+        }
+    }
+
+    /// <summary>Names of the script functions the grid calls on the client.</summary>
+    public class GridEXClientEvents
+    {
+        public string GridEXLoad { get; set; }
+    }
+
+    public class GridEXColumn
+    {
+        public GridEXColumn()
+        {
+            AllowSort = true;
+            SortOrder = SortOrder.None;
+        }
+
+        public string Key { get; set; }
+        public string Caption { get; set; }
+        public string DataMember { get; set; }
+        public ColumnType ColumnType { get; set; }
+
+        /// <summary>For a hyperlink column, the field with the address; for an image column, the field with the image's.</summary>
+        public string UrlMember { get; set; }
+
+        /// <summary>The field with the cell's tool tip.</summary>
+        public string ToolTipMember { get; set; }
+
+        /// <summary>The header's image and tool tip, for a column of images.</summary>
+        public string HeaderImage { get; set; }
+        public string HeaderToolTip { get; set; }
+        public int Width { get; set; }
+        public bool AllowSort { get; set; }
+        public SortOrder SortOrder { get; set; }
+    }
+
+    public class GridEXColumnCollection : IEnumerable<GridEXColumn>
+    {
+        private readonly List<GridEXColumn> m_columns = new List<GridEXColumn>();
+
+        public void Add(GridEXColumn column)
+        {
+            m_columns.Add(column);
+        }
+
+        public void Clear()
+        {
+            m_columns.Clear();
+        }
+
+        public bool Contains(string key)
+        {
+            return m_columns.Any(c => c.Key == key);
+        }
+
+        public GridEXColumn this[string key]
+        {
+            get { return m_columns.FirstOrDefault(c => c.Key == key); }
+        }
+
+        public int Count
+        {
+            get { return m_columns.Count; }
+        }
+
+        public IEnumerator<GridEXColumn> GetEnumerator()
+        {
+            return m_columns.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    public class GridEXSortKey
+    {
+        public GridEXSortKey(GridEXColumn column, SortOrder sortOrder)
+        {
+            Column = column;
+            SortOrder = sortOrder;
+        }
+
+        public GridEXColumn Column { get; private set; }
+        public SortOrder SortOrder { get; private set; }
+    }
+
+    public class GridEXSortKeyCollection : List<GridEXSortKey>
+    {
+    }
+
+    /// <summary>The columns and sort of a grid's rows; ParentMember/ChildMember make it a tree.</summary>
+    public class GridEXTable
+    {
+        public GridEXTable()
+        {
+            Columns = new GridEXColumnCollection();
+            SortKeys = new GridEXSortKeyCollection();
+        }
+
+        public GridEXColumnCollection Columns { get; private set; }
+        public GridEXSortKeyCollection SortKeys { get; private set; }
+
+        /// <summary>For a tree: the field of a row's own key and the field of its parent's key.</summary>
+        public string KeyMember { get; set; }
+        public string ParentMember { get; set; }
+    }
+
+    /// <summary>A row as the grid shows it.</summary>
+    public class GridEXRow
+    {
+        private readonly List<GridEXRow> m_children = new List<GridEXRow>();
+
+        internal GridEXRow(DataRow dataRow, int level)
+        {
+            DataRow = dataRow;
+            Level = level;
+            RowStyle = new GridEXFormatStyle();
+        }
+
+        internal DataRow DataRow { get; private set; }
+        internal int Level { get; private set; }
+        internal List<GridEXRow> Children
+        {
+            get { return m_children; }
+        }
+
+        public bool Expanded { get; set; }
+        public GridEXFormatStyle RowStyle { get; private set; }
+
+        public GridEXRow[] GetChildRows()
+        {
+            return m_children.ToArray();
+        }
+    }
+
+    public class ColumnActionEventArgs : EventArgs
+    {
+        public ColumnActionEventArgs(GridEXColumn column)
+        {
+            Column = column;
+        }
+
+        public GridEXColumn Column { get; private set; }
+    }
+
+    public delegate void ColumnActionEventHandler(object sender, ColumnActionEventArgs e);
+
+    public class GridEX : WebControl, IPostBackEventHandler
+    {
+        private readonly Dictionary<GridEXBuiltInText, string> m_texts = new Dictionary<GridEXBuiltInText, string>();
+        private readonly List<GridEXRow> m_rows = new List<GridEXRow>();
+
+        public GridEX()
+            : base(HtmlTextWriterTag.Table)
+        {
+            RootTable = new GridEXTable();
+            RowFormatStyle = new GridEXFormatStyle();
+            AlternatingRowFormatStyle = new GridEXFormatStyle();
+            ClientEvents = new GridEXClientEvents();
+            AutomaticSort = true;
+            m_texts[GridEXBuiltInText.EmptyText] = string.Empty;
+        }
+
+        public GridEXTable RootTable { get; set; }
+        public object DataSource { get; set; }
+        public bool Hierarchical { get; set; }
+        public bool AutomaticSort { get; set; }
+        public bool AllowUserInteraction { get; set; }
+        public bool KeepSelectionOnSort { get; set; }
+        public OperationMode OperationMode { get; set; }
+        public GridEXFormatStyle RowFormatStyle { get; private set; }
+        public GridEXFormatStyle AlternatingRowFormatStyle { get; private set; }
+        public GridEXClientEvents ClientEvents { get; private set; }
+
+        /// <summary>The texts the grid shows itself, such as the one of an empty grid.</summary>
+        public IDictionary<GridEXBuiltInText, string> BuiltInTexts
+        {
+            get { return m_texts; }
+        }
+
+        /// <summary>The rows on the top level.</summary>
+        public GridEXRow[] GetRows()
+        {
+            return m_rows.ToArray();
+        }
+
+        /// <summary>The rows on every level.</summary>
+        public int RowCount
+        {
+            get { return Flatten(m_rows).Count(); }
+        }
+
+        public int CurrentPageIndex { get; private set; }
+
+        public void GoToPage(int pageIndex)
+        {
+            CurrentPageIndex = pageIndex;
+        }
+
+        public event ColumnActionEventHandler ColumnHeaderClick;
+
+        /// <summary>Builds the rows from the data source, sorted by the sort keys and nested by the table's members.</summary>
+        public override void DataBind()
+        {
+            base.DataBind();
+            m_rows.Clear();
+            var table = DataSource as DataTable;
+            if (table == null)
+                return;
+            IEnumerable<DataRow> rows = table.Rows.Cast<DataRow>();
+            foreach (GridEXSortKey key in Enumerable.Reverse(RootTable.SortKeys))
+            {
+                string member = key.Column.DataMember;
+                if (!table.Columns.Contains(member))
+                    continue;
+                rows = key.SortOrder == SortOrder.Descending
+                    ? rows.OrderByDescending(r => r[member] as IComparable, Comparer<IComparable>.Create(Compare))
+                    : rows.OrderBy(r => r[member] as IComparable, Comparer<IComparable>.Create(Compare));
+            }
+            List<DataRow> ordered = rows.ToList();
+            if (Hierarchical && RootTable.KeyMember != null && RootTable.ParentMember != null)
+            {
+                var byKey = new Dictionary<object, GridEXRow>();
+                foreach (DataRow row in ordered)
+                    byKey[row[RootTable.KeyMember]] = new GridEXRow(row, 0);
+                foreach (GridEXRow row in byKey.Values)
+                {
+                    GridEXRow parent;
+                    object parentKey = row.DataRow[RootTable.ParentMember];
+                    if (byKey.TryGetValue(parentKey, out parent) && parent != row && !Equals(parentKey, row.DataRow[RootTable.KeyMember]))
+                        parent.Children.Add(row);
+                    else
+                        m_rows.Add(row);
+                }
+            }
+            else
+                m_rows.AddRange(ordered.Select(r => new GridEXRow(r, 0)));
+        }
+
+        private static int Compare(IComparable x, IComparable y)
+        {
+            if (x == null || x is DBNull)
+                return y == null || y is DBNull ? 0 : -1;
+            if (y == null || y is DBNull)
+                return 1;
+            return x.GetType() == y.GetType() ? x.CompareTo(y) : string.Compare(x.ToString(), y.ToString(), StringComparison.CurrentCultureIgnoreCase);
+        }
+
+        private static IEnumerable<GridEXRow> Flatten(IEnumerable<GridEXRow> rows)
+        {
+            foreach (GridEXRow row in rows)
+            {
+                yield return row;
+                foreach (GridEXRow child in Flatten(row.Children))
+                    yield return child;
+            }
+        }
+
+        /// <summary>A click on a column's header: "sort:key".</summary>
+        public void RaisePostBackEvent(string eventArgument)
+        {
+            if (eventArgument == null || !eventArgument.StartsWith("sort:", StringComparison.Ordinal))
+                return;
+            GridEXColumn column = RootTable.Columns[eventArgument.Substring(5)];
+            if (column != null && ColumnHeaderClick != null)
+                ColumnHeaderClick(this, new ColumnActionEventArgs(column));
+        }
+
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            base.AddAttributesToRender(writer);
+            writer.AddAttribute(HtmlTextWriterAttribute.Class, "gridex");
+            if (!string.IsNullOrEmpty(ClientEvents.GridEXLoad))
+                writer.AddAttribute("data-onload", ClientEvents.GridEXLoad);
+        }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            List<GridEXColumn> columns = RootTable.Columns.ToList();
+            writer.Write("<tr class=\"gridex_header\">");
+            foreach (GridEXColumn column in columns)
+            {
+                writer.Write(column.Width > 0 ? "<th style=\"width:" + column.Width + "px\"" : "<th");
+                if (!string.IsNullOrEmpty(column.HeaderToolTip))
+                    writer.Write(" title=\"" + HttpUtility.HtmlAttributeEncode(column.HeaderToolTip) + "\"");
+                writer.Write(">");
+                string caption = string.IsNullOrEmpty(column.HeaderImage)
+                    ? HttpUtility.HtmlEncode(column.Caption)
+                    : "<img src=\"" + HttpUtility.HtmlAttributeEncode(column.HeaderImage) + "\" alt=\"\" />";
+                if (column.AllowSort && Page != null)
+                    writer.Write("<a href=\"" + HttpUtility.HtmlAttributeEncode(Page.ClientScript.GetPostBackClientHyperlink(this, "sort:" + column.Key)) + "\">" + caption + "</a>");
+                else
+                    writer.Write(caption);
+                writer.Write("</th>");
+            }
+            writer.Write("</tr>");
+
+            List<GridEXRow> rows = Hierarchical ? Flatten(m_rows).ToList() : m_rows;
+            if (rows.Count == 0)
+            {
+                writer.Write("<tr><td class=\"gridex_empty\" colspan=\"" + Math.Max(1, columns.Count) + "\">" + HttpUtility.HtmlEncode(m_texts[GridEXBuiltInText.EmptyText]) + "</td></tr>");
+                return;
+            }
+            for (int i = 0; i < rows.Count; i++)
+            {
+                string css = rows[i].RowStyle.Css();
+                if (css.Length == 0)
+                    css = (i % 2 == 0 ? RowFormatStyle : AlternatingRowFormatStyle).Css();
+                writer.Write("<tr style=\"" + css + "\">");
+                foreach (GridEXColumn column in columns)
+                    RenderCell(writer, rows[i], column, column == columns[0] ? DepthOf(rows[i]) : 0);
+                writer.Write("</tr>");
+            }
+        }
+
+        private int DepthOf(GridEXRow row)
+        {
+            int depth = 0;
+            foreach (GridEXRow top in m_rows)
+                if (Contains(top, row, 0, ref depth))
+                    return depth;
+            return 0;
+        }
+
+        private static bool Contains(GridEXRow parent, GridEXRow row, int level, ref int depth)
+        {
+            if (parent == row)
+            {
+                depth = level;
+                return true;
+            }
+            foreach (GridEXRow child in parent.Children)
+                if (Contains(child, row, level + 1, ref depth))
+                    return true;
+            return false;
+        }
+
+        private static void RenderCell(HtmlTextWriter writer, GridEXRow row, GridEXColumn column, int indent)
+        {
+            DataRow data = row.DataRow;
+            string text = Field(data, column.DataMember);
+            string url = Field(data, column.UrlMember);
+            string tip = Field(data, column.ToolTipMember);
+            writer.Write(tip.Length > 0 ? "<td title=\"" + HttpUtility.HtmlAttributeEncode(tip) + "\">" : "<td>");
+            if (indent > 0)
+                writer.Write("<span style=\"padding-left:" + (indent * 16) + "px\"></span>");
+            if (column.ColumnType == ColumnType.Image)
+                writer.Write(url.Length > 0 ? "<img src=\"" + HttpUtility.HtmlAttributeEncode(url) + "\" alt=\"\" />" : string.Empty);
+            else if (column.ColumnType == ColumnType.HyperLink && url.Length > 0)
+                writer.Write("<a href=\"" + HttpUtility.HtmlAttributeEncode(url) + "\">" + text + "</a>");
+            else
+                writer.Write(text);
+            writer.Write("</td>");
+        }
+
+        /// <summary>A field's value as the data source holds it (already HTML text).</summary>
+        private static string Field(DataRow row, string member)
+        {
+            if (string.IsNullOrEmpty(member) || !row.Table.Columns.Contains(member) || row[member] is DBNull)
+                return string.Empty;
+            return Convert.ToString(row[member]);
+        }
+    }
+}

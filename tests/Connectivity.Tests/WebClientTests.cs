@@ -1,0 +1,240 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+
+using Autodesk.Connectivity.WebServices;
+using Autodesk.Connectivity.WebServicesTools;
+using Xunit;
+
+namespace Connectivity.Tests
+{
+    /// <summary>
+    /// Part 006 served as its README starts it (006_ConnectivityWebClient/run-site.sh), on ports of
+    /// its own, with the tests' vault server store.
+    /// </summary>
+    public class WebClientSite : IDisposable
+    {
+        public const int Port = 18090;
+        private readonly string m_run = "/tmp/webclient-" + Port;
+
+        public WebClientSite()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.File.Exists(Path.Combine(root, "Connectivity.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            var start = new ProcessStartInfo("bash", Path.Combine(root, "006_ConnectivityWebClient", "run-site.sh")) { UseShellExecute = false };
+            start.EnvironmentVariables["WEB_PORT"] = Port.ToString();
+            start.EnvironmentVariables["FASTCGI_PORT"] = (Port + 1000).ToString();
+            // the site's store is then <XDG_DATA_HOME>/VaultServer/VaultServer.xml, the tests' own
+            start.EnvironmentVariables["XDG_DATA_HOME"] = AppDomain.CurrentDomain.BaseDirectory;
+            using (Process script = Process.Start(start))
+                script.WaitForExit();
+            // nginx answers 502 until Mono's FastCGI server listens
+            using (var client = new HttpClient())
+            {
+                for (int attempt = 0; attempt < 60; attempt++)
+                {
+                    try
+                    {
+                        if (client.GetAsync("http://127.0.0.1:" + Port + "/login.aspx").Result.StatusCode != HttpStatusCode.BadGateway)
+                            break;
+                    }
+                    catch (AggregateException)
+                    {
+                    }
+                    System.Threading.Thread.Sleep(1000);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (string pid in new[] { "fastcgi.pid", "nginx.pid" })
+                Process.Start("bash", "-c \"kill $(cat " + m_run + "/" + pid + ")\"").WaitForExit();
+        }
+    }
+
+    /// <summary>Part 006: sign-in, the frame and the message pages, over HTTP.</summary>
+    [Collection("VaultServer")]
+    public class WebClientTests : IClassFixture<WebClientSite>
+    {
+        private readonly CookieContainer m_cookies = new CookieContainer();
+        private readonly HttpClient m_client;
+
+        public WebClientTests()
+        {
+            m_client = new HttpClient(new HttpClientHandler { CookieContainer = m_cookies, AllowAutoRedirect = false })
+            {
+                BaseAddress = new Uri("http://127.0.0.1:" + WebClientSite.Port + "/"),
+                Timeout = TimeSpan.FromMinutes(2)
+            };
+        }
+
+        private HttpResponseMessage Send(string url, HttpContent post = null)
+        {
+            return post == null ? m_client.GetAsync(url).Result : m_client.PostAsync(url, post).Result;
+        }
+
+        private string Get(string url, out string location)
+        {
+            HttpResponseMessage response = Send(url);
+            location = response.Headers.Location == null ? null : response.Headers.Location.OriginalString;
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        private string Get(string url)
+        {
+            string location;
+            string body = Get(url, out location);
+            Assert.Null(location);
+            return body;
+        }
+
+        /// <summary>Follows the redirects from the URL and returns where they end.</summary>
+        private string Follow(string url, out string body)
+        {
+            string location = url;
+            do
+            {
+                url = location.TrimStart('/');
+                body = Get(url, out location);
+            }
+            while (location != null);
+            return url;
+        }
+
+        /// <summary>Fills the login page's form and posts it; the page it redirects to.</summary>
+        private string LogIn(string password, string server = "127.0.0.1")
+        {
+            string page = Get("login.aspx");
+            var fields = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+                .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+            fields["m_userTextBox"] = "Administrator";
+            fields["m_pwdTextBox"] = password;
+            fields["m_svrTextBox"] = server;
+            fields["m_vaultTextBox"] = "Vault";
+            fields["loginBtn"] = "Login";
+            HttpResponseMessage response = Send("login.aspx", new FormUrlEncodedContent(fields));
+            return response.Headers.Location.OriginalString;
+        }
+
+        private static string Message(string infoPage)
+        {
+            return WebUtility.HtmlDecode(Regex.Match(infoPage, "<span id=\"m_errMsgLable\"[^>]*>(.*?)</span>").Groups[1].Value);
+        }
+
+        [Fact]
+        public void APasswordLoginReachesTheFileListWithItsFrame()
+        {
+            Assert.Equal("/default.aspx", LogIn(""));
+
+            string body;
+            Assert.Equal("fileslist.aspx", Follow("default.aspx", out body));
+            Assert.Contains("127.0.0.1 | Vault | Administrator", body);
+            Assert.Contains(">Logout</a>", body);
+            Assert.Matches("class=\"navbutton navactive\"[^>]*>Files</a>", body);
+            Assert.DoesNotContain(">Items</a>", body);
+            Assert.Contains("window.location.href = \"AdvancedSearchForm.aspx?\"", body);
+            Assert.Contains("f.action = \"/fileslist.aspx?preview=true\"", body);
+            Assert.Contains("File List is empty", body);
+            Cookie files = m_cookies.GetCookies(m_client.BaseAddress)["idFilesBtn"];
+            Assert.EndsWith("fileslist.aspx", WebUtility.UrlDecode(files.Value));
+
+            Assert.DoesNotContain("PrintPreview()", Get("fileslist.aspx?preview=true"));
+        }
+
+        [Fact]
+        public void AWrongPasswordOrServerShowsWhyOnTheMessagePage()
+        {
+            string body;
+            Follow(LogIn("wrong"), out body);
+            Assert.Equal("The user name or password is incorrect.", Message(body));
+
+            Follow(LogIn("", "vault.example.invalid"), out body);
+            Assert.Equal("Folder list is empty", Message(body));
+        }
+
+        [Fact]
+        public void ATicketFromTheServerLogsIn()
+        {
+            var credentials = new UserPasswordCredentials(WebServiceManager.GetServerIdentities("localhost"), "Vault", "Administrator", "", LicensingAgent.Client);
+            using (new WebServiceManager(credentials))
+            {
+                string location;
+                Get("Login.aspx?Ticket=" + WebUtility.UrlEncode(credentials.SecurityHeaderInfo.Ticket) + "&UserName=VAULT%5CAdministrator&Server=localhost&Database=Vault&UserID="
+                    + credentials.SecurityHeaderInfo.UserId + "&ReadOnly=false", out location);
+                Assert.Equal("/default.aspx", location);
+
+                string body;
+                Assert.Equal("fileslist.aspx", Follow("default.aspx", out body));
+                Assert.Contains("localhost | Vault | VAULT\\Administrator", body);
+            }
+        }
+
+        [Fact]
+        public void LoggingOffReturnsToTheLoginPage()
+        {
+            LogIn("");
+            Assert.Contains("m_pwdTextBox", Get("login.aspx?Logoff=true"));
+
+            string body;
+            Assert.StartsWith("login.aspx?ReturnUrl=", Follow("default.aspx", out body));
+        }
+
+        [Fact]
+        public void EachRequestNeedsASessionAndTooLargeOnesGoToTheErrorPage()
+        {
+            string location;
+            Get("fileslist.aspx", out location);
+            Assert.StartsWith("/login.aspx?ReturnUrl=", location);
+
+            LogIn("");
+            m_cookies.Add(m_client.BaseAddress, new Cookie("SecurityContext", "forged"));
+            Get("fileslist.aspx", out location);
+            Assert.StartsWith("/login.aspx?ReturnUrl=", location);
+
+            HttpResponseMessage response = Send("login.aspx", new ByteArrayContent(new byte[52 * 1000 * 1000]));
+            Assert.Equal("/FileNotFound.aspx", response.Headers.Location.OriginalString);
+        }
+
+        [Fact]
+        public void TheVaultPickerListsTheServersVaults()
+        {
+            Assert.Contains("\"Vault\">Vault</option>", Get("KnowledgeBaseListForm.aspx?server=127.0.0.1"));
+            Assert.Contains("alert(\"Folder list is empty\")", Get("KnowledgeBaseListForm.aspx?server=vault.example.invalid"));
+        }
+
+        [Fact]
+        public void MessagePagesShowErrorCodesTextsAndWarnings()
+        {
+            string page = Get("InfoForm.aspx?msg=300&icon=ICON_NAME_ERROR");
+            Assert.Equal("Cannot log in. Authentication failed", Message(page));
+            Assert.Contains("src=\"/images/error\"", page);
+
+            page = Get("InfoForm.aspx?msg=Vault%20offline");
+            Assert.Equal("Vault offline", Message(page));
+            Assert.Contains("src=\"/images/info\"", page);
+
+            string body;
+            Assert.Equal("InfoForm.aspx?msg=boom&icon=ICON_NAME_ERROR", Follow("FileNotFound.aspx?error=boom", out body));
+
+            LogIn("");
+            Assert.Contains("<div class=\"message\">Out of date</div>", Get("Forms/DwfWarning.aspx?warning=Out%20of%20date"));
+        }
+
+        [Fact]
+        public void TheBreadCrumbManagerGoesBackOneStepFurtherAndFailsToTheMessagePage()
+        {
+            LogIn("");
+            Assert.Contains("history.go(-2);", Get("BreadCrumbMgr.aspx?bc=" + Guid.NewGuid() + "&gb=-1"));
+
+            string body;
+            Assert.StartsWith("InfoForm.aspx?msg=", Follow("BreadCrumbMgr.aspx?bc=xyz&gb=-1", out body));
+            Assert.StartsWith("Guid should contain 32 digits", Message(body));
+        }
+    }
+}
