@@ -91,7 +91,10 @@ namespace Autodesk.DataManagement.Client.Framework.Vault
         /// </summary>
         private readonly List<Connection> m_connections = new List<Connection>();
 
-        /// <summary>Signs the session of the connection (or of the one signed in here with its ticket) out.</summary>
+        /// <summary>
+        /// Signs the session of the connection out: through the connection signed in here with its
+        /// ticket, or else through the server's security service.
+        /// </summary>
         public void LogOut(Connection connection)
         {
             if (connection == null)
@@ -102,7 +105,10 @@ namespace Autodesk.DataManagement.Client.Framework.Vault
                 signedIn = m_connections.FirstOrDefault(c => c == connection || c.Ticket == connection.Ticket);
                 m_connections.Remove(signedIn);
             }
-            (signedIn ?? connection).WebServiceManager.Dispose();
+            if (signedIn != null)
+                signedIn.WebServiceManager.Dispose();
+            else
+                connection.WebServiceManager.SecurityService.SignOut();
         }
     }
 }

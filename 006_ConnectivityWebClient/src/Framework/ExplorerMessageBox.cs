@@ -117,11 +117,9 @@ namespace Connectivity.WebClient.Framework
             { (int)FileExCode.FileOperationFail_RecycleBinNotEnabled, "The recycle bin is not enabled." }
         };
 
-        private static readonly ResourceUtil s_resources = new ResourceUtil("Resource");
-
         public static string GetMessage(int code)
         {
-            string text = s_resources.GetString("ERRMESSAGE_" + code.ToString(CultureInfo.InvariantCulture));
+            string text = Application.ResourceUtil.ResourceUtility.GetString("ERRMESSAGE_" + code.ToString(CultureInfo.InvariantCulture));
             if (!string.IsNullOrEmpty(text))
                 return text;
             return s_messages.TryGetValue(code, out text) ? text : "Error " + code + ".";

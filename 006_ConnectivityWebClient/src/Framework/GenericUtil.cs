@@ -56,7 +56,6 @@ namespace Connectivity.WebClient.Framework
         }
     }
 
-    /// <summary>The texts of a global resource class (App_GlobalResources).</summary>
     /// <summary>
     /// The site's texts: the resources "Resources.classKey" built into this assembly (the class
     /// Resources.Resource of Resource.resx).

@@ -152,10 +152,7 @@ namespace Connectivity.WebClient.Framework
             Context.Response.Cookies.Set(new HttpCookie(m_cookieName, string.Empty) { Expires = DateTime.Now.AddDays(-1) });
             m_connection = null;
             if (connection != null)
-            {
-                connection.WebServiceManager.SecurityService.SignOut();
                 Library.ConnectionManager.LogOut(connection);
-            }
         }
 
         /// <summary>Whether the server's services answer, and are of a version this client knows.</summary>
