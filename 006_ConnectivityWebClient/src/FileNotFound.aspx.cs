@@ -17,9 +17,8 @@ public partial class FileNotFound : BasePage
     {
         if (Request.QueryString["error"] != null)
         {
-            // The message is HTML-encoded before display because it comes straight from the query
-            // string.
-            string str = HttpUtility.HtmlEncode(Request.QueryString["error"].ToString());
+            // The message page HTML-encodes the message when it shows it.
+            string str = Request.QueryString["error"].ToString();
             ExplorerMessageBox.ShowPage(str, IconType.Error);
         }
     }

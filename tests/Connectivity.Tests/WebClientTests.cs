@@ -124,7 +124,7 @@ namespace Connectivity.Tests
 
         private static string Message(string infoPage)
         {
-            return WebUtility.HtmlDecode(Regex.Match(infoPage, "<span id=\"m_errMsgLable\"[^>]*>(.*?)</span>").Groups[1].Value);
+            return WebUtility.HtmlDecode(Regex.Match(infoPage, "<span id=\"m_errMsgLable\"[^>]*>(.*?)</span>", RegexOptions.Singleline).Groups[1].Value);
         }
 
         [Fact]
@@ -235,6 +235,18 @@ namespace Connectivity.Tests
             string body;
             Assert.StartsWith("InfoForm.aspx?msg=", Follow("BreadCrumbMgr.aspx?bc=xyz&gb=-1", out body));
             Assert.StartsWith("Guid should contain 32 digits", Message(body));
+        }
+
+        [Fact]
+        public void UnhandledErrorsWithQuotesOrSeveralLinesShowTheirOwnTextOnTheMessagePage()
+        {
+            LogIn("");
+            string body;
+            Assert.StartsWith("InfoForm.aspx?msg=", Follow("NoSuchPage.aspx", out body));
+            Assert.Equal("The file '/NoSuchPage.aspx' does not exist.", Message(body));
+
+            Assert.StartsWith("InfoForm.aspx?msg=", Follow("BreadCrumbMgr.aspx?gb=-1", out body));
+            Assert.Equal("Value cannot be null.\nParameter name: g", Message(body));
         }
     }
 }

@@ -167,7 +167,7 @@ namespace Connectivity.WebClient.Application
             string additionalInformation = string.Empty;
             // Every unhandled error redirects to the not-found page with the error message in the
             // query string.
-            Response.Redirect("~/FileNotFound.aspx?error=" + ExplorerMessageBox.GetErrorMessage(Server.GetLastError().GetBaseException(), ref additionalInformation));
+            Response.Redirect("~/FileNotFound.aspx?error=" + HttpUtility.UrlEncode(ExplorerMessageBox.GetErrorMessage(Server.GetLastError().GetBaseException(), ref additionalInformation)));
         }
 
         protected void Session_End(Object sender, EventArgs e)
