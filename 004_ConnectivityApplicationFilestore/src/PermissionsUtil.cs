@@ -194,8 +194,8 @@ namespace Connectivity.Application.FilestoreConsole
         {
             if (path == null || path.Length == 0) return false;
 
-            // Convert a directory path to using backslash
-            path = path.Replace("/", @"\");
+            // Convert a directory path to using the system's separator (backslash on Windows)
+            path = path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
 
             try
             {
@@ -296,7 +296,7 @@ namespace Connectivity.Application.FilestoreConsole
 
             string diskVolume;
             // Keeps the drive, e.g. "Z:", for the WMI and QueryDosDevice lookups.
-            diskVolume = root.Substring(0, root.IndexOf(@"\"));
+            diskVolume = root.Substring(0, root.IndexOf(Path.DirectorySeparatorChar));
 
             // Get mapped path.
             // Example: if \\machine1\data is mapped as Z. Z:\temp will be resolved to \\machine\data\temp

@@ -93,6 +93,12 @@ namespace Connectivity.Common.Windows
         /// <summary>The target of a DOS device name such as "Z:", as QueryDosDevice gives it.</summary>
         public static int QueryDosDevice(string deviceName, out string targetPath)
         {
+            // only Windows has DOS devices
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                targetPath = string.Empty;
+                return 0;
+            }
             var buffer = new char[65536];
             int count = QueryDosDeviceW(deviceName, buffer, buffer.Length);
             targetPath = new string(buffer, 0, Math.Max(0, count));

@@ -17,6 +17,11 @@ namespace Connectivity.Explorer.Framework
         {
             HelpProductName = CommonApp.Instance != null ? CommonApp.Instance.HelpProductName : null;
             Load += CommonDialog_Load;
+            Load += (sender, e) =>
+            {
+                HoldButtonResults(this);
+                m_resultSetByHandler = false;
+            };
             FormClosed += (sender, e) =>
             {
                 if (PersistLocation)
@@ -41,6 +46,47 @@ namespace Connectivity.Explorer.Framework
         {
             if (CommonApp.Instance != null && CommonApp.Instance.HelpRequested_New != null)
                 CommonApp.Instance.HelpRequested_New(HelpProductName, HelpKeyword);
+        }
+
+        /// <summary>
+        /// The dialog's result. A button's Click handler may set it to None to keep the dialog
+        /// open, as the .NET Framework allows; see HoldButtonResults.
+        /// </summary>
+        public new DialogResult DialogResult
+        {
+            get { return base.DialogResult; }
+            set
+            {
+                m_resultSetByHandler = true;
+                base.DialogResult = value;
+            }
+        }
+
+        private bool m_resultSetByHandler;
+
+        /// <summary>
+        /// Mono closes a modal dialog as soon as a button with a DialogResult is clicked, before
+        /// the button's Click handlers run; the .NET Framework closes it after them, unless one of
+        /// them set DialogResult. The buttons' results are applied here after their handlers.
+        /// </summary>
+        private void HoldButtonResults(Control parent)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                var button = control as Button;
+                if (button != null && button.DialogResult != DialogResult.None)
+                {
+                    DialogResult result = button.DialogResult;
+                    button.DialogResult = DialogResult.None;
+                    button.Click += (sender, e) =>
+                    {
+                        if (!m_resultSetByHandler)
+                            base.DialogResult = result;
+                        m_resultSetByHandler = false;
+                    };
+                }
+                HoldButtonResults(control);
+            }
         }
 
         protected virtual void CommonDialog_Load(object sender, EventArgs e)

@@ -24,17 +24,37 @@ namespace Connectivity.Tests
         /// <summary>Adds a user to the server's store, as an administrator would have.</summary>
         public static void AddUser(string name, string password, bool administrator)
         {
+            Edit(data =>
+            {
+                var user = new UserRecord { Id = data.NewId(), Name = name };
+                user.SetPassword(password);
+                if (administrator)
+                    user.Permissions.Add(46);
+                data.Users.Add(user);
+            });
+        }
+
+        /// <summary>Takes every file out of the store and its file store again.</summary>
+        public static void RemoveFiles()
+        {
+            Edit(data =>
+            {
+                foreach (FileMasterRecord master in data.FileMasters)
+                    Directory.Delete(Path.Combine(data.Vaults[0].FileStorePath, master.Id.ToString()), true);
+                data.FileMasters.Clear();
+                data.FileVersions.Clear();
+            });
+        }
+
+        private static void Edit(Action<VaultData> change)
+        {
             new FilestoreVaultService().GetAllKnowledgeVaults();
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VaultServer", "VaultServer.xml");
             var serializer = new XmlSerializer(typeof(VaultData));
             VaultData data;
             using (var stream = System.IO.File.OpenRead(file))
                 data = (VaultData)serializer.Deserialize(stream);
-            var user = new UserRecord { Id = data.NewId(), Name = name };
-            user.SetPassword(password);
-            if (administrator)
-                user.Permissions.Add(46);
-            data.Users.Add(user);
+            change(data);
             using (var stream = System.IO.File.Create(file))
                 serializer.Serialize(stream, data);
         }

@@ -102,7 +102,9 @@ namespace Connectivity.Server.Proxies.SiteService
                 var onsite = new ResourceSummary();
                 if (Directory.Exists(vault.FileStorePath))
                 {
-                    foreach (FileInfo file in new DirectoryInfo(vault.FileStorePath).EnumerateFiles("*", SearchOption.AllDirectories))
+                    // the sentinel that marks the folder as this vault's is not one of its files
+                    foreach (FileInfo file in new DirectoryInfo(vault.FileStorePath).EnumerateFiles("*", SearchOption.AllDirectories)
+                        .Where(f => f.Name != Connectivity.Server.Common.Admin.FilestoreValidation.SentinelFile))
                     {
                         onsite.ResourcesCount++;
                         onsite.ResourcesSize += file.Length;
@@ -117,6 +119,8 @@ namespace Connectivity.Server.Proxies.SiteService
             AtSite(siteName, true, data =>
             {
                 VaultRecord vault = VaultOf(data, vaultGuid);
+                // without a path the vault keeps the store it had
+                filestorePath = filestorePath ?? vault.FileStorePath;
                 if (validation == SiteValidation.ValidatePath && !Directory.Exists(filestorePath))
                     throw new EncodableException(ErrorEnums.InsufficientFilePermissions, "The file store folder " + filestorePath + " cannot be reached.");
                 vault.FileStorePath = filestorePath;

@@ -1,9 +1,13 @@
 // Stand-in for the vault server's common library: the file server's configuration file, kept
 // beside the server's store, and what the console reads and writes in it.
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
 using System.Web.Configuration;
+using System.Xml;
 
 using Connectivity.Core.Objects;
 using Connectivity.Server.Common.Util;
@@ -17,9 +21,22 @@ namespace Connectivity.Server.Common
         public const string CopyrightYears = "2026-2027";
     }
 
-    /// <summary>Opens the file server's configuration file, writing a new one when there is none.</summary>
+    /// <summary>
+    /// The file server's configuration file. It is read through the configuration API and changed
+    /// as XML, since Mono's configuration writer drops or garbles sections such as
+    /// system.web/identity; protected sections are encrypted with the RSA provider.
+    /// </summary>
     internal static class ServerConfiguration
     {
+        public const string ProtectionProvider = "RsaProtectedConfigurationProvider";
+
+        static ServerConfiguration()
+        {
+            // Mono's XML encryption does not map the AES-256 URI that its RSA provider writes to an
+            // algorithm, so it could not read back what it protected.
+            CryptoConfig.AddAlgorithm(typeof(AesManaged), EncryptedXml.XmlEncAES256Url);
+        }
+
         public static string FilePath
         {
             get { return Path.Combine(VaultStore.DataFolder, "web.config"); }
@@ -32,31 +49,89 @@ namespace Connectivity.Server.Common
 
         public static Configuration Open()
         {
-            if (!File.Exists(FilePath))
-            {
-                string assembly = typeof(ServerConfiguration).Assembly.GetName().Name;
-                File.WriteAllText(FilePath,
-                    "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <configSections>\n" +
-                    "    <sectionGroup name=\"connectivity.server.common\">\n" +
-                    "      <section name=\"logging\" type=\"" + typeof(DictionarySection).FullName + ", " + assembly + "\" />\n" +
-                    "      <section name=\"webserver\" type=\"" + typeof(WebserverSection).FullName + ", " + assembly + "\" />\n" +
-                    "    </sectionGroup>\n  </configSections>\n  <connectivity.server.common>\n    <logging>\n" +
-                    "      <add key=\"basefilename\" value=\"" + DefaultLogBaseName + "\" />\n" +
-                    "      <add key=\"dateformat\" value=\"-yyyyMMdd\" />\n" +
-                    "      <add key=\"logfileextension\" value=\".log\" />\n" +
-                    "      <add key=\"keepnumberdays\" value=\"-1\" />\n" +
-                    "    </logging>\n  </connectivity.server.common>\n</configuration>\n");
-            }
+            EnsureFile();
             return ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = FilePath }, ConfigurationUserLevel.None);
         }
 
+        /// <summary>The file as XML, to change it.</summary>
+        public static XmlDocument Load()
+        {
+            EnsureFile();
+            var document = new XmlDocument { PreserveWhitespace = true };
+            document.Load(FilePath);
+            return document;
+        }
+
         /// <summary>Saves through a copy, so a failed save leaves the file as it was.</summary>
-        public static void Save(Configuration configuration)
+        public static void Save(XmlDocument document)
         {
             string temporary = FilePath + ".saving";
-            configuration.SaveAs(temporary, ConfigurationSaveMode.Modified, true);
+            document.Save(temporary);
             File.Copy(temporary, FilePath, true);
             File.Delete(temporary);
+        }
+
+        /// <summary>The element of a section such as system.web/identity; created if create is set, else null when absent.</summary>
+        public static XmlElement Section(XmlDocument document, string path, bool create)
+        {
+            XmlElement element = document.DocumentElement;
+            foreach (string name in path.Split('/'))
+            {
+                XmlElement child = element[name];
+                if (child == null)
+                {
+                    if (!create)
+                        return null;
+                    child = (XmlElement)element.AppendChild(document.CreateElement(name));
+                }
+                element = child;
+            }
+            return element;
+        }
+
+        public static bool IsProtected(XmlElement section)
+        {
+            return section.HasAttribute("configProtectionProvider");
+        }
+
+        /// <summary>Replaces the section's contents with their cipher text.</summary>
+        public static void Protect(XmlElement section)
+        {
+            ProtectedConfigurationProvider provider = ProtectedConfiguration.Providers[ProtectionProvider];
+            XmlNode encrypted = provider.Encrypt(section);
+            section.RemoveAll();
+            section.SetAttribute("configProtectionProvider", provider.Name);
+            section.AppendChild(section.OwnerDocument.ImportNode(encrypted, true));
+        }
+
+        /// <summary>Puts the section's clear text back in place of its cipher text.</summary>
+        public static void Unprotect(XmlElement section)
+        {
+            ProtectedConfigurationProvider provider = ProtectedConfiguration.Providers[section.GetAttribute("configProtectionProvider")];
+            XmlNode clear = provider.Decrypt(section["EncryptedData"]);
+            section.RemoveAll();
+            foreach (XmlAttribute attribute in clear.Attributes)
+                section.SetAttribute(attribute.Name, attribute.Value);
+            foreach (XmlNode child in clear.ChildNodes)
+                section.AppendChild(section.OwnerDocument.ImportNode(child, true));
+        }
+
+        private static void EnsureFile()
+        {
+            if (File.Exists(FilePath))
+                return;
+            string assembly = typeof(ServerConfiguration).Assembly.GetName().Name;
+            File.WriteAllText(FilePath,
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <configSections>\n" +
+                "    <sectionGroup name=\"connectivity.server.common\">\n" +
+                "      <section name=\"logging\" type=\"" + typeof(DictionarySection).FullName + ", " + assembly + "\" />\n" +
+                "      <section name=\"webserver\" type=\"" + typeof(WebserverSection).FullName + ", " + assembly + "\" />\n" +
+                "    </sectionGroup>\n  </configSections>\n  <connectivity.server.common>\n    <logging>\n" +
+                "      <add key=\"basefilename\" value=\"" + DefaultLogBaseName + "\" />\n" +
+                "      <add key=\"dateformat\" value=\"-yyyyMMdd\" />\n" +
+                "      <add key=\"logfileextension\" value=\".log\" />\n" +
+                "      <add key=\"keepnumberdays\" value=\"-1\" />\n" +
+                "    </logging>\n  </connectivity.server.common>\n</configuration>\n");
         }
     }
 }
@@ -88,16 +163,26 @@ namespace Connectivity.Server.Common.Common
     /// <summary>Changes the file server's settings; they are saved when it is disposed.</summary>
     public class ConfigWriter : IDisposable
     {
-        public ConfigWriter()
-        {
-            Configuration = ServerConfiguration.Open();
-        }
+        private readonly XmlDocument m_document = ServerConfiguration.Load();
+        private readonly List<XmlElement> m_protected = new List<XmlElement>();
 
-        internal Configuration Configuration { get; private set; }
+        /// <summary>The section's element to change, in clear text until the writer is disposed.</summary>
+        internal XmlElement Edit(string path)
+        {
+            XmlElement section = ServerConfiguration.Section(m_document, path, true);
+            if (ServerConfiguration.IsProtected(section))
+            {
+                ServerConfiguration.Unprotect(section);
+                m_protected.Add(section);
+            }
+            return section;
+        }
 
         public void Dispose()
         {
-            ServerConfiguration.Save(Configuration);
+            foreach (XmlElement section in m_protected)
+                ServerConfiguration.Protect(section);
+            ServerConfiguration.Save(m_document);
         }
     }
 
@@ -121,20 +206,18 @@ namespace Connectivity.Server.Common.Common
             return true;
         }
 
-        /// <summary>Protects the sections given with the data-protection provider and saves the file.</summary>
+        /// <summary>Protects the sections given that the file holds with the RSA provider, and saves the file.</summary>
         public static void EncryptSections(string[] sections, bool save)
         {
-            Configuration configuration = ServerConfiguration.Open();
+            XmlDocument document = ServerConfiguration.Load();
             foreach (string name in sections)
             {
-                ConfigurationSection section = configuration.GetSection(name);
-                if (section == null || section.SectionInformation.IsProtected)
-                    continue;
-                section.SectionInformation.GetRawXml();
-                section.SectionInformation.ProtectSection("DataProtectionConfigurationProvider");
+                XmlElement section = ServerConfiguration.Section(document, name, false);
+                if (section != null && !ServerConfiguration.IsProtected(section))
+                    ServerConfiguration.Protect(section);
             }
             if (save)
-                ServerConfiguration.Save(configuration);
+                ServerConfiguration.Save(document);
         }
 
         public static LogFile GetServerLog(ConfigReader reader, string sectionName)
@@ -154,8 +237,14 @@ namespace Connectivity.Server.Common.Common
 
         public static void SetHowLongtoKeepLog(ConfigWriter writer, string sectionName, int days)
         {
-            var section = (DictionarySection)writer.Configuration.GetSection(sectionName);
-            section["keepnumberdays"] = days.ToString();
+            XmlElement section = writer.Edit(sectionName);
+            var entry = (XmlElement)section.SelectSingleNode("add[@key='keepnumberdays']");
+            if (entry == null)
+            {
+                entry = (XmlElement)section.AppendChild(section.OwnerDocument.CreateElement("add"));
+                entry.SetAttribute("key", "keepnumberdays");
+            }
+            entry.SetAttribute("value", days.ToString());
         }
 
         /// <summary>The account of system.web/identity; empty names when there is none.</summary>
@@ -169,10 +258,10 @@ namespace Connectivity.Server.Common.Common
 
         public static void SetImpersonatingUser(ConfigWriter writer, ImpersonatingUser user)
         {
-            var identity = (IdentitySection)writer.Configuration.GetSection("system.web/identity");
-            identity.Impersonate = !string.IsNullOrEmpty(user.UserName);
-            identity.UserName = user.UserName ?? string.Empty;
-            identity.Password = user.Password ?? string.Empty;
+            XmlElement identity = writer.Edit("system.web/identity");
+            identity.SetAttribute("impersonate", string.IsNullOrEmpty(user.UserName) ? "false" : "true");
+            identity.SetAttribute("userName", user.UserName ?? string.Empty);
+            identity.SetAttribute("password", user.Password ?? string.Empty);
         }
 
         /// <summary>The execution timeout of system.web/httpRuntime.</summary>
@@ -184,8 +273,8 @@ namespace Connectivity.Server.Common.Common
 
         public static void SetConnectionParameter(ConfigWriter writer, ConnectionParameter parameter)
         {
-            var runtime = (HttpRuntimeSection)writer.Configuration.GetSection("system.web/httpRuntime");
-            runtime.ExecutionTimeout = parameter.ExecutionTimeout;
+            // the timeout is written in seconds, as the configuration reads it
+            writer.Edit("system.web/httpRuntime").SetAttribute("executionTimeout", ((int)parameter.ExecutionTimeout.TotalSeconds).ToString());
         }
     }
 }
