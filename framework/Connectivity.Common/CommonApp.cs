@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -72,7 +73,16 @@ namespace Connectivity.Common
 
             try
             {
-                Process.Start(target);
+                // Mono does not hand documents and addresses to the desktop's opener: off Windows
+                // that is xdg-open.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    Process.Start(target);
+                else
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
+            }
+            catch (Win32Exception)
+            {
+                MessageBox.Show(MainForm, "No program on this machine opens '" + target + "'.", productName);
             }
             catch (Exception ex)
             {

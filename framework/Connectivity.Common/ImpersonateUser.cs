@@ -49,6 +49,14 @@ namespace Connectivity.Common
             }
 
             IntPtr token;
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // Mono's tokens off Windows are user ids, and impersonating one sets the
+                // effective user of the process.
+                Logout();
+                m_context = new WindowsIdentity(UnixLogon(userName, password)).Impersonate();
+                return;
+            }
             if (!LogonUser(userName, domain, password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, out token))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             try
@@ -60,6 +68,24 @@ namespace Connectivity.Common
             {
                 CloseHandle(token);
             }
+        }
+
+        /// <summary>
+        /// The user id of a local account whose password is the one given, checked against the
+        /// system's shadow passwords (which only root can read).
+        /// </summary>
+        private static IntPtr UnixLogon(string userName, string password)
+        {
+            IntPtr account = getpwnam(userName);
+            IntPtr shadow = getspnam(userName);
+            if (account == IntPtr.Zero || shadow == IntPtr.Zero)
+                throw new Win32Exception(1326, "The user name or password is incorrect.");
+            string hash = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(shadow, IntPtr.Size));
+            IntPtr check = crypt(password, hash);
+            if (string.IsNullOrEmpty(hash) || check == IntPtr.Zero || Marshal.PtrToStringAnsi(check) != hash)
+                throw new Win32Exception(1326, "The user name or password is incorrect.");
+            // struct passwd: name, password, then the user id
+            return (IntPtr)Marshal.ReadInt32(account, 2 * IntPtr.Size);
         }
 
         /// <summary>Works as the current user again.</summary>
@@ -83,6 +109,15 @@ namespace Connectivity.Common
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr handle);
+
+        [DllImport("libc")]
+        private static extern IntPtr getpwnam(string name);
+
+        [DllImport("libc")]
+        private static extern IntPtr getspnam(string name);
+
+        [DllImport("libcrypt.so.1")]
+        private static extern IntPtr crypt(string key, string salt);
     }
 }
 

@@ -67,7 +67,10 @@ namespace Connectivity.Explorer.Framework
         /// <summary>The selection of the navigation tree.</summary>
         public ExplorerSelectionSet NavSelectionSet { get; private set; }
 
-        /// <summary>The selection of the active view, or of the tree when the view has none.</summary>
+        /// <summary>
+        /// The selection of the active view while it has the focus (null when it keeps none), or
+        /// of the tree.
+        /// </summary>
         public ExplorerSelectionSet CurrentSelectionSet { get; private set; }
 
         internal static ExplorerCommandContext Current()

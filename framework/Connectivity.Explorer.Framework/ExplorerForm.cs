@@ -125,10 +125,11 @@ namespace Connectivity.Explorer.Framework
             return Path.Combine(application.SettingsFolder, "Menus.xml");
         }
 
+        /// <summary>The current selection is the view's while it has the focus, and the tree's otherwise.</summary>
         internal ExplorerCommandContext CreateCommandContext()
         {
-            ExplorerSelectionSet current = m_activeView != null ? m_activeView.SelectionSet : null;
-            return new ExplorerCommandContext(m_navSelection, current ?? m_navSelection);
+            bool inView = m_activeView != null && m_activeView.Control.ContainsFocus;
+            return new ExplorerCommandContext(m_navSelection, inView ? m_activeView.SelectionSet : m_navSelection);
         }
 
         /// <summary>Called by the navigation tree when its selection changes.</summary>

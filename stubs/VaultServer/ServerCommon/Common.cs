@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
@@ -19,6 +20,39 @@ namespace Connectivity.Server.Common
     public static class TimeConfig
     {
         public const string CopyrightYears = "2026-2027";
+    }
+
+    /// <summary>
+    /// The server's log: a file a day, named by the logging section of the server's configuration;
+    /// files older than the days it keeps them are deleted when a day's file is started.
+    /// </summary>
+    public static class ServerLog
+    {
+        public static void Write(string line)
+        {
+            try
+            {
+                LogFile log = Common.ConfigServiceUtil.GetServerLog(new Common.ConfigReader(Common.ConfigReader.ConfigSource.User), "connectivity.server.common/logging");
+                string file = log.BaseName + DateTime.Now.ToString(log.DateFormat, CultureInfo.InvariantCulture) + log.Extension;
+                if (!File.Exists(file))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    if (log.KeepFor > 0)
+                    {
+                        foreach (string old in Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileName(log.BaseName) + "*" + log.Extension))
+                        {
+                            if (File.GetLastWriteTime(old) < DateTime.Today.AddDays(-log.KeepFor))
+                                File.Delete(old);
+                        }
+                    }
+                }
+                File.AppendAllText(file, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + " " + line + Environment.NewLine);
+            }
+            catch (Exception)
+            {
+                // the log must never stop the call it records
+            }
+        }
     }
 
     /// <summary>

@@ -95,6 +95,7 @@ namespace Autodesk.Connectivity.WebServices
             {
                 args.Exception = ex;
             }
+            global::Connectivity.Server.Common.ServerLog.Write(GetType().Name + "." + methodName + (args.Exception != null ? " failed: " + args.Exception.Message : string.Empty));
             if (AllowInvokeEvents && PostInvokeEvents != null)
                 PostInvokeEvents(this, args);
             if (args.Exception != null)
