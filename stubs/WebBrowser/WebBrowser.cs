@@ -33,13 +33,15 @@ namespace Mono.WebKit
         public WebBrowser() { page = new Page(this); }
 
         /// <summary>The text box fills the host (docked, so it follows the host's size) and takes
-        /// over its context menu and focus.</summary>
+        /// over its context menu and focus. Its size is 10 points because at 9 Mono's TextBox finds
+        /// the monospace font's whole-line widths unequal to the sums of its characters' and then
+        /// measures every line prefix, ten times slower (tabs do the same at any size).</summary>
         bool IWebBrowser.Load(IntPtr handle, int width, int height)
         {
             host = Control.FromHandle(handle);
             if (host == null) return false;
-            text = new TextBox { Multiline = true, ReadOnly = true, WordWrap = false, ScrollBars = ScrollBars.Both, HideSelection = false, MaxLength = int.MaxValue, Dock = DockStyle.Fill, BackColor = SystemColors.Window, Font = new Font(FontFamily.GenericMonospace, 9f) };
-            text.KeyDown += (s, e) => { if (e.KeyData == (Keys.Control | Keys.F)) ShowFind(); else if (e.KeyData == Keys.Escape) HideFind(); else return; e.Handled = e.SuppressKeyPress = true; };
+            text = new TextBox { Multiline = true, ReadOnly = true, WordWrap = false, ScrollBars = ScrollBars.Both, HideSelection = false, MaxLength = int.MaxValue, Dock = DockStyle.Fill, BackColor = SystemColors.Window, Font = new Font(FontFamily.GenericMonospace, 10f) };
+            text.KeyDown += (s, e) => { if (e.KeyData == (Keys.Control | Keys.F)) ShowFind(); else if (e.KeyData == Keys.Escape && findBar.Visible) HideFind(); else return; e.Handled = e.SuppressKeyPress = true; };
             findText = new TextBox { Dock = DockStyle.Fill };
             findText.PreviewKeyDown += (s, e) => { if (e.KeyData == Keys.Enter || e.KeyData == Keys.Escape) e.IsInputKey = true; };
             findText.KeyDown += (s, e) => { if (e.KeyData == Keys.Enter) FindNext(); else if (e.KeyData == Keys.Escape) HideFind(); else return; e.Handled = e.SuppressKeyPress = true; };
@@ -100,32 +102,46 @@ namespace Mono.WebKit
             loadFinished?.Invoke(this, new LoadFinishedEventArgs(address));
         }
 
-        void Show(string value) { shown = value ?? ""; text.Text = shown; text.Select(0, 0); }
+        /// <summary>Mono's TextBox takes time growing with the square of the text given at once, so
+        /// the text goes in by pieces of whole lines.</summary>
+        void Show(string value)
+        {
+            shown = value ?? "";
+            text.Text = "";
+            for (int start = 0, end; start < shown.Length; start = end)
+            {
+                end = shown.IndexOf('\n', Math.Min(start + 65536, shown.Length - 1)) + 1;
+                if (end == 0) end = shown.Length;
+                text.AppendText(shown.Substring(start, end - start));
+            }
+            text.Select(0, 0);
+            text.ScrollToCaret();
+        }
 
         /// <summary>Shared read: the file may be open for writing, as a log being written is.</summary>
         static string Read(string file)
         {
-            try
-            {
-                using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                using (StreamReader reader = new StreamReader(stream, Encoding.UTF8, true))
-                    return reader.ReadToEnd();
-            }
+            try { using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)) return Decode(stream); }
             catch (System.Exception e) { return "Cannot open " + file + ": " + e.Message; }
         }
 
-        /// <summary>A file path or file: URL gives the file; anything else is only an address.</summary>
+        static string Decode(Stream stream) { using (StreamReader reader = new StreamReader(stream, Encoding.UTF8, true)) return reader.ReadToEnd(); }
+
+        /// <summary>WebBrowser makes a Uri of every address the events carry, so each one must parse.</summary>
+        static string Address(string url) => Uri.TryCreate(url, UriKind.Absolute, out Uri parsed) ? parsed.AbsoluteUri : "about:blank";
+
+        /// <summary>A file path (also relative, when the file exists) or a file: URL gives the file;
+        /// anything else is only an address.</summary>
         void INavigation.Go(string url)
         {
-            string file = null, address = "about:blank";
+            string file = null;
             try
             {
-                if (!string.IsNullOrEmpty(url) && !url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) && Path.IsPathRooted(url)) file = Path.GetFullPath(url);
-                else if (!string.IsNullOrEmpty(url)) { Uri parsed = new Uri(url); address = parsed.AbsoluteUri; if (parsed.IsFile) file = parsed.LocalPath; }
-                if (file != null) address = new Uri(file).AbsoluteUri;
+                if (!string.IsNullOrEmpty(url) && !url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) && (Path.IsPathRooted(url) || File.Exists(url))) file = Path.GetFullPath(url);
+                else if (Uri.TryCreate(url, UriKind.Absolute, out Uri parsed) && parsed.IsFile) file = parsed.LocalPath;
             }
-            catch (UriFormatException) { address = "about:blank"; }
-            Start(address, file, null);
+            catch (System.Exception) { }
+            Start(Address(file ?? url), file, null);
         }
         void INavigation.Go(string url, LoadFlags flags) => ((INavigation)this).Go(url);
         void INavigation.Reload() => Start(uri, path, path == null ? shown : null);
@@ -141,10 +157,10 @@ namespace Mono.WebKit
         int INavigation.HistoryCount => 0;
 
         void IWebBrowser.Render(string html) => Start("about:blank", null, html ?? "");
-        void IWebBrowser.Render(string html, string uri, string contentType) => Start(string.IsNullOrEmpty(uri) ? "about:blank" : uri, null, html ?? "");
+        void IWebBrowser.Render(string html, string uri, string contentType) => Start(Address(uri), null, html ?? "");
         /// <summary>WebBrowser calls it from its LoadFinished handler with DocumentStream's bytes,
         /// so it only shows them and raises no events.</summary>
-        void IWebBrowser.Render(byte[] data) => Show(data == null ? "" : Encoding.UTF8.GetString(data));
+        void IWebBrowser.Render(byte[] data) { if (text != null) Show(Decode(new MemoryStream(data ?? new byte[0]))); }
         void IWebBrowser.Shutdown() => generation++;
         void IWebBrowser.FocusIn(FocusOption focus) => text?.Focus();
         void IWebBrowser.FocusOut() { }
