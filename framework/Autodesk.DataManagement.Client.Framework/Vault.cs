@@ -224,10 +224,112 @@ namespace Autodesk.DataManagement.Client.Framework.Vault.Forms.Settings
 
     public static class CustomUIExceptionRegistration
     {
-        /// <summary>The provider for the error; this build registers none, so there is none.</summary>
+        /// <summary>The server's error for a password that its password policy refuses.</summary>
+        private const int PasswordNotCompliant = 327;
+
+        /// <summary>The provider for the error: a password change for a password the policy refuses, else none.</summary>
         public static ICustomUIExceptionProvider GetProvider(VaultServiceErrorException exception)
         {
-            return null;
+            return exception.ErrorCode == PasswordNotCompliant ? new ChangePasswordProvider() : null;
+        }
+
+        /// <summary>Offers the user, named in the exception's Data with the server, to change the password.</summary>
+        private class ChangePasswordProvider : ICustomUIExceptionProvider
+        {
+            public void HandleException(Exception exception, ref DialogResult result)
+            {
+                using (var dialog = new ChangePasswordDialog((string)exception.Data["ServerName"], (string)exception.Data["UserName"]))
+                    result = dialog.ShowDialog();
+            }
+        }
+    }
+
+    /// <summary>Changes a user's password on the server, given the old one.</summary>
+    public class ChangePasswordDialog : Form
+    {
+        private readonly string m_server;
+        private readonly string m_userName;
+        private readonly TextBox m_oldPassword = new TextBox { UseSystemPasswordChar = true };
+        private readonly TextBox m_newPassword = new TextBox { UseSystemPasswordChar = true };
+        private readonly TextBox m_confirmPassword = new TextBox { UseSystemPasswordChar = true };
+        private readonly Label m_message = new Label { AutoSize = false, ForeColor = System.Drawing.Color.DarkRed };
+
+        public ChangePasswordDialog(string server, string userName)
+        {
+            m_server = server;
+            m_userName = userName;
+            Text = "Change Password";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            MinimizeBox = MaximizeBox = ShowInTaskbar = false;
+            ClientSize = new System.Drawing.Size(400, 230);
+
+            var layout = new TableLayoutPanel { Dock = DockStyle.Top, Height = 170, ColumnCount = 2, Padding = new Padding(10) };
+            layout.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 130));
+            layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
+            var intro = new Label { Text = "The password of " + userName + " does not comply with the password policy of the server. Choose a new one.", AutoSize = false, Dock = DockStyle.Fill, Height = 40 };
+            layout.Controls.Add(intro, 0, 0);
+            layout.SetColumnSpan(intro, 2);
+            AddRow(layout, "Old password:", m_oldPassword, 1);
+            AddRow(layout, "New password:", m_newPassword, 2);
+            AddRow(layout, "Confirm password:", m_confirmPassword, 3);
+            m_message.Dock = DockStyle.Fill;
+            layout.Controls.Add(m_message, 0, 4);
+            layout.SetColumnSpan(m_message, 2);
+
+            var ok = new Button { Text = "OK", Location = new System.Drawing.Point(140, 190) };
+            var cancel = new Button { Text = "Cancel", Location = new System.Drawing.Point(225, 190), DialogResult = DialogResult.Cancel };
+            var help = new Button { Text = "Help", Location = new System.Drawing.Point(310, 190) };
+            ok.Click += (sender, e) => ChangePassword();
+            help.Click += (sender, e) => ShowHelp();
+            HelpRequested += (sender, e) =>
+            {
+                ShowHelp();
+                e.Handled = true;
+            };
+            Controls.AddRange(new Control[] { layout, ok, cancel, help });
+            AcceptButton = ok;
+            CancelButton = cancel;
+        }
+
+        private static void AddRow(TableLayoutPanel layout, string label, TextBox box, int row)
+        {
+            layout.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left }, 0, row);
+            box.Dock = DockStyle.Fill;
+            layout.Controls.Add(box, 1, row);
+        }
+
+        /// <summary>The help of the application, through its custom help provider.</summary>
+        private void ShowHelp()
+        {
+            var provider = Framework.Forms.Library.ApplicationConfiguration.CustomHelpProvider;
+            if (provider != null && provider.CanShowHelp(Framework.Forms.Library.HelpIds.ChangeVaultPasswordDialog, this))
+                provider.ShowHelp(Framework.Forms.Library.HelpIds.ChangeVaultPasswordDialog, this);
+        }
+
+        private void ChangePassword()
+        {
+            if (m_newPassword.Text != m_confirmPassword.Text)
+            {
+                m_message.Text = "The new passwords differ.";
+                return;
+            }
+            try
+            {
+                var service = new Autodesk.Connectivity.WebServices.SecurityService();
+                var address = new UriBuilder(service.Url);
+                string[] hostAndPort = (m_server ?? string.Empty).Split(':');
+                address.Host = hostAndPort[0];
+                if (hostAndPort.Length > 1)
+                    address.Port = int.Parse(hostAndPort[1]);
+                service.Url = address.Uri.ToString();
+                service.ChangePassword(m_userName, m_oldPassword.Text, m_newPassword.Text);
+                DialogResult = DialogResult.OK;
+            }
+            catch (Exception ex)
+            {
+                m_message.Text = ex.Message;
+            }
         }
     }
 

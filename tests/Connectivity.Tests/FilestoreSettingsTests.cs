@@ -92,6 +92,45 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void APasswordThePolicyRefusesIsChangedInADialogWhoseHelpIsTheConsoles()
+        {
+            m_application.Initialize();
+            VaultServerFixture.AddUser("shortpw", "abc", true);
+            VaultServerFixture.SetPasswordPolicy(8);
+            try
+            {
+                var ex = Assert.Throws<Exception>(() => SecurityService.SignIn2(WebServiceManager.GetServerIdentities("localhost"), "shortpw", "abc"));
+                var provider = Autodesk.DataManagement.Client.Framework.Vault.Forms.Settings.CustomUIExceptionRegistration.GetProvider(
+                    Autodesk.DataManagement.Client.Framework.Vault.VaultServiceErrorException.CreateLegacyCustomVaultServiceErrorException(Connectivity.ClientShared.VaultManager.ManagerMessageBox.ParseErrorCode(ex)));
+                ex.Data["ServerName"] = "localhost";
+                ex.Data["UserName"] = "shortpw";
+
+                DialogResult result = DialogResult.None;
+                var script = new DialogScript(form =>
+                {
+                    TextBox[] boxes = form.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<TextBox>()).ToArray();
+                    boxes[0].Text = "abc";
+                    boxes[1].Text = boxes[2].Text = "long enough";
+                    // after this answer, so that the help's message box is answered in turn
+                    form.BeginInvoke((Action)(() =>
+                    {
+                        form.Controls.OfType<Button>().Single(b => b.Text == "Help").PerformClick();
+                        form.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                    }));
+                }, DialogScript.Answer(DialogResult.OK));
+                using (script)
+                    provider.HandleException(ex, ref result);
+                Assert.Equal(DialogResult.OK, result);
+                Assert.Equal(new[] { "ChangePasswordDialog", "The help topic 'ID_USERCHANGEVAULTPASSWORD.htm' is not installed." }, script.Seen);
+                SecurityService.SignIn2(WebServiceManager.GetServerIdentities("localhost"), "shortpw", "long enough");
+            }
+            finally
+            {
+                VaultServerFixture.SetPasswordPolicy(0);
+            }
+        }
+
+        [Fact]
         public void ALogGroupListsTheNewestFiveAndShowsFiveMoreUpToFifteen()
         {
             Connectivity.Core.Objects.LogFile log = ConfigService.GetServerLog();

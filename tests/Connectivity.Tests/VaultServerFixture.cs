@@ -34,6 +34,12 @@ namespace Connectivity.Tests
             });
         }
 
+        /// <summary>Sets the least length of a password, as an administrator would.</summary>
+        public static void SetPasswordPolicy(int minimumLength)
+        {
+            Edit(data => data.MinimumPasswordLength = minimumLength);
+        }
+
         /// <summary>Takes every file out of the store and its file store again.</summary>
         public static void RemoveFiles()
         {

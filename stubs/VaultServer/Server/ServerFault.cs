@@ -10,6 +10,7 @@ namespace VaultServer
         public const int IncorrectCredentials = 154;
         public const int InvalidTicket = 300;
         public const int WrongAuthType = 311;
+        public const int PasswordNotCompliant = 327;
         public const int NoVaultSession = 302;
         public const int NotFound = 1012;
         public const int CheckedOutByOther = 1013;

@@ -31,6 +31,9 @@ namespace VaultServer
         public List<FileMasterRecord> FileMasters = new List<FileMasterRecord>();
         public List<FileVersionRecord> FileVersions = new List<FileVersionRecord>();
 
+        /// <summary>The least length of a password, by the server's password policy; 0 for none.</summary>
+        public int MinimumPasswordLength;
+
         /// <summary>The data server this machine's file server is joined to, once it is.</summary>
         public LocalSiteRecord LocalSite;
 

@@ -58,15 +58,39 @@ namespace Autodesk.Connectivity.WebServices
             return new Session { Authorization = session.Ticket, User = new User { Id = user.Id, Name = user.Name } };
         }
 
+        /// <summary>
+        /// Gives a user a new password, given the old one; the user need not be signed in, as a
+        /// password that the password policy refuses cannot sign in.
+        /// </summary>
+        public void ChangePassword(string userName, string oldPassword, string newPassword)
+        {
+            Invoke("ChangePassword", new object[] { userName, oldPassword, newPassword }, () => VaultStore.Run(true, data =>
+            {
+                UserRecord user = CheckCredentials(data, userName, oldPassword);
+                if ((newPassword ?? string.Empty).Length < data.MinimumPasswordLength)
+                    throw ServerFault.Create(ServerFault.PasswordNotCompliant, "The password must be at least " + data.MinimumPasswordLength + " characters long.");
+                user.SetPassword(newPassword ?? string.Empty);
+                return new object[] { null };
+            }));
+        }
+
         private static SessionRecord SignInWithPassword(string userName, string password, string vaultName, bool readOnly)
         {
             return VaultStore.Run(true, data =>
             {
-                UserRecord user = data.Users.FirstOrDefault(u => string.Equals(u.Name, userName, StringComparison.OrdinalIgnoreCase));
-                if (user == null || !user.IsActive || !user.CheckPassword(password))
-                    throw ServerFault.Create(ServerFault.IncorrectCredentials, "The user name or password is incorrect.");
+                UserRecord user = CheckCredentials(data, userName, password);
+                if ((password ?? string.Empty).Length < data.MinimumPasswordLength)
+                    throw ServerFault.Create(ServerFault.PasswordNotCompliant, "The password does not comply with the password policy of the server.");
                 return VaultStore.OpenSession(data, user, vaultName, readOnly);
             });
+        }
+
+        private static UserRecord CheckCredentials(VaultData data, string userName, string password)
+        {
+            UserRecord user = data.Users.FirstOrDefault(u => string.Equals(u.Name, userName, StringComparison.OrdinalIgnoreCase));
+            if (user == null || !user.IsActive || !user.CheckPassword(password))
+                throw ServerFault.Create(ServerFault.IncorrectCredentials, "The user name or password is incorrect.");
+            return user;
         }
     }
 
