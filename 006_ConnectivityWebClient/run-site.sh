@@ -24,12 +24,21 @@ http {
   proxy_temp_path $run/proxy;
   uwsgi_temp_path $run/uwsgi;
   scgi_temp_path $run/scgi;
+  # Mono's FastCGI server now and then ends a request without an answer (mostly the one after a
+  # post that redirected: the post's thread abort reaches it); a request that may be repeated
+  # (GET, HEAD) is then asked again, of the same server listed more than once.
+  upstream webclient {
+    server 127.0.0.1:$fcgi_port max_fails=0;
+    server 127.0.0.1:$fcgi_port max_fails=0;
+    server 127.0.0.1:$fcgi_port max_fails=0;
+  }
   server {
     listen 127.0.0.1:$web_port;
     location / {
       root $here/web;
       index default.aspx;
-      fastcgi_pass 127.0.0.1:$fcgi_port;
+      fastcgi_pass webclient;
+      fastcgi_next_upstream error invalid_header;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

@@ -3,6 +3,17 @@ using Autodesk.Connectivity.WebServicesTools;
 
 namespace Connectivity.Proxies.Utils
 {
+    /// <summary>What the proxies of the client services share; the connection carries the server and ticket.</summary>
+    public class CommonProxyInfo
+    {
+        private static readonly CommonProxyInfo s_instance = new CommonProxyInfo();
+
+        public static CommonProxyInfo Instance
+        {
+            get { return s_instance; }
+        }
+    }
+
     public static class SecurityUtilities
     {
         /// <summary>The web method's address moved to the server given (scheme, host and port).</summary>

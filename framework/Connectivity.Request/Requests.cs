@@ -13,15 +13,28 @@ namespace Connectivity.Request.Document.Currency
 {
 
     /// <summary>Whether a version's property values follow the property policies.</summary>
+    /// <summary>
+    /// A version's compliance with the property policies. The clients spell some states in
+    /// several ways; each spelling is the same value.
+    /// </summary>
     public enum ComplianceEnum
     {
         None = 0,
+        Compliant = None,
         NonCompliantFormat = 1,
+        NonCompliant = NonCompliantFormat,
         NonCompliantWriteBack = 2,
         NonCompliantWriteBackAndFormat = 3,
         Pending = 4,
+        CompliancePending = Pending,
         Error = 5,
-        NotCalculated = 6
+        ComplianceError = Error,
+        NotCalculated = 6,
+        CompliancyNotCalculated = NotCalculated,
+        ComplianceNotCalculated = NotCalculated,
+        ComplianceSkipped = 7,
+        ComplianceWarning = 8,
+        ComplianceInfo = 9
     }
 
     public static class PropertyValues
@@ -51,12 +64,18 @@ namespace Connectivity.Request.Foundation.Currency
     /// <summary>A property definition, as the requests sort and search by it.</summary>
     public class PropertyDefinition
     {
+        /// <summary>The type of a property's values; the clients spell some types in several ways.</summary>
         public enum EDataType
         {
             Text,
             Numeric,
             DataType_DateTime,
+            DateTime = DataType_DateTime,
+            Date = DataType_DateTime,
+            Timestamp = DataType_DateTime,
             Bool,
+            Boolean = Bool,
+            YesNo = Bool,
             Image
         }
 
@@ -181,6 +200,7 @@ namespace Connectivity.Request.Document.Request.File
         private readonly FileVersion[] m_versions;
         private readonly FileVersion.DependencyRelationEnum m_relation;
         private readonly bool m_includeHidden;
+        private readonly bool m_includeAttachments;
 
         public GetDependencyAssociations(Connection connection, FileVersion[] versions, FileVersion.DependencyRelationEnum relation,
             bool includeHidden, bool includeLibraryFiles, File.Attributes attributes, bool includeAttachments)
@@ -189,6 +209,7 @@ namespace Connectivity.Request.Document.Request.File
             m_versions = versions;
             m_relation = relation;
             m_includeHidden = includeHidden;
+            m_includeAttachments = includeAttachments;
         }
 
         /// <summary>One list of dependencies for each version, in the order given.</summary>
@@ -196,7 +217,7 @@ namespace Connectivity.Request.Document.Request.File
 
         protected internal override void Run()
         {
-            bool parents = m_relation == FileVersion.DependencyRelationEnum.Secondary;
+            bool parents = m_relation == FileVersion.DependencyRelationEnum.Primary;
             bool recurse = m_relation != FileVersion.DependencyRelationEnum.FirstLevel;
             var files = new Dictionary<long, File>();
             Result = new List<List<FileVersion.Dependency>>();
@@ -205,9 +226,14 @@ namespace Connectivity.Request.Document.Request.File
                 var list = new List<FileVersion.Dependency>();
                 foreach (WS.FileAssoc link in m_connection.WebServiceManager.DocumentService.GetFileAssociationsByIds(new[] { version.VersionId }, parents, recurse))
                 {
-                    if (!m_includeHidden && (link.ParFile.Hidden || link.CldFile.Hidden))
+                    bool attachment = link.Typ == "Attachment";
+                    if ((!m_includeHidden && (link.ParFile.Hidden || link.CldFile.Hidden)) || (attachment && !m_includeAttachments))
                         continue;
-                    list.Add(new FileVersion.Dependency(VersionOf(files, link.ParFile), VersionOf(files, link.CldFile)));
+                    // Along the trees of uses and of where-used, Parent is the version used and
+                    // Child the one that uses it; a first level lists the version's own links.
+                    list.Add(recurse
+                        ? new FileVersion.Dependency(VersionOf(files, link.CldFile), VersionOf(files, link.ParFile))
+                        : new FileVersion.Dependency(VersionOf(files, link.ParFile), VersionOf(files, link.CldFile)) { IsManulAdd = attachment });
                 }
                 Result.Add(list);
             }

@@ -122,13 +122,13 @@ namespace Connectivity.Services.Document
         {
             /// <summary>The files the version uses directly.</summary>
             FirstLevel,
-            /// <summary>Everything the version uses, all the way down.</summary>
+            /// <summary>Everything that uses the version, all the way up (where it is used).</summary>
             Primary,
-            /// <summary>Everything that uses the version, all the way up.</summary>
+            /// <summary>Everything the version uses, all the way down.</summary>
             Secondary
         }
 
-        /// <summary>A parent version that uses a child version.</summary>
+        /// <summary>A link between two versions: see GetDependencyAssociations for which side is which.</summary>
         public class Dependency
         {
             public Dependency(FileVersion parent, FileVersion child)

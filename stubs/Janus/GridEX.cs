@@ -36,7 +36,42 @@ namespace Janus.Web.GridEX
 
     public enum GridEXBuiltInText
     {
-        EmptyText
+        EmptyText,
+        GroupByBoxInfo
+    }
+
+    public enum Appearance
+    {
+        Flat,
+        Custom
+    }
+
+    /// <summary>The style of a column's header or cells: CSS attributes and border widths.</summary>
+    public class GridEXColumnStyle
+    {
+        private readonly Dictionary<string, string> m_attributes = new Dictionary<string, string>();
+
+        public Appearance Appearance { get; set; }
+        public Unit BorderLeftWidth { get; set; }
+        public Unit BorderRightWidth { get; set; }
+        public Unit BorderTopWidth { get; set; }
+
+        public void SetStyleAttribute(string name, string value)
+        {
+            m_attributes[name] = value;
+        }
+
+        internal string Css()
+        {
+            string css = string.Concat(m_attributes.Select(a => a.Key + ":" + a.Value + ";"));
+            if (!BorderLeftWidth.IsEmpty)
+                css += "border-left-width:" + BorderLeftWidth + ";";
+            if (!BorderRightWidth.IsEmpty)
+                css += "border-right-width:" + BorderRightWidth + ";";
+            if (!BorderTopWidth.IsEmpty)
+                css += "border-top-width:" + BorderTopWidth + ";";
+            return css;
+        }
     }
 
     /// <summary>Colours of rows.</summary>
@@ -68,7 +103,12 @@ namespace Janus.Web.GridEX
         {
             AllowSort = true;
             SortOrder = SortOrder.None;
+            HeaderStyle = new GridEXColumnStyle();
+            CellStyle = new GridEXColumnStyle();
         }
+
+        public GridEXColumnStyle HeaderStyle { get; private set; }
+        public GridEXColumnStyle CellStyle { get; private set; }
 
         public string Key { get; set; }
         public string Caption { get; set; }
@@ -202,6 +242,31 @@ namespace Janus.Web.GridEX
 
     public delegate void ColumnActionEventHandler(object sender, ColumnActionEventArgs e);
 
+    public class PageChangedEventArgs : EventArgs
+    {
+        public PageChangedEventArgs(int newPageIndex)
+        {
+            NewPageIndex = newPageIndex;
+        }
+
+        public int NewPageIndex { get; private set; }
+    }
+
+    public delegate void PageChangedEventHandler(object sender, PageChangedEventArgs e);
+
+    /// <summary>A row about to be shown, to format it.</summary>
+    public class RowLoadEventArgs : EventArgs
+    {
+        public RowLoadEventArgs(GridEXRow row)
+        {
+            Row = row;
+        }
+
+        public GridEXRow Row { get; private set; }
+    }
+
+    public delegate void RowLoadEventHandler(object sender, RowLoadEventArgs e);
+
     public class GridEX : WebControl, IPostBackEventHandler
     {
         private readonly Dictionary<GridEXBuiltInText, string> m_texts = new Dictionary<GridEXBuiltInText, string>();
@@ -256,12 +321,19 @@ namespace Janus.Web.GridEX
 
         public event ColumnActionEventHandler ColumnHeaderClick;
 
+        /// <summary>The grid shows every row on one page, so its page never changes.</summary>
+        public event PageChangedEventHandler PageIndexChanged;
+
+        /// <summary>Raised for each row before it is shown.</summary>
+        public event RowLoadEventHandler FormattingRow;
+
         /// <summary>Builds the rows from the data source, sorted by the sort keys and nested by the table's members.</summary>
         public override void DataBind()
         {
             base.DataBind();
             m_rows.Clear();
-            var table = DataSource as DataTable;
+            var set = DataSource as DataSet;
+            var table = set != null && set.Tables.Count > 0 ? set.Tables[0] : DataSource as DataTable;
             if (table == null)
                 return;
             IEnumerable<DataRow> rows = table.Rows.Cast<DataRow>();
@@ -337,7 +409,7 @@ namespace Janus.Web.GridEX
             writer.Write("<tr class=\"gridex_header\">");
             foreach (GridEXColumn column in columns)
             {
-                writer.Write(column.Width > 0 ? "<th style=\"width:" + column.Width + "px\"" : "<th");
+                writer.Write("<th style=\"" + (column.Width > 0 ? "width:" + column.Width + "px;" : string.Empty) + column.HeaderStyle.Css() + "\"");
                 if (!string.IsNullOrEmpty(column.HeaderToolTip))
                     writer.Write(" title=\"" + HttpUtility.HtmlAttributeEncode(column.HeaderToolTip) + "\"");
                 writer.Write(">");
@@ -360,6 +432,8 @@ namespace Janus.Web.GridEX
             }
             for (int i = 0; i < rows.Count; i++)
             {
+                if (FormattingRow != null)
+                    FormattingRow(this, new RowLoadEventArgs(rows[i]));
                 string css = rows[i].RowStyle.Css();
                 if (css.Length == 0)
                     css = (i % 2 == 0 ? RowFormatStyle : AlternatingRowFormatStyle).Css();
@@ -398,7 +472,7 @@ namespace Janus.Web.GridEX
             string text = Field(data, column.DataMember);
             string url = Field(data, column.UrlMember);
             string tip = Field(data, column.ToolTipMember);
-            writer.Write(tip.Length > 0 ? "<td title=\"" + HttpUtility.HtmlAttributeEncode(tip) + "\">" : "<td>");
+            writer.Write("<td style=\"" + column.CellStyle.Css() + "\"" + (tip.Length > 0 ? " title=\"" + HttpUtility.HtmlAttributeEncode(tip) + "\">" : ">"));
             if (indent > 0)
                 writer.Write("<span style=\"padding-left:" + (indent * 16) + "px\"></span>");
             if (column.ColumnType == ColumnType.Image)

@@ -52,6 +52,14 @@ namespace Connectivity.Tests
             });
         }
 
+        /// <summary>What the store holds now.</summary>
+        public static VaultData Read()
+        {
+            VaultData data = null;
+            Edit(d => data = d);
+            return data;
+        }
+
         private static void Edit(Action<VaultData> change)
         {
             new FilestoreVaultService().GetAllKnowledgeVaults();
@@ -67,7 +75,7 @@ namespace Connectivity.Tests
     }
 
     [CollectionDefinition("VaultServer")]
-    public class VaultServerCollection : ICollectionFixture<VaultServerFixture>
+    public class VaultServerCollection : ICollectionFixture<VaultServerFixture>, ICollectionFixture<WebClientSite>
     {
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -58,14 +59,13 @@ namespace Connectivity.Tests
         }
     }
 
-    /// <summary>Part 006: sign-in, the frame and the message pages, over HTTP.</summary>
-    [Collection("VaultServer")]
-    public class WebClientTests : IClassFixture<WebClientSite>
+    /// <summary>A browser's session with the site: its cookies, and the pages it asks for and posts.</summary>
+    public abstract class SiteClient
     {
-        private readonly CookieContainer m_cookies = new CookieContainer();
-        private readonly HttpClient m_client;
+        protected readonly CookieContainer m_cookies = new CookieContainer();
+        protected readonly HttpClient m_client;
 
-        public WebClientTests()
+        protected SiteClient()
         {
             m_client = new HttpClient(new HttpClientHandler { CookieContainer = m_cookies, AllowAutoRedirect = false })
             {
@@ -74,19 +74,19 @@ namespace Connectivity.Tests
             };
         }
 
-        private HttpResponseMessage Send(string url, HttpContent post = null)
+        protected HttpResponseMessage Send(string url, HttpContent post = null)
         {
             return post == null ? m_client.GetAsync(url).Result : m_client.PostAsync(url, post).Result;
         }
 
-        private string Get(string url, out string location)
+        protected string Get(string url, out string location)
         {
             HttpResponseMessage response = Send(url);
             location = response.Headers.Location == null ? null : response.Headers.Location.OriginalString;
             return response.Content.ReadAsStringAsync().Result;
         }
 
-        private string Get(string url)
+        protected string Get(string url)
         {
             string location;
             string body = Get(url, out location);
@@ -95,7 +95,7 @@ namespace Connectivity.Tests
         }
 
         /// <summary>Follows the redirects from the URL and returns where they end.</summary>
-        private string Follow(string url, out string body)
+        protected string Follow(string url, out string body)
         {
             string location = url;
             do
@@ -107,12 +107,41 @@ namespace Connectivity.Tests
             return url;
         }
 
+        /// <summary>The hidden fields of a page's form.</summary>
+        protected static Dictionary<string, string> Fields(string page)
+        {
+            return Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+                .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+        }
+
+        /// <summary>The links of a page that post it back, by their texts.</summary>
+        protected static Dictionary<string, string> Actions(string page)
+        {
+            return Regex.Matches(page, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">([^<]*)<").Cast<Match>()
+                .GroupBy(m => m.Groups[2].Value.Trim()).ToDictionary(g => g.Key, g => g.First().Groups[1].Value);
+        }
+
+        /// <summary>Posts the page back as its link with the target given does, with a file when one is given; where it ends.</summary>
+        protected string PostBack(string url, string page, string target, out string body, string fileField = null, string fileName = null, byte[] contents = null)
+        {
+            var form = new MultipartFormDataContent();
+            Dictionary<string, string> fields = Fields(page);
+            fields["__EVENTTARGET"] = target;
+            fields["__EVENTARGUMENT"] = string.Empty;
+            foreach (var field in fields)
+                form.Add(new StringContent(field.Value), field.Key);
+            if (fileField != null)
+                form.Add(new ByteArrayContent(contents), fileField, fileName);
+            HttpResponseMessage response = Send(url, form);
+            body = response.Content.ReadAsStringAsync().Result;
+            return response.Headers.Location == null ? url : Follow(response.Headers.Location.OriginalString, out body);
+        }
+
         /// <summary>Fills the login page's form and posts it; the page it redirects to.</summary>
-        private string LogIn(string password, string server = "127.0.0.1")
+        protected string LogIn(string password, string server = "127.0.0.1")
         {
             string page = Get("login.aspx");
-            var fields = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
-                .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+            Dictionary<string, string> fields = Fields(page);
             fields["m_userTextBox"] = "Administrator";
             fields["m_pwdTextBox"] = password;
             fields["m_svrTextBox"] = server;
@@ -122,11 +151,16 @@ namespace Connectivity.Tests
             return response.Headers.Location.OriginalString;
         }
 
-        private static string Message(string infoPage)
+        protected static string Message(string infoPage)
         {
             return WebUtility.HtmlDecode(Regex.Match(infoPage, "<span id=\"m_errMsgLable\"[^>]*>(.*?)</span>", RegexOptions.Singleline).Groups[1].Value);
         }
+    }
 
+    /// <summary>Part 006: sign-in, the frame and the message pages, over HTTP.</summary>
+    [Collection("VaultServer")]
+    public class WebClientTests : SiteClient
+    {
         [Fact]
         public void APasswordLoginReachesTheFileListWithItsFrame()
         {

@@ -11,8 +11,7 @@ using Janus.Web.GridEX;
 using System.Data;
 
 using Connectivity.Services.Document;
-using Connectivity.Services.Document.FileVersion;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
+using static Connectivity.Services.Document.FileVersion;
 
 
 namespace Connectivity.WebClient.Application

@@ -179,7 +179,7 @@ namespace Connectivity.WebClient.Application
                 idThumbnail.Visible = true;
 
                 // Visualization service invocation
-                if (!GenericUtil.IsPrintView())
+                if (!Framework.GenericUtil.IsPrintView())
                 {
                     bool bUVWebService = false;
                     // If job processor is NOT enabled, then user cannot do update view even if the file is out of date
@@ -293,7 +293,7 @@ namespace Connectivity.WebClient.Application
         {
             // In print view the file name falls through to the plain encoded text branch, so no
             // command buttons are printed.
-            if (pd.Name == "ClientFileName" && !GenericUtil.IsPrintView())
+            if (pd.Name == "ClientFileName" && !Framework.GenericUtil.IsPrintView())
             {
                 PopulateFileNameCell(cell, pd, pi);
             }

@@ -151,6 +151,11 @@ namespace Connectivity.WebClient.Application
                 // Page_Load's catch.
                 source.FolderId = long.Parse(strFolderId);
             }
+            else if (m_fileGridType == "FileList")
+            {
+                // without a folder asked for, the list shows the vault's root folder
+                source.FolderId = BasePage.FileGateway.GetRootFolder().Id;
+            }
 
             // The history view shows names without links and sorts newest first.
             if (m_fileGridType == "FileHistory")

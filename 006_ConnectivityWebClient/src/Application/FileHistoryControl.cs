@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 using Autodesk.Connectivity.WebServices;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
 
-using ResourceUtil;
+using static Connectivity.WebClient.Application.ResourceUtil;
 using Connectivity.Services.Document;
 using Connectivity.Services.Job;
 using Connectivity.Services.Item;

@@ -191,6 +191,12 @@ namespace Connectivity.WebClient.Framework
         /// <summary>Adds a local file to a folder as a new file of the vault.</summary>
         public void AddFile(long folderId, string localPath, string comment)
         {
+            Documents.AddUploadedFile(folderId, System.IO.Path.GetFileName(localPath), comment, new WS.ByteArray { Bytes = Upload(localPath) });
+        }
+
+        /// <summary>Sends a local file to the file store in parts; the ticket of the upload.</summary>
+        private byte[] Upload(string localPath)
+        {
             byte[] ticket = null;
             using (System.IO.FileStream content = System.IO.File.OpenRead(localPath))
             {
@@ -204,7 +210,52 @@ namespace Connectivity.WebClient.Framework
                 }
                 while (content.Position < content.Length);
             }
-            Documents.AddUploadedFile(folderId, System.IO.Path.GetFileName(localPath), comment, new WS.ByteArray { Bytes = ticket });
+            return ticket;
+        }
+
+        /// <summary>Checks the file version out to the connection's user, for the client's machine and local path.</summary>
+        public void CheckOut(long folderId, long versionId, string host, string localPath, string comment)
+        {
+            Documents.CheckoutFile(folderId, versionId, host, localPath, comment);
+        }
+
+        /// <summary>
+        /// Checks a local file in as the new version of a file checked out to the connection's
+        /// user, using the dependencies given; kept checked out when keepCheckedOut is set.
+        /// </summary>
+        public void CheckinFileWithDependencies(File file, string comment, bool keepCheckedOut, string localPath, FileVersion.Dependency[] dependencies,
+            object progress, bool hidden, bool isLibrary, bool copyLocal)
+        {
+            long[] children = dependencies.Where(d => !d.IsManulAdd).Select(d => d.Child.VersionId).ToArray();
+            Documents.CheckinUploadedFile(file.MasterId, comment, keepCheckedOut, children, new WS.ByteArray { Bytes = Upload(localPath) });
+        }
+
+        /// <summary>Gives back a file checked out to the connection's user, unchanged.</summary>
+        public void UndoCheckOut(long masterId)
+        {
+            Documents.UndoCheckoutFile(masterId);
+        }
+
+        /// <summary>The attachments and first-level dependencies of a version; attachments are the ones added by hand.</summary>
+        public ArrayList GetFileAttachmentsByIterationId(long versionId)
+        {
+            File file = GetFileByVersionId(versionId);
+            var request = new GetDependencyAssociations(m_connection, new[] { file.VersionOf(Documents.GetFileById(versionId)) },
+                FileVersion.DependencyRelationEnum.FirstLevel, false, false, File.Attributes.None, true);
+            Connectivity.Common.RequestRuntimeManager.Instance.RequestExecutor.Execute(request);
+            return new ArrayList(request.Result[0]);
+        }
+
+        /// <summary>The latest version of the file of a version.</summary>
+        public FileVersion GetLatestFileVersionByIterationId(long versionId)
+        {
+            return GetFileByVersionId(versionId).FileVersion;
+        }
+
+        /// <summary>Every version of the file of a version, the first one first.</summary>
+        public List<FileVersion> GetFileVersionsByIterationId(long versionId)
+        {
+            return GetFileVersions(GetFileByVersionId(versionId));
         }
 
         public File GetFileByVersionId(long versionId)
@@ -256,6 +307,12 @@ namespace Connectivity.WebClient.Framework
         {
             m_connection = connection;
         }
+
+        /// <summary>The watermark that the item's state asks for on the DWF of one of its files.</summary>
+        public WatermarkUtil.WMParameters GetDocumentDWFWatermarkByItemIdAndFileId(long itemId, long fileId)
+        {
+            throw new NotSupportedException("The items of the vault are not shown by this site yet.");
+        }
     }
 
     public static class FileUtil
@@ -276,6 +333,40 @@ namespace Connectivity.WebClient.Framework
         public static string GetThumbnailImage(long versionId, string defaultImage)
         {
             return "GetImage.ashx?fileid=" + versionId + "&DefaultImg=" + defaultImage;
+        }
+
+        /// <summary>The address of a file version's thumbnail; the server keeps none, so it is the blank image.</summary>
+        public static string GetThumbnailImage(long versionId)
+        {
+            return GetThumbnailImage(versionId, "empty.gif");
+        }
+
+        /// <summary>A file name's extension, in lower case, with its dot.</summary>
+        public static string GetFileExtension(string fileName)
+        {
+            return System.IO.Path.GetExtension(fileName).ToLowerInvariant();
+        }
+
+        /// <summary>The DWF attached to a version that is not a DWF itself; null when it has none.</summary>
+        public static FileVersion GetAssociatedDWFFileVersion(FileGateway gateway, FileVersion version)
+        {
+            if (Connectivity.Common.Utilities.CheckForVisualizationFileExtension(version.Name))
+                return null;
+            return gateway.GetFileAttachmentsByIterationId(version.VersionId).Cast<FileVersion.Dependency>()
+                .Where(d => d.IsManulAdd && Connectivity.Common.Utilities.CheckForVisualizationFileExtension(d.Child.Name))
+                .Select(d => d.Child).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The warning that the latest version's DWF is older than the version, so it does not
+        /// show it; null when the file has no DWF or an up-to-date one.
+        /// </summary>
+        public static string GetDWFWarningMessage(Connection connection, File file)
+        {
+            FileVersion dwf = GetAssociatedDWFFileVersion(new FileGateway(connection), file.FileVersion);
+            if (dwf == null || dwf.CheckInDate >= file.FileVersion.CheckInDate)
+                return null;
+            return "The DWF of " + file.Name + " was made from an earlier version and is out of date.";
         }
     }
 }

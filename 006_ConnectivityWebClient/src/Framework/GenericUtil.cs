@@ -35,6 +35,19 @@ namespace Connectivity.WebClient.Framework
             return Path.Combine(GetCommonStorageRoot(), "Config");
         }
 
+        /// <summary>The grid shows no panel of grouped columns above its rows.</summary>
+        public static void GlobGridTopPanelText(Janus.Web.GridEX.GridEX grid)
+        {
+            grid.BuiltInTexts[Janus.Web.GridEX.GridEXBuiltInText.GroupByBoxInfo] = string.Empty;
+        }
+
+        /// <summary>Formats a grid's row before it is shown: without colours in a print view.</summary>
+        public static void OnFormattingRow(object sender, Janus.Web.GridEX.RowLoadEventArgs e)
+        {
+            if (IsPrintView())
+                e.Row.RowStyle.BackColor = System.Drawing.Color.White;
+        }
+
         /// <summary>The value of a cookie of the client; defaultValue when there is none.</summary>
         public string GetCookie(string name, string defaultValue)
         {

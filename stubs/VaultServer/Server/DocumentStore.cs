@@ -58,6 +58,9 @@ namespace VaultServer
         [XmlAttribute] public string Revision;
         /// <summary>The versions this version depends on (its children).</summary>
         public List<long> Dependencies = new List<long>();
+
+        /// <summary>The file versions attached to this version.</summary>
+        public List<long> Attachments = new List<long>();
     }
 
     internal static class DocumentStore

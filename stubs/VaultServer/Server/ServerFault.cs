@@ -11,9 +11,12 @@ namespace VaultServer
         public const int InvalidTicket = 300;
         public const int WrongAuthType = 311;
         public const int PasswordNotCompliant = 327;
+        public const int JobQueueDisabled = 237;
         public const int NoVaultSession = 302;
         public const int NotFound = 1012;
         public const int CheckedOutByOther = 1013;
+        public const int NotCheckedOut = 1014;
+        public const int ReadOnlySession = 1015;
         public const int FileExists = 1008;
         public const int UnknownVault = Connectivity.Server.Common.Currency.ErrorEnums.KnowledgeVaultDoesNotExist;
 

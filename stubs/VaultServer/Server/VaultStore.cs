@@ -31,6 +31,11 @@ namespace VaultServer
         public List<FileMasterRecord> FileMasters = new List<FileMasterRecord>();
         public List<FileVersionRecord> FileVersions = new List<FileVersionRecord>();
 
+        public List<JobRecord> Jobs = new List<JobRecord>();
+
+        /// <summary>Whether the server takes jobs for its job processors.</summary>
+        public bool JobQueueEnabled = true;
+
         /// <summary>The least length of a password, by the server's password policy; 0 for none.</summary>
         public int MinimumPasswordLength;
 
@@ -129,6 +134,24 @@ namespace VaultServer
         [XmlAttribute] public long VaultId;
         [XmlAttribute] public long ParentId;
         [XmlAttribute] public string Name;
+    }
+
+    public class JobRecord
+    {
+        [XmlAttribute] public long Id;
+        [XmlAttribute] public long VaultId;
+        [XmlAttribute] public string Type;
+        [XmlAttribute] public string Description;
+        [XmlAttribute] public int Priority;
+        [XmlAttribute] public long CreateUserId;
+        [XmlAttribute] public DateTime CreateDate;
+        public List<JobParamRecord> Params = new List<JobParamRecord>();
+    }
+
+    public class JobParamRecord
+    {
+        [XmlAttribute] public string Name;
+        [XmlAttribute] public string Value;
     }
 
     public class SessionRecord

@@ -1,5 +1,8 @@
 // Stand-in for the vault server: its administration and vault services.
+using System;
 using System.Linq;
+
+using VaultServer;
 
 namespace Autodesk.Connectivity.WebServices
 {
@@ -46,7 +49,34 @@ namespace Autodesk.Connectivity.WebServices
     public class ChangeOrderService : WebServiceBase<ChangeOrderSvc.SecurityHeader> { public ChangeOrderService() : base("ChangeOrderService.asmx") { } }
     public class ForumService : WebServiceBase<ForumSvc.SecurityHeader> { public ForumService() : base("ForumService.asmx") { } }
     public class ItemService : WebServiceBase<ItemSvc.SecurityHeader> { public ItemService() : base("ItemService.asmx") { } }
-    public class JobService : WebServiceBase<JobSvc.SecurityHeader> { public JobService() : base("JobService.asmx") { } }
+    /// <summary>The queue of jobs that job processors take from the server.</summary>
+    public class JobService : WebServiceBase<JobSvc.SecurityHeader>
+    {
+        public JobService() : base("JobService.asmx") { }
+
+        public bool GetJobQueueEnabled()
+        {
+            return (bool)Invoke("GetJobQueueEnabled", new object[0], () => Call((data, session) => new object[] { data.JobQueueEnabled }))[0];
+        }
+
+        /// <summary>Queues a job of the session's vault; the lower the priority number, the sooner it runs.</summary>
+        public Job AddJob(string jobType, string description, JobParam[] paramArray, int priority)
+        {
+            return (Job)Invoke("AddJob", new object[] { jobType, description, paramArray, priority }, () => Call((data, session) =>
+            {
+                if (!data.JobQueueEnabled)
+                    throw ServerFault.Create(ServerFault.JobQueueDisabled, "The job queue is disabled.");
+                var job = new JobRecord
+                {
+                    Id = data.NewId(), VaultId = DocumentStore.VaultOf(data, session).Id, Type = jobType, Description = description,
+                    Priority = priority, CreateUserId = session.UserId, CreateDate = DateTime.Now,
+                    Params = (paramArray ?? new JobParam[0]).Select(p => new JobParamRecord { Name = p.Name, Value = p.Val }).ToList()
+                };
+                data.Jobs.Add(job);
+                return new object[] { new Job { Id = job.Id, Typ = job.Type, Descr = job.Description, Priority = job.Priority } };
+            }))[0];
+        }
+    }
     public class PackageService : WebServiceBase<PackageSvc.SecurityHeader> { public PackageService() : base("PackageService.asmx") { } }
     public class ReplicationService : WebServiceBase<ReplicationSvc.SecurityHeader> { public ReplicationService() : base("ReplicationService.asmx") { } }
     public class RevisionService : WebServiceBase<RevisionSvc.SecurityHeader> { public RevisionService() : base("RevisionService.asmx") { } }

@@ -62,6 +62,9 @@ namespace Autodesk.Connectivity.WebServices
     {
         public File ParFile { get; set; }
         public File CldFile { get; set; }
+
+        /// <summary>"Dependency" when the parent uses the child, "Attachment" when the child is attached to it.</summary>
+        public string Typ { get; set; }
     }
 
     public enum DataType

@@ -115,9 +115,15 @@ namespace Autodesk.Connectivity.WebServices
                         : data.FileVersions.First(v => v.Id == id).Dependencies.Select(c => new[] { data.FileVersions.First(v => v.Id == id), data.FileVersions.First(v => v.Id == c) });
                     foreach (FileVersionRecord[] link in links.ToList())
                     {
-                        found.Add(new FileAssoc { ParFile = ToFile(data, link[0]), CldFile = ToFile(data, link[1]) });
+                        found.Add(new FileAssoc { ParFile = ToFile(data, link[0]), CldFile = ToFile(data, link[1]), Typ = "Dependency" });
                         if (recurse)
                             pending.Enqueue(parents ? link[0].Id : link[1].Id);
+                    }
+                    // the attachments of the versions asked for, one level
+                    if (!parents && fileIds.Contains(id))
+                    {
+                        FileVersionRecord parent = data.FileVersions.First(v => v.Id == id);
+                        found.AddRange(parent.Attachments.Select(a => new FileAssoc { ParFile = ToFile(data, parent), CldFile = ToFile(data, data.FileVersions.First(v => v.Id == a)), Typ = "Attachment" }));
                     }
                 }
                 return new object[] { found.ToArray() };
@@ -157,6 +163,119 @@ namespace Autodesk.Connectivity.WebServices
                 data.FileVersions.Add(version);
                 return new object[] { ToFile(data, version) };
             }))[0];
+        }
+
+        /// <summary>Adds a folder under the parent folder given.</summary>
+        public Folder AddFolder(string name, long parentFolderId, bool isLibrary)
+        {
+            return (Folder)Invoke("AddFolder", new object[] { name, parentFolderId, isLibrary }, () => Call((data, session) =>
+            {
+                FolderRecord parent = FolderOf(data, session, parentFolderId);
+                if (data.Folders.Any(f => f.ParentId == parent.Id && string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)))
+                    throw ServerFault.Create(ServerFault.FileExists, "The folder already has a folder named " + name + ".");
+                var folder = new FolderRecord { Id = data.NewId(), VaultId = parent.VaultId, ParentId = parent.Id, Name = name };
+                data.Folders.Add(folder);
+                return new object[] { ToFolder(data, folder) };
+            }))[0];
+        }
+
+        /// <summary>Makes a version use other versions (its children) and have attachments, as a design application's check-in would.</summary>
+        public void SetFileAssociations(long fileId, long[] childFileIds, long[] attachmentFileIds)
+        {
+            Invoke("SetFileAssociations", new object[] { fileId, childFileIds, attachmentFileIds }, () => Call((data, session) =>
+            {
+                FileVersionRecord version = VersionOf(data, session, fileId);
+                version.Dependencies = (childFileIds ?? new long[0]).Select(id => VersionOf(data, session, id).Id).ToList();
+                version.Attachments = (attachmentFileIds ?? new long[0]).Select(id => VersionOf(data, session, id).Id).ToList();
+                return new object[] { null };
+            }));
+        }
+
+        /// <summary>Checks the file's latest version out to the session's user, for the machine and local path given.</summary>
+        public File CheckoutFile(long folderId, long fileId, string machine, string localPath, string comment)
+        {
+            return (File)Invoke("CheckoutFile", new object[] { folderId, fileId, machine, localPath, comment }, () => Call((data, session) =>
+            {
+                FileVersionRecord version = VersionOf(data, session, fileId);
+                FileMasterRecord master = MasterOf(data, session, version.MasterId);
+                if (master.FolderId != folderId)
+                    throw ServerFault.Create(ServerFault.NotFound, "The file is not in folder " + folderId + ".");
+                if (master.CheckedOutUserId != 0)
+                    throw ServerFault.Create(ServerFault.CheckedOutByOther, "The file is already checked out.");
+                if (session.ReadOnly)
+                    throw ServerFault.Create(ServerFault.ReadOnlySession, "A read-only session cannot check files out.");
+                master.CheckedOutUserId = session.UserId;
+                master.CheckedOutPath = machine + ":" + localPath;
+                return new object[] { ToFile(data, DocumentStore.Latest(data, master.Id)) };
+            }))[0];
+        }
+
+        /// <summary>Gives back a file checked out to the session's user, unchanged.</summary>
+        public File UndoCheckoutFile(long fileMasterId)
+        {
+            return (File)Invoke("UndoCheckoutFile", new object[] { fileMasterId }, () => Call((data, session) =>
+            {
+                FileMasterRecord master = CheckedOutTo(data, session, fileMasterId);
+                master.CheckedOutUserId = 0;
+                master.CheckedOutPath = null;
+                return new object[] { ToFile(data, DocumentStore.Latest(data, master.Id)) };
+            }))[0];
+        }
+
+        /// <summary>
+        /// Checks in a file checked out to the session's user as a new version with the uploaded
+        /// contents and the dependencies given; the attachments of the version before stay.
+        /// </summary>
+        public File CheckinUploadedFile(long fileMasterId, string comment, bool keepCheckedOut, long[] dependencyFileIds, ByteArray uploadTicket)
+        {
+            return (File)Invoke("CheckinUploadedFile", new object[] { fileMasterId, comment, keepCheckedOut, dependencyFileIds, uploadTicket }, () => Call((data, session) =>
+            {
+                FileMasterRecord master = CheckedOutTo(data, session, fileMasterId);
+                VaultRecord vault = DocumentStore.VaultOf(data, session);
+                string upload = FilestoreService.UploadPath(vault, session, uploadTicket.Bytes);
+                FileVersionRecord previous = DocumentStore.Latest(data, master.Id);
+                var version = new FileVersionRecord
+                {
+                    Id = data.NewId(), MasterId = master.Id, VersionNumber = previous.VersionNumber + 1, Name = previous.Name, Comment = comment,
+                    CreateUserId = session.UserId, CheckInDate = DateTime.Now, LifeCycleStateId = previous.LifeCycleStateId, Revision = previous.Revision,
+                    Size = new FileInfo(upload).Length,
+                    Dependencies = (dependencyFileIds ?? new long[0]).Select(id => VersionOf(data, session, id).Id).ToList(),
+                    Attachments = new List<long>(previous.Attachments)
+                };
+                string content = DocumentStore.ContentPath(vault, version);
+                Directory.CreateDirectory(Path.GetDirectoryName(content));
+                System.IO.File.Move(upload, content);
+                data.FileVersions.Add(version);
+                if (!keepCheckedOut)
+                {
+                    master.CheckedOutUserId = 0;
+                    master.CheckedOutPath = null;
+                }
+                return new object[] { ToFile(data, version) };
+            }))[0];
+        }
+
+        /// <summary>Moves the file's latest version to the lifecycle state named, such as "Released".</summary>
+        public File UpdateFileLifeCycleState(long fileMasterId, string stateName, string comment)
+        {
+            return (File)Invoke("UpdateFileLifeCycleState", new object[] { fileMasterId, stateName, comment }, () => Call((data, session) =>
+            {
+                FileMasterRecord master = MasterOf(data, session, fileMasterId);
+                LifeCycleStateRecord state = data.LifeCycleStates.FirstOrDefault(s => string.Equals(s.Name, stateName, StringComparison.OrdinalIgnoreCase));
+                if (state == null)
+                    throw ServerFault.Create(ServerFault.NotFound, "There is no lifecycle state " + stateName + ".");
+                FileVersionRecord latest = DocumentStore.Latest(data, master.Id);
+                latest.LifeCycleStateId = state.Id;
+                return new object[] { ToFile(data, latest) };
+            }))[0];
+        }
+
+        private static FileMasterRecord CheckedOutTo(VaultData data, SessionRecord session, long fileMasterId)
+        {
+            FileMasterRecord master = MasterOf(data, session, fileMasterId);
+            if (master.CheckedOutUserId != session.UserId)
+                throw ServerFault.Create(ServerFault.NotCheckedOut, "The file is not checked out to you.");
+            return master;
         }
 
         internal static Folder ToFolder(VaultData data, FolderRecord folder)

@@ -37,6 +37,22 @@ namespace Autodesk.Connectivity.WebServices
         public string FileServer { get; set; }
     }
 
+    /// <summary>A job of the server's queue.</summary>
+    public class Job
+    {
+        public long Id { get; set; }
+        public string Typ { get; set; }
+        public string Descr { get; set; }
+        public int Priority { get; set; }
+    }
+
+    /// <summary>A named parameter of a job.</summary>
+    public class JobParam
+    {
+        public string Name { get; set; }
+        public string Val { get; set; }
+    }
+
     /// <summary>Who takes the licence for a sign-in.</summary>
     public enum LicensingAgent
     {

@@ -1,0 +1,11 @@
+namespace Connectivity.WebClient.Application
+{
+    public partial class FilePreviewPage
+    {
+        /// <summary>The page's master, as its MasterType directive types it.</summary>
+        public new global::Connectivity.WebClient.Application.Master Master
+        {
+            get { return (global::Connectivity.WebClient.Application.Master)base.Master; }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Connectivity.WebClient.Application
+{
+    public partial class FileTreeListGridControl
+    {
+        protected global::Janus.Web.GridEX.GridEX m_treeGrid;
+    }
+}

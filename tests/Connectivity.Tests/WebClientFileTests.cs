@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+
+using Autodesk.Connectivity.WebServices;
+using Autodesk.Connectivity.WebServicesTools;
+using File = Autodesk.Connectivity.WebServices.File;
+using Xunit;
+
+namespace Connectivity.Tests
+{
+    /// <summary>Part 006: the file pages, over HTTP, on files uploaded through the site.</summary>
+    [Collection("VaultServer")]
+    public class WebClientFileTests : SiteClient, IDisposable
+    {
+        private readonly WebServiceManager m_server;
+        private readonly Folder m_folder;
+
+        public WebClientFileTests()
+        {
+            m_server = new WebServiceManager(new UserPasswordCredentials(WebServiceManager.GetServerIdentities("localhost"), "Vault", "Administrator", "", LicensingAgent.Client));
+            m_folder = m_server.DocumentService.AddFolder("Test" + Guid.NewGuid().ToString("N"), m_server.DocumentService.GetFolderRoot().Id, false);
+            LogIn("");
+        }
+
+        public void Dispose()
+        {
+            m_server.Dispose();
+            VaultServerFixture.RemoveFiles();
+        }
+
+        /// <summary>Adds a file to the test's folder through the list's Add File; the address of its detail page.</summary>
+        private string AddFile(string name, byte[] contents)
+        {
+            string body;
+            string list = Follow("fileslist.aspx?FolderId=" + m_folder.Id, out body);
+            list = PostBack(list, body, Actions(body)["Add File"], out body);
+            PostBack(list, body, "ctl00$idContent$checkInLinkButton", out body, "ctl00$idContent$fileUpload", name, contents);
+            Match link = Regex.Match(body, "href=\"(FilePreviewPage\\.aspx\\?folderid=" + m_folder.Id + "&amp;iterationId=\\d+[^\"]*)\">" + Regex.Escape(name) + "<");
+            Assert.True(link.Success, name + " is not listed");
+            return WebUtility.HtmlDecode(link.Groups[1].Value);
+        }
+
+        private File Stored(string name)
+        {
+            return m_server.DocumentService.GetLatestFilesByFolderId(m_folder.Id, true).Single(f => f.Name == name);
+        }
+
+        private static string Text(string page)
+        {
+            string text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(page, "<script.*?</script>", " ", RegexOptions.Singleline), "<[^>]+>", " "));
+            return Regex.Replace(text.Replace('\u00a0', ' '), "\\s+", " ");
+        }
+
+        /// <summary>The answer to a post of the page's form, unfollowed.</summary>
+        private byte[] Post(string url, string page, string target)
+        {
+            var fields = Fields(page);
+            fields["__EVENTTARGET"] = target;
+            fields["__EVENTARGUMENT"] = string.Empty;
+            return Send(url, new FormUrlEncodedContent(fields)).Content.ReadAsByteArrayAsync().Result;
+        }
+
+        [Fact]
+        public void AFileAddedToAFolderIsListedThereAndShownOnItsDetailPage()
+        {
+            m_server.DocumentService.AddFolder("Inner", m_folder.Id, false);
+            string body;
+            Follow("fileslist.aspx?FolderId=" + m_folder.Id, out body);
+            Assert.Contains(">Inner</a>", body);
+            Assert.Contains("Vault($) > " + m_folder.Name, Text(body));
+
+            string detail = AddFile("part.ipt", new byte[1234]);
+            Assert.Equal(1234, Stored("part.ipt").FileSize);
+
+            string page = Get(detail);
+            foreach (string tab in new[] { "File Properties", "Uses", "File Version History", "Where Used", "File Attachments" })
+                Assert.Contains(">" + tab + "</a>", page);
+            string text = Text(page);
+            Assert.Matches("File Name: part\\.ipt [^:]*Check Out Category Name: Base", text);
+            Assert.Contains("Revision: A State: Work in Progress Created By: Administrator", text);
+        }
+
+        [Fact]
+        public void CheckingOutInAndUndoingChangeTheStoreAndADownloadReturnsTheContents()
+        {
+            var first = new byte[3000];
+            new Random(1).NextBytes(first);
+            string detail = AddFile("block.ipt", first);
+            string page = Get(detail);
+            detail = PostBack(detail, page, Actions(page)["Check Out"], out page);
+            Assert.True(Stored("block.ipt").CheckedOut);
+            Assert.Equal(new[] { "Check In", "Undo Check Out", "Download" }, Actions(page).Keys.Intersect(new[] { "Check In", "Undo Check Out", "Download" }));
+            Assert.Equal(first, Post(detail, page, Actions(page)["Download"]));
+
+            var second = new byte[3500];
+            new Random(2).NextBytes(second);
+            string fileField = Regex.Match(page, "<input name=\"([^\"]+)\" type=\"file\"").Groups[1].Value;
+            detail = PostBack(detail, page, Actions(page)["Check In"], out page, fileField, "block.ipt", second);
+            File checkedIn = Stored("block.ipt");
+            Assert.Equal(2, checkedIn.VerNum);
+            Assert.Equal(3500, checkedIn.FileSize);
+            Assert.False(checkedIn.CheckedOut);
+            Assert.Contains("iterationId=" + checkedIn.Id, detail);
+
+            detail = PostBack(detail, page, Actions(page)["Check Out"], out page);
+            PostBack(detail, page, Actions(page)["Undo Check Out"], out page);
+            Assert.False(Stored("block.ipt").CheckedOut);
+            Assert.Equal(2, Stored("block.ipt").VerNum);
+            Assert.Contains("Check Out", Actions(page).Keys);
+        }
+
+        [Fact]
+        public void TheTabsShowUsesWhereUsedHistoryAndAttachmentsAndTheViewerSendsTheDwf()
+        {
+            var dwf = new byte[] { 1, 2, 3, 4 };
+            AddFile("part.dwf", dwf);
+            string part = AddFile("part.ipt", new byte[10]);
+            string assembly = AddFile("assembly.iam", new byte[20]);
+            long partId = Stored("part.ipt").Id;
+            m_server.DocumentService.SetFileAssociations(Stored("assembly.iam").Id, new[] { partId }, null);
+            m_server.DocumentService.SetFileAssociations(partId, null, new[] { Stored("part.dwf").Id });
+
+            Assert.Matches("File Uses .* assembly\\.iam .* part\\.ipt ", Text(Get(assembly + "&cp=1")));
+            Assert.Matches("File Where Used .* part\\.ipt .* assembly\\.iam ", Text(Get(part + "&cp=3")));
+            Assert.Contains(">part.dwf</a>", Get(part + "&cp=4"));
+            Assert.Contains(" part.ipt 1 A ", Text(Get(part + "&cp=2&showall=true")));
+
+            // the part is newer than its DWF: its view can be made anew by a job
+            string general = Get(part);
+            Assert.Contains("Refresh", Actions(general).Keys);
+            string prompt = Get("Forms/Prompt.aspx?fileid=" + partId);
+            var login = Fields(prompt);
+            login["m_userTextBox"] = "Administrator";
+            login["m_passwordInput"] = string.Empty;
+            login["loginBtn"] = "Login";
+            Send("Forms/Prompt.aspx?fileid=" + partId, new FormUrlEncodedContent(login));
+            VaultServer.JobRecord job = VaultServerFixture.Read().Jobs.Last();
+            Assert.Equal("Update the view of part.ipt", job.Description);
+            Assert.Equal(partId.ToString(), job.Params.Single(p => p.Name == "FileVersionId").Value);
+
+            Assert.Contains("src=\"FileViewer.aspx?fileid=" + partId + "\"", Get("Forms/DwfFileView.aspx?fileid=" + partId));
+            string viewer = Get("Forms/FileViewer.aspx?fileid=" + partId);
+            Assert.Equal(dwf, Send("Forms/FileViewer.aspx?fileid=" + partId, new FormUrlEncodedContent(Fields(viewer))).Content.ReadAsByteArrayAsync().Result);
+        }
+
+        [Fact]
+        public void AVaultShowingReleasedFilesOnlyListsThoseAndRefusesTheOthersDetails()
+        {
+            AddFile("released.ipt", new byte[5]);
+            string draft = AddFile("draft.ipt", new byte[6]);
+            m_server.DocumentService.UpdateFileLifeCycleState(Stored("released.ipt").MasterId, "Released", "ready");
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.File.Exists(Path.Combine(root, "Connectivity.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            string settings = Path.Combine(root, "006_ConnectivityWebClient", "web", "App_Data", "Config", "127.0.0.1", "Vault", "WebClient.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(settings));
+            System.IO.File.WriteAllText(settings, "<Configuration><Node name=\"DisplayReleasedFileOnly\">true</Node></Configuration>");
+            try
+            {
+                string body;
+                Follow("fileslist.aspx?FolderId=" + m_folder.Id, out body);
+                Assert.Contains(">released.ipt<", body);
+                Assert.DoesNotContain(">draft.ipt<", body);
+                Follow(draft, out body);
+                Assert.Equal("Only released files may be shown.", Message(body));
+            }
+            finally
+            {
+                System.IO.File.Delete(settings);
+            }
+        }
+    }
+}
