@@ -19,7 +19,8 @@ namespace Connectivity.Tests
     /// </summary>
     public class WebClientSite : IDisposable
     {
-        public const int Port = 18090;
+        /// <summary>The site's port: 18090, or the environment's WEBCLIENT_TEST_PORT (for runs side by side).</summary>
+        public static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("WEBCLIENT_TEST_PORT") ?? "18090");
         private readonly string m_run = "/tmp/webclient-" + Port;
 
         public WebClientSite()
