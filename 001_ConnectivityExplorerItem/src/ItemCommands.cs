@@ -7,6 +7,7 @@ using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Document.Objects;
 using Connectivity.Explorer.Framework;
 using Connectivity.Explorer.Framework.ShortcutMgr;
+using Shortcut = Connectivity.Explorer.Framework.ShortcutMgr.Shortcut;
 using Connectivity.Explorer.ChangeOrderObjects.Objects;
 using Connectivity.Services.Item;
 using Connectivity.Services.Document;
@@ -292,7 +293,7 @@ namespace Connectivity.Explorer.Item
                     catID = ItemCats.Result.ID;
                 }
 
-                 ItemRevision    m_itemRevision = m_itemDataMgr.CreateItemRevision(catID);
+                 m_itemRevision = m_itemDataMgr.CreateItemRevision(catID);
          
                 // A null result means no revision was created, so there is nothing to show or
                 // clean up.

@@ -18,6 +18,8 @@ namespace Connectivity.Explorer.Item
         {     
         }
 
+        public static class LifeCycleTransitionChangeRestriction { public const long CheckRestrictedTransitionForEdit = (long)ProductOperations.EditItem; }
+
         /// <summary>
         /// Shows the right dialog for a failed item operation: a client-side error form, a plain
         /// message box, or the restrictions dialog for the given operation code.

@@ -5,6 +5,7 @@ using System.Drawing;
 using Connectivity.Explorer.Framework;
 using Connectivity.Services.Item;
 using Connectivity.Explorer.Document;
+using Connectivity.Explorer.Foundation;
 using Connectivity.Application.VaultBase;
 using Connectivity.Common.BatchPlot;
 using Connectivity.Services.Document;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Connectivity.Services.Item;
 using Autodesk.Connectivity.WebServices;
 using Connectivity.Application.VaultBase;
+using Connectivity.Explorer.Framework;
 
 namespace Connectivity.Explorer.Item
 {

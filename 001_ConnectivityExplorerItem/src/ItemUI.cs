@@ -283,7 +283,7 @@ namespace Connectivity.Explorer.Item
 
 #region Check for required Item and CO properties
 			//Create Title item
-			PropertyDefinition itemTitlePropDef = itemRev.PropertyProvider.GetPropertyDefinition( "Description(Item,CO)" );
+			PropertyDefinition itemTitlePropDef = itemRev.PropertyProvider.GetPropertyDefinition( "Title(Item,CO)" );
 			propItems.Add( new PropertyItem( itemRev.ItemRevision.IterationID, itemTitlePropDef, itemRev.ItemRevision.Title));
 			//Create Description item
 			itemTitlePropDef = itemRev.PropertyProvider.GetPropertyDefinition( "Description(Item,CO)" );

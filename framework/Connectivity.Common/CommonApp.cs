@@ -21,6 +21,7 @@ namespace Connectivity.Common
     public abstract class CommonApp
     {
         private readonly ContextManager m_contextManager = new ContextManager();
+        private readonly ServiceRegistry m_services = new ServiceRegistry();
 
         protected CommonApp()
         {
@@ -43,6 +44,12 @@ namespace Connectivity.Common
         public ContextManager ContextManager
         {
             get { return m_contextManager; }
+        }
+
+        /// <summary>The services the modules registered.</summary>
+        public ServiceRegistry Services
+        {
+            get { return m_services; }
         }
 
         /// <summary>Shows a help topic of a help namespace at a point of the screen.</summary>

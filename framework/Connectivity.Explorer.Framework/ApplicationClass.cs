@@ -100,6 +100,15 @@ namespace Connectivity.Explorer.Framework
         /// <summary>Raised once the shell's window is built, before it is shown.</summary>
         public event EventHandler ShellWindowLoaded;
 
+        /// <summary>Raised when the application signs out of its vault.</summary>
+        public event EventHandler AppSignout;
+
+        protected void OnAppSignout(EventArgs e)
+        {
+            if (AppSignout != null)
+                AppSignout(this, e);
+        }
+
         /// <summary>The folder where the shell keeps this application's settings.</summary>
         public string SettingsFolder
         {
@@ -210,10 +219,65 @@ namespace Connectivity.Explorer.Framework
         }
     }
 
-    /// <summary>The application that runs the shell of this process.</summary>
-    public static class ExplorerApp
+    /// <summary>The application that runs the shell of this process, and the shell's shared services.</summary>
+    public class ExplorerApp
     {
+        private static readonly ExplorerApp s_instance = new ExplorerApp();
+        private static readonly PropertyManager s_propertyManager = new PropertyManager();
+
+        private ExplorerApp()
+        {
+        }
+
+        public static ExplorerApp Instance
+        {
+            get { return s_instance; }
+        }
+
         public static ApplicationClass Application { get; internal set; }
+
+        /// <summary>The property definitions of each kind of object the shell shows.</summary>
+        public static PropertyManager PropertyManager
+        {
+            get { return s_propertyManager; }
+        }
+
+        /// <summary>The application's title, for the shell's messages.</summary>
+        public string Title
+        {
+            get { return Application != null ? Application.Title : string.Empty; }
+        }
+    }
+
+    /// <summary>Keeps one property provider per kind of explorer object.</summary>
+    public class PropertyManager
+    {
+        private readonly Dictionary<Type, Connectivity.Common.PropertyProvider> m_providers = new Dictionary<Type, Connectivity.Common.PropertyProvider>();
+
+        /// <summary>
+        /// The provider of the object class given, made from its registered explorer type (which
+        /// provides the definitions and values); null when no type is registered for it.
+        /// </summary>
+        public Connectivity.Common.PropertyProvider GetProviderCache(Type objectType)
+        {
+            lock (m_providers)
+            {
+                Connectivity.Common.PropertyProvider provider;
+                if (m_providers.TryGetValue(objectType, out provider))
+                    return provider;
+                IExplorerObjectType type = Application != null ? Application.ExplorerTypeManager[objectType] : null;
+                if (type == null)
+                    return null;
+                provider = new Connectivity.Common.PropertyProvider(objectType) { DefinitionProvider = type, ValueProvider = type };
+                m_providers[objectType] = provider;
+                return provider;
+            }
+        }
+
+        private static ApplicationClass Application
+        {
+            get { return ExplorerApp.Application; }
+        }
     }
 
     /// <summary>The explorer object types of an application, by the class of their objects.</summary>

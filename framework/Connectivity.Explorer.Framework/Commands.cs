@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -31,10 +32,14 @@ namespace Connectivity.Explorer.Framework
         {
         }
 
-        /// <summary>Carries the command out on the shell's current selection.</summary>
+        /// <summary>Carries the command out on the shell's current selection, then shows what it changed.</summary>
         public void Execute()
         {
-            OnExecute(ExplorerCommandContext.Current());
+            ExplorerCommandContext context = ExplorerCommandContext.Current();
+            OnExecute(context);
+            ApplicationClass app = ExplorerApp.Application;
+            if (app != null && app.ExplorerForm != null)
+                app.ExplorerForm.ApplyChanges(context.ChangeList);
         }
 
         /// <summary>
@@ -62,7 +67,14 @@ namespace Connectivity.Explorer.Framework
         {
             NavSelectionSet = navSelectionSet;
             CurrentSelectionSet = currentSelectionSet;
+            ChangeList = new ChangeList();
         }
+
+        /// <summary>What the command added and changed, for the shell to show once it is done.</summary>
+        public ChangeList ChangeList { get; private set; }
+
+        /// <summary>The focused control of the active window when the command was chosen.</summary>
+        public object ActiveControl { get; internal set; }
 
         /// <summary>The selection of the navigation tree.</summary>
         public ExplorerSelectionSet NavSelectionSet { get; private set; }
@@ -79,6 +91,35 @@ namespace Connectivity.Explorer.Framework
             if (app == null || app.ExplorerForm == null)
                 return new ExplorerCommandContext(new ExplorerSelectionSet(), new ExplorerSelectionSet());
             return app.ExplorerForm.CreateCommandContext();
+        }
+    }
+
+    /// <summary>The objects a command added or changed.</summary>
+    public class ChangeList
+    {
+        private readonly ArrayList m_additions = new ArrayList();
+        private readonly ArrayList m_updates = new ArrayList();
+
+        public ICollection Additions
+        {
+            get { return m_additions; }
+        }
+
+        public ICollection Updates
+        {
+            get { return m_updates; }
+        }
+
+        /// <summary>An object added, under the parent given (null: where the view shows it).</summary>
+        public void OnAddition(IExplorerObject added, IExplorerObject parent)
+        {
+            m_additions.Add(added);
+        }
+
+        /// <summary>An object changed; reload asks the view to read it from the server again.</summary>
+        public void OnUpdate(IExplorerObject updated, bool reload)
+        {
+            m_updates.Add(updated);
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
@@ -125,11 +126,42 @@ namespace Connectivity.Explorer.Framework
             return Path.Combine(application.SettingsFolder, "Menus.xml");
         }
 
-        /// <summary>The current selection is the view's while it has the focus, and the tree's otherwise.</summary>
+        /// <summary>The view of the object selected in the navigation pane; null when it has none.</summary>
+        public IExplorerControl ViewControl
+        {
+            get { return m_activeView; }
+        }
+
+        /// <summary>
+        /// The current selection is the view's while it has the focus, and the tree's otherwise;
+        /// the active control is the focused control of the active window (this one or a dialog).
+        /// </summary>
         internal ExplorerCommandContext CreateCommandContext()
         {
             bool inView = m_activeView != null && m_activeView.Control.ContainsFocus;
-            return new ExplorerCommandContext(m_navSelection, inView ? m_activeView.SelectionSet : m_navSelection);
+            Control active = Form.ActiveForm ?? this;
+            for (var container = active as ContainerControl; container != null && container.ActiveControl != null; container = container.ActiveControl as ContainerControl)
+                active = container.ActiveControl;
+            return new ExplorerCommandContext(m_navSelection, inView ? m_activeView.SelectionSet : m_navSelection) { ActiveControl = active };
+        }
+
+        /// <summary>Shows what a command changed: the view reads its objects again and selects an object added.</summary>
+        internal void ApplyChanges(ChangeList changes)
+        {
+            if (m_activeView == null || (changes.Additions.Count == 0 && changes.Updates.Count == 0))
+                return;
+            m_activeView.Refresh();
+            if (changes.Additions.Count == 1)
+                m_activeView.SetSelection(changes.Additions.Cast<IExplorerObject>().First(), null);
+            m_commandManager.UpdateItems();
+        }
+
+        /// <summary>Selects the object in the navigation pane, which shows its view; false if the pane does not show it.</summary>
+        internal bool SelectNavigation(IExplorerObject selection)
+        {
+            bool found = false;
+            m_navigationControl.SetSelection(selection, s => found = true);
+            return found;
         }
 
         /// <summary>Called by the navigation tree when its selection changes.</summary>
@@ -185,7 +217,7 @@ namespace Connectivity.Explorer.Framework
                 }
             }
 
-            m_titleBar.Title = selection != null ? selection.DisplayName : string.Empty;
+            m_titleBar.Title = selection is IExplorerTreenode ? ((IExplorerTreenode)selection).DisplayName : selection != null ? selection.Name : string.Empty;
             ImageInfo image = selection != null ? selection.GetImage() : null;
             m_titleBar.ImageFunc = image != null ? (Func<Image>)(() => image.Image) : null;
             m_previewPanel.Control.Visible = provider != null && provider.ShowsPreview;

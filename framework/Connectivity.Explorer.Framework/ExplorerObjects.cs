@@ -12,10 +12,9 @@ namespace Connectivity.Explorer.Framework
     public interface IExplorerObject
     {
         string Name { get; }
-        string DisplayName { get; }
-        string HelpContext { get; }
-        bool DragSource { get; }
-        IExplorerDropHandler DropHandler { get; }
+
+        /// <summary>The server's object that the explorer object shows.</summary>
+        object ContainedObject { get; }
         void RefreshState();
         ImageInfo GetImage();
     }
@@ -25,13 +24,16 @@ namespace Connectivity.Explorer.Framework
     /// </summary>
     public interface IExplorerTreenode : IExplorerObject
     {
+        string DisplayName { get; }
+        string HelpContext { get; }
+        bool DragSource { get; }
+        IExplorerDropHandler DropHandler { get; }
         IExplorerTreenode GetParent();
         bool HasChildren { get; }
         bool SortChildren { get; }
         ArrayList GetChildHierarchy();
         ArrayList GetChildren();
         ArrayList GetContainedObjects();
-        object ContainedObject { get; }
     }
 
     /// <summary>
@@ -84,6 +86,47 @@ namespace Connectivity.Explorer.Framework
         ISelectionProvider SelectionProvider { get; }
         ExplorerSelectionSet SelectionSet { get; }
         void SetSelection(IExplorerObject selection, SetSelectionCallback callback);
+
+        /// <summary>Reads what the control shows again.</summary>
+        void Refresh();
+    }
+
+    /// <summary>A view that keeps a data model of a kind, such as the items it lists.</summary>
+    public interface IExplorerDataProvider
+    {
+        IExplorerDataModel DataModel(Type modelType);
+    }
+
+    /// <summary>The data a view keeps for the objects it shows.</summary>
+    public interface IExplorerDataModel { }
+
+    /// <summary>An object that makes its own shortcuts.</summary>
+    public interface IExplorerShortcut
+    {
+        bool CanCreateShortcut(IExplorerTreenode source, IExplorerObject explorerObject);
+        ShortcutMgr.Shortcut CreateShortcut(IExplorerTreenode source, IExplorerObject explorerObject);
+    }
+
+    /// <summary>An object with an address that other programs can open.</summary>
+    public interface IUrlGenerator
+    {
+        bool IsUrlAvailable(object tagData);
+        Uri GenerateUrl(object tagData);
+    }
+
+    /// <summary>What an add-in's command learns of the selected object: its kind, id and label.</summary>
+    public interface ICommandExtensionSelectionIdProvider
+    {
+        string TypeName { get; }
+        long Id { get; }
+        string Label { get; }
+    }
+
+    /// <summary>Binds a command to the kind of object it works on; a command may carry several.</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class AssociatedObjectTypeAttribute : Attribute
+    {
+        public Type Type { get; set; }
     }
 
     public interface IViewProvider

@@ -20,7 +20,8 @@ namespace Connectivity.Explorer.Framework
             VaultIconRegular,
             TextIcon,
             FindPrevious,
-            FindNext
+            FindNext,
+            genericFile_16x16
         }
 
         public enum ImageIds32

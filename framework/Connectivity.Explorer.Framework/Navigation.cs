@@ -164,8 +164,19 @@ namespace Connectivity.Explorer.Framework
             get { return null; }
         }
 
+        /// <summary>Selects the object in the first tree of the pane that shows it.</summary>
         public void SetSelection(IExplorerObject selection, SetSelectionCallback callback)
         {
+            foreach (NavigationPanel panel in m_groups.SelectMany(g => g.Panels))
+            {
+                var tree = panel.Control as ExplorerTreeView;
+                if (tree != null && tree.Select(selection))
+                {
+                    if (callback != null)
+                        callback(selection);
+                    return;
+                }
+            }
         }
 
         #endregion
@@ -394,6 +405,37 @@ namespace Connectivity.Explorer.Framework
 
         public void SetSelection(IExplorerObject selection, SetSelectionCallback callback)
         {
+            if (Select(selection) && callback != null)
+                callback(selection);
+        }
+
+        public void Refresh()
+        {
+            RefreshTree();
+        }
+
+        /// <summary>Selects the node of the object, looking through the root's expanded levels and its children; false if none shows it.</summary>
+        internal bool Select(IExplorerObject selection)
+        {
+            if (m_tree.Nodes.Count == 0 || selection == null)
+                return false;
+            var pending = new Queue<TreeNode>(new[] { m_tree.Nodes[0] });
+            while (pending.Count > 0)
+            {
+                TreeNode node = pending.Dequeue();
+                if (selection.Equals(node.Tag))
+                {
+                    m_tree.SelectedNode = node;
+                    return true;
+                }
+                if (node == m_tree.Nodes[0] || node.IsExpanded)
+                {
+                    LoadChildren(node);
+                    foreach (TreeNode child in node.Nodes)
+                        pending.Enqueue(child);
+                }
+            }
+            return false;
         }
 
         #endregion

@@ -14,6 +14,19 @@ namespace Connectivity.Proxies.Utils
         }
     }
 
+    /// <summary>Who a proxy's calls are made for: the user and the session's ticket.</summary>
+    public class SecurityContext
+    {
+        public SecurityContext(long userId, string ticket)
+        {
+            UserID = userId;
+            Ticket = ticket;
+        }
+
+        public long UserID { get; private set; }
+        public string Ticket { get; private set; }
+    }
+
     public static class SecurityUtilities
     {
         /// <summary>The web method's address moved to the server given (scheme, host and port).</summary>

@@ -82,15 +82,39 @@ namespace Connectivity.Request.Foundation.Currency
         public PropertyDefinition(long id, object entityClass, string name, string displayName, EDataType dataType)
         {
             Id = id;
+            EntityClass = entityClass;
             Name = name;
             DisplayName = displayName;
             DataType = dataType;
+            Active = true;
+            Constraints = new PropertyConstraints();
+        }
+
+        /// <summary>A definition the client makes for a column of its own, with text values.</summary>
+        public PropertyDefinition(long id, object entityClass, string name, string displayName)
+            : this(id, entityClass, name, displayName, EDataType.Text)
+        {
         }
 
         public long Id { get; private set; }
+        public object EntityClass { get; private set; }
+
+        /// <summary>The system name.</summary>
         public string Name { get; private set; }
+
+        public string SystemName
+        {
+            get { return Name; }
+        }
+
         public string DisplayName { get; private set; }
         public EDataType DataType { get; private set; }
+        public bool Active { get; internal set; }
+
+        /// <summary>Whether the server defines the property; the others are user-defined.</summary>
+        public bool IsSystem { get; internal set; }
+
+        public PropertyConstraints Constraints { get; private set; }
     }
 
     /// <summary>A property to sort search results by, and the direction.</summary>

@@ -147,7 +147,7 @@ namespace Connectivity.Tests
             foreach (int shown in new[] { 5, 10, 15 })
             {
                 group.RefreshState();
-                var names = group.GetChildren().Cast<IExplorerObject>().Select(n => n.DisplayName).ToList();
+                var names = group.GetChildren().Cast<IExplorerTreenode>().Select(n => n.DisplayName).ToList();
                 Assert.Equal(shown, names.Count);
                 Assert.Equal("Today's log (" + DateTime.Today.ToShortDateString() + ")", names[0]);
                 Assert.Equal("Log of " + DateTime.Today.AddDays(1 - shown).ToShortDateString(), names.Last());

@@ -60,7 +60,7 @@ namespace Connectivity.Tests
             return data;
         }
 
-        private static void Edit(Action<VaultData> change)
+        public static void Edit(Action<VaultData> change)
         {
             new FilestoreVaultService().GetAllKnowledgeVaults();
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VaultServer", "VaultServer.xml");

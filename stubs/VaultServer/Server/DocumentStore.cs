@@ -16,6 +16,8 @@ namespace VaultServer
         [XmlAttribute] public string SysName;
         [XmlAttribute] public string DispName;
         [XmlAttribute] public string DataType;
+        /// <summary>Whether the server defines the property; the others are user-defined.</summary>
+        [XmlAttribute] public bool IsSystem;
     }
 
     public class CategoryRecord
@@ -25,6 +27,8 @@ namespace VaultServer
         [XmlAttribute] public string Name;
         /// <summary>The index of the category's colour; 0 for none.</summary>
         [XmlAttribute] public int ColorIndex;
+        /// <summary>Whether new entities of the class get this category.</summary>
+        [XmlAttribute] public bool IsDefault;
     }
 
     public class LifeCycleStateRecord
@@ -107,9 +111,9 @@ namespace VaultServer
                 return false;
             if (data.PropertyDefinitions.Count == 0)
                 foreach (string[] p in s_fileProperties)
-                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = FileClass, SysName = p[0], DispName = p[1], DataType = p[2] });
+                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = FileClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = true });
             if (data.Categories.Count == 0)
-                data.Categories.Add(new CategoryRecord { Id = data.NewId(), EntityClass = FileClass, Name = "Base" });
+                data.Categories.Add(new CategoryRecord { Id = data.NewId(), EntityClass = FileClass, Name = "Base", IsDefault = true });
             if (data.LifeCycleStates.Count == 0)
             {
                 data.LifeCycleStates.Add(new LifeCycleStateRecord { Id = data.NewId(), Name = "Work in Progress" });

@@ -32,6 +32,20 @@ namespace VaultServer
         public List<FileVersionRecord> FileVersions = new List<FileVersionRecord>();
 
         public List<JobRecord> Jobs = new List<JobRecord>();
+        public List<ItemRecord> Items = new List<ItemRecord>();
+        public List<ItemLifeCycleStateRecord> ItemLifeCycleStates = new List<ItemLifeCycleStateRecord>();
+        public List<PropConstraintRecord> PropConstraints = new List<PropConstraintRecord>();
+        public List<WatermarkRecord> Watermarks = new List<WatermarkRecord>();
+        public List<ChangeOrderRecord> ChangeOrders = new List<ChangeOrderRecord>();
+
+        /// <summary>The number the item numbering gives next.</summary>
+        public long NextItemNumber = 100001;
+
+        /// <summary>Whether the clients offer items and change orders, and whether a client may override that.</summary>
+        public bool ItemEnabled = true;
+        public bool ItemOverride;
+        public bool ChangeOrderEnabled = true;
+        public bool ChangeOrderOverride;
 
         /// <summary>Whether the server takes jobs for its job processors.</summary>
         public bool JobQueueEnabled = true;
@@ -212,7 +226,7 @@ namespace VaultServer
                 using (FileStream file = OpenExclusive(path))
                 {
                     VaultData data = file.Length == 0 ? NewServer(path) : (VaultData)s_serializer.Deserialize(file);
-                    bool upgraded = DocumentStore.EnsureBaseDefinitions(data);
+                    bool upgraded = DocumentStore.EnsureBaseDefinitions(data) | ItemStore.EnsureItemDefinitions(data);
                     T result = call(data);
                     if (writes || upgraded || file.Length == 0)
                     {

@@ -45,10 +45,7 @@ namespace Autodesk.Connectivity.WebServices
     public class KnowledgeVaultService : WebServiceBase<KnowledgeVaultSvc.SecurityHeader> { public KnowledgeVaultService() : base("KnowledgeVaultService.asmx") { } }
     public class DocumentServiceExtensions : WebServiceBase<DocumentExSvc.SecurityHeader> { public DocumentServiceExtensions() : base("DocumentServiceExtensions.asmx") { } }
     public class BehaviorService : WebServiceBase<BehaviorSvc.SecurityHeader> { public BehaviorService() : base("BehaviorService.asmx") { } }
-    public class CategoryService : WebServiceBase<CategorySvc.SecurityHeader> { public CategoryService() : base("CategoryService.asmx") { } }
-    public class ChangeOrderService : WebServiceBase<ChangeOrderSvc.SecurityHeader> { public ChangeOrderService() : base("ChangeOrderService.asmx") { } }
     public class ForumService : WebServiceBase<ForumSvc.SecurityHeader> { public ForumService() : base("ForumService.asmx") { } }
-    public class ItemService : WebServiceBase<ItemSvc.SecurityHeader> { public ItemService() : base("ItemService.asmx") { } }
     /// <summary>The queue of jobs that job processors take from the server.</summary>
     public class JobService : WebServiceBase<JobSvc.SecurityHeader>
     {

@@ -17,6 +17,9 @@ namespace Autodesk.Connectivity.WebServices
     {
         public long CatId { get; set; }
         public string CatName { get; set; }
+        public string EntClassId { get; set; }
+        /// <summary>Whether new entities of the class get this category.</summary>
+        public bool IsDefault { get; set; }
     }
 
     public class FileLfCyc
@@ -82,6 +85,8 @@ namespace Autodesk.Connectivity.WebServices
         public string SysName { get; set; }
         public string DispName { get; set; }
         public DataType Typ { get; set; }
+        /// <summary>Whether the server defines the property; the others are user-defined.</summary>
+        public bool IsSys { get; set; }
     }
 
     /// <summary>The value of a property of an entity.</summary>

@@ -348,10 +348,10 @@ namespace Autodesk.Connectivity.WebServices
         {
             return (PropDef[])Invoke("GetPropertyDefinitionsByEntityClassId", new object[] { entityClassId }, () => Call((data, session) =>
                 new object[] { data.PropertyDefinitions.Where(p => p.EntityClass == entityClassId)
-                    .Select(p => new PropDef { Id = p.Id, SysName = p.SysName, DispName = p.DispName, Typ = (DataType)Enum.Parse(typeof(DataType), p.DataType) }).ToArray() }))[0];
+                    .Select(p => new PropDef { Id = p.Id, SysName = p.SysName, DispName = p.DispName, Typ = (DataType)Enum.Parse(typeof(DataType), p.DataType), IsSys = p.IsSystem }).ToArray() }))[0];
         }
 
-        /// <summary>The values of the properties given of the file versions given.</summary>
+        /// <summary>The values of the properties given of the file versions or item iterations given.</summary>
         public PropInst[] GetProperties(string entityClassId, long[] entityIds, long[] propertyDefIds)
         {
             return (PropInst[])Invoke("GetProperties", new object[] { entityClassId, entityIds, propertyDefIds }, () => Call((data, session) =>
@@ -359,12 +359,59 @@ namespace Autodesk.Connectivity.WebServices
                 var values = new List<PropInst>();
                 foreach (long id in entityIds)
                 {
-                    FileVersionRecord version = DocumentService.VersionOf(data, session, id);
+                    FileVersionRecord version = entityClassId == ItemStore.ItemClass ? null : DocumentService.VersionOf(data, session, id);
+                    ItemRecord item = entityClassId == ItemStore.ItemClass ? ItemStore.Iteration(data, session, id) : null;
                     foreach (PropertyDefRecord def in data.PropertyDefinitions.Where(p => p.EntityClass == entityClassId && propertyDefIds.Contains(p.Id)))
-                        values.Add(new PropInst { EntityId = id, PropDefId = def.Id, Val = Value(data, version, def.SysName) });
+                        values.Add(new PropInst { EntityId = id, PropDefId = def.Id, Val = item != null ? ItemStore.Value(data, item, def) : Value(data, version, def.SysName) });
                 }
                 return new object[] { values.ToArray() };
             }))[0];
+        }
+
+        public PropConstr[] GetPropertyConstraintsByEntityClassId(string entityClassId)
+        {
+            return (PropConstr[])Invoke("GetPropertyConstraintsByEntityClassId", new object[] { entityClassId }, () => Call((data, session) =>
+                new object[] { data.PropConstraints.Where(c => data.PropertyDefinitions.Any(p => p.Id == c.PropDefId && p.EntityClass == entityClassId))
+                    .Select(c => new PropConstr { Id = c.Id, PropDefId = c.PropDefId, CatId = c.CategoryId, Typ = c.Type, Val = c.Value }).ToArray() }))[0];
+        }
+
+        /// <summary>The constraints of the property, for the category given, that the value breaks.</summary>
+        public PropConstr[] TestPropertyConstraints(long propDefId, long categoryId, object value)
+        {
+            return (PropConstr[])Invoke("TestPropertyConstraints", new object[] { propDefId, categoryId, value }, () => Call((data, session) =>
+                new object[] { data.PropConstraints.Where(c => c.PropDefId == propDefId && (c.CategoryId == 0 || c.CategoryId == categoryId) && !Satisfies(c, value))
+                    .Select(c => new PropConstr { Id = c.Id, PropDefId = c.PropDefId, CatId = c.CategoryId, Typ = c.Type, Val = c.Value }).ToArray() }))[0];
+        }
+
+        /// <summary>Whether a value keeps a constraint; an empty value keeps every constraint but ValueRequired.</summary>
+        internal static bool Satisfies(PropConstraintRecord constraint, object value)
+        {
+            string text = value == null ? string.Empty : System.Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture);
+            if (constraint.Type == "ValueRequired")
+                return text.Length > 0;
+            if (text.Length == 0)
+                return true;
+            var invariant = System.Globalization.CultureInfo.InvariantCulture;
+            switch (constraint.Type)
+            {
+                case "StringMinLength": return text.Length >= int.Parse(constraint.Value, invariant);
+                case "StringMaxLength": return text.Length <= int.Parse(constraint.Value, invariant);
+                case "MinValue": return System.Convert.ToDouble(value, invariant) >= double.Parse(constraint.Value, invariant);
+                case "MaxValue": return System.Convert.ToDouble(value, invariant) <= double.Parse(constraint.Value, invariant);
+                case "MinDateTime": return System.Convert.ToDateTime(value, invariant) >= DateTime.Parse(constraint.Value, invariant);
+                case "MaxDateTime": return System.Convert.ToDateTime(value, invariant) <= DateTime.Parse(constraint.Value, invariant);
+                case "StringListOfValues": return constraint.Value.Split(';').Contains(text);
+                case "StringCaseSensitivity":
+                    switch (constraint.Value.ToUpperInvariant())
+                    {
+                        case "FORCEUPPERCASE": return text == text.ToUpper();
+                        case "FORCELOWERCASE": return text == text.ToLower();
+                        case "FORCESENTENCECASE": return text == char.ToUpper(text[0]) + text.Substring(1).ToLower();
+                        case "FORCENAMECASE": return text == invariant.TextInfo.ToTitleCase(text.ToLower());
+                    }
+                    return true;
+                default: return true;
+            }
         }
 
         private static object Value(VaultData data, FileVersionRecord version, string sysName)

@@ -1,0 +1,45 @@
+using System;
+
+using Connectivity.Application.VaultBase;
+using Connectivity.Common;
+using Connectivity.Explorer.Framework;
+
+namespace Connectivity.Explorer.Item
+{
+    /// <summary>
+    /// The item module's registration with the vault explorer: its explorer types, its commands
+    /// and menus, and what it does when the explorer signs in. The host calls Register once,
+    /// before it runs the shell.
+    /// </summary>
+    public static class ItemModule
+    {
+        public const string CommandConfigurationResource = "Connectivity.Explorer.Item.Configurations.CommandConfiguration.xml";
+
+        public static void Register(VaultExplorerAppBase application)
+        {
+            ExplorerTypeManager.Register(application, new ItemObjectType());
+            ExplorerTypeManager.Register(application, new ItemMasterType());
+            application.CommandConfiguration.LoadResourceConfiguration(typeof(ItemModule).Assembly, CommandConfigurationResource);
+            application.AppSignin += OnSignin;
+            application.ShellWindowLoaded += OnShellWindowLoaded;
+        }
+
+        /// <summary>The module reads the server's item switches and forgets the items of a vault signed in before.</summary>
+        private static void OnSignin(object sender, EventArgs e)
+        {
+            ItemServiceGateway.VaultSignin();
+            ItemCOUIEnablementUtils.GetServerState(true);
+            ItemDataMgr.Instance.Refresh();
+        }
+
+        /// <summary>The context menus of the item master node and of items.</summary>
+        private static void OnShellWindowLoaded(object sender, EventArgs e)
+        {
+            var application = (ApplicationClass)sender;
+            CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(ItemMaster),
+                new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "ItemMaster.ContextMenu") });
+            CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(ItemRevisionExplorerObject),
+                new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "Item.ContextMenu") });
+        }
+    }
+}

@@ -1,0 +1,5 @@
+// Namespaces that the module's files import but that hold none of the types this build has.
+namespace Connectivity.ClientShared.Doc.API { }
+namespace Connectivity.ClientShared.Doc.Presentation.API { }
+namespace Connectivity.Explorer.Document.Objects { }
+namespace Connectivity.Explorer.ChangeOrderObjects.Objects { }

@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using File = Connectivity.Services.Document.File;
+using System.Linq;
+using System.Windows.Forms;
+
+using Connectivity.Application.VaultBase;
+using Connectivity.Common;
+using Connectivity.Explorer.Framework;
+using Connectivity.Services.Document;
+using Connectivity.Services.Item;
+using WS = Autodesk.Connectivity.WebServices;
+
+namespace Connectivity.Explorer.Document
+{
+    /// <summary>A file of the vault, as the explorer shows it (through its latest version).</summary>
+    public class FileExplorerObject : IExplorerObject
+    {
+        public FileExplorerObject(File file)
+        {
+            File = file;
+        }
+
+        public File File { get; private set; }
+
+        public string Name
+        {
+            get { return File.Name; }
+        }
+
+        public object ContainedObject
+        {
+            get { return File; }
+        }
+
+        public void RefreshState()
+        {
+        }
+
+        public ImageInfo GetImage()
+        {
+            return FrameworkImages.GetImageInfo(FrameworkImages.ImageIds16.genericFile_16x16);
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as FileExplorerObject;
+            return other != null && other.File.MasterId == File.MasterId;
+        }
+
+        public override int GetHashCode()
+        {
+            return File.MasterId.GetHashCode();
+        }
+    }
+
+    /// <summary>One version of a file, as the explorer shows it.</summary>
+    public class FileVersionExplorerObject : IExplorerObject
+    {
+        public FileVersionExplorerObject(FileVersion fileVersion)
+        {
+            FileVersion = fileVersion;
+        }
+
+        public FileVersion FileVersion { get; private set; }
+
+        public string Name
+        {
+            get { return FileVersion.Name; }
+        }
+
+        public object ContainedObject
+        {
+            get { return FileVersion; }
+        }
+
+        public void RefreshState()
+        {
+        }
+
+        public ImageInfo GetImage()
+        {
+            return FrameworkImages.GetImageInfo(FrameworkImages.ImageIds16.genericFile_16x16);
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as FileVersionExplorerObject;
+            return other != null && other.FileVersion.VersionId == FileVersion.VersionId;
+        }
+
+        public override int GetHashCode()
+        {
+            return FileVersion.VersionId.GetHashCode();
+        }
+    }
+
+    /// <summary>
+    /// Shows the selected file's contents in a window of its own: the version is downloaded to a
+    /// folder of the user's and opened with the desktop's program for its kind of file. With
+    /// itemPrimaryFile, a selected item revision shows its primary file.
+    /// </summary>
+    public class ViewInWindowCommand : ExplorerCommand
+    {
+        private readonly bool m_allowMultiple;
+        private readonly bool m_itemPrimaryFile;
+
+        public ViewInWindowCommand(bool allowMultiple, bool itemPrimaryFile)
+        {
+            m_allowMultiple = allowMultiple;
+            m_itemPrimaryFile = itemPrimaryFile;
+        }
+
+        public override void OnUpdate(ExplorerCommandContext context, ref CommandState commandState)
+        {
+            commandState.Visible = true;
+            IList<IExplorerObject> objects = context.CurrentSelectionSet != null ? context.CurrentSelectionSet.Objects : new List<IExplorerObject>();
+            commandState.Enabled = objects.Count == 1 || (m_allowMultiple && objects.Count > 1);
+            commandState.Enabled &= objects.All(o => o is FileExplorerObject || o is FileVersionExplorerObject || (m_itemPrimaryFile && o.ContainedObject is ItemRevision));
+        }
+
+        public override void OnExecute(ExplorerCommandContext context)
+        {
+            try
+            {
+                foreach (IExplorerObject obj in context.CurrentSelectionSet.Objects)
+                {
+                    long versionId = VersionOf(obj);
+                    if (versionId == 0)
+                    {
+                        CommonMessageBox.Show(obj.Name + " has no primary file to view.", ExplorerApp.Instance.Title);
+                        continue;
+                    }
+                    Open(Download(versionId));
+                }
+            }
+            catch (Exception ex)
+            {
+                CommonMessageBox.Show(ex);
+            }
+        }
+
+        private static long VersionOf(IExplorerObject obj)
+        {
+            if (obj is FileVersionExplorerObject)
+                return ((FileVersionExplorerObject)obj).FileVersion.VersionId;
+            if (obj is FileExplorerObject)
+                return ((FileExplorerObject)obj).File.FileVersion.VersionId;
+            FileAssociation primary = ((ItemRevision)obj.ContainedObject).GetFileAssociations(FileAssociation.AssociationType.Primary).FirstOrDefault();
+            return primary != null ? primary.FileIterationID : 0;
+        }
+
+        /// <summary>Downloads the version's contents under the user's temporary folder; the path of the copy.</summary>
+        internal static string Download(long versionId)
+        {
+            var manager = ConnectionManager.Instance.Connection.WebServiceManager;
+            WS.File version = manager.DocumentService.GetFileById(versionId);
+            WS.ByteArray ticket = manager.DocumentService.GetDownloadTicketsByFileIds(new[] { versionId })[0];
+            string folder = Path.Combine(Path.GetTempPath(), "VaultView", versionId.ToString());
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, version.Name);
+            FileSystemRequest.DeleteLocalFile(path);
+            using (FileStream file = System.IO.File.Create(path))
+            {
+                const long partSize = 1024 * 1024;
+                for (long first = 0; first < version.FileSize; first += partSize)
+                {
+                    byte[] part = manager.FilestoreService.DownloadFilePart(ticket.Bytes, first, Math.Min(first + partSize, version.FileSize) - 1, true);
+                    file.Write(part, 0, part.Length);
+                }
+            }
+            return path;
+        }
+
+        private static void Open(string path)
+        {
+            try
+            {
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    Process.Start(path);
+                else
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
+            }
+            catch (Win32Exception)
+            {
+                CommonMessageBox.Show("No program on this machine opens '" + path + "'.", ExplorerApp.Instance.Title);
+            }
+        }
+    }
+
+    public static class DeleteUtil
+    {
+        /// <summary>Whether the user has the permission given.</summary>
+        public static bool IsUserAllowed(long userId, long permissionId)
+        {
+            return ConnectionManager.Instance.Connection.WebServiceManager.AdminService.GetPermissionsByUserId(userId).Any(p => p.Id == permissionId);
+        }
+    }
+}
+
+namespace Connectivity.Explorer.Foundation
+{
+    using Connectivity.Request.Foundation.Currency;
+    using Connectivity.Request.Foundation.Requests;
+
+    /// <summary>The foundation's requests, as the explorer modules use them.</summary>
+    public static class FoundationRequestWrapper
+    {
+        /// <summary>
+        /// The address of an object of a vault that other programs hand to the explorer:
+        /// vault://server/vault?Name=object's name, followed by the parameters given.
+        /// </summary>
+        public static string GenerateUrl(string objectName, string vaultName, string server, string parameters)
+        {
+            return "vault://" + server + "/" + Uri.EscapeDataString(vaultName) + "?Name=" + objectName + parameters;
+        }
+
+        /// <summary>The item or file category of the id; null if there is none.</summary>
+        public static EntityCategory GetCategoryFromId(long categoryId)
+        {
+            foreach (string entityClass in new[] { "ITEM", "FILE" })
+            {
+                var request = new GetAvailableCategories(entityClass);
+                RequestRuntimeManager.Instance.RequestExecutor.Execute(request);
+                EntityCategory category = request.Result.FirstOrDefault(c => c.ID == categoryId);
+                if (category != null)
+                    return category;
+            }
+            return null;
+        }
+
+        /// <summary>The property definition of the entity class with the id; null if there is none.</summary>
+        public static PropertyDefinition GetPropertyDefinitionFromId(string entityClassId, long propertyDefinitionId)
+        {
+            var request = new GetPropertyDefinitions(entityClassId);
+            RequestRuntimeManager.Instance.RequestExecutor.Execute(request);
+            PropertyDefinition definition;
+            return request.Result.TryGetValue(propertyDefinitionId, out definition) ? definition : null;
+        }
+    }
+}
+
+namespace Connectivity.Services.Document
+{
+    /// <summary>The document services of the vault the application is signed in to.</summary>
+    public class DocServices
+    {
+        private static readonly DocServices s_instance = new DocServices();
+
+        public static DocServices Instance
+        {
+            get { return s_instance; }
+        }
+
+        public List<FileVersion> GetFileVersionsByIDs(long[] fileVersionIds)
+        {
+            var connection = ConnectionManager.Instance.Connection;
+            return fileVersionIds.Select(id =>
+            {
+                WS.File version = connection.WebServiceManager.DocumentService.GetFileById(id);
+                return File.FromWebService(connection, version).VersionOf(version);
+            }).ToList();
+        }
+    }
+}
