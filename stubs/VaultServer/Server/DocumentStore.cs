@@ -66,6 +66,7 @@ namespace VaultServer
     internal static class DocumentStore
     {
         public const string FileClass = "FILE";
+        public const string ItemClass = "ITEM";
 
         /// <summary>The property definitions of a fresh server: (system name, display name, type).</summary>
         private static readonly string[][] s_fileProperties =
@@ -100,14 +101,37 @@ namespace VaultServer
             new[] { "FileSize", "File Size", "Numeric" },
         };
 
+        /// <summary>
+        /// The item property definitions of a fresh server, and those of the reference designators
+        /// of a bill of materials: (entity class, system name, display name, type).
+        /// </summary>
+        private static readonly string[][] s_itemProperties =
+        {
+            new[] { ItemClass, "Number", "Number", "String" },
+            new[] { ItemClass, "Revision", "Revision", "String" },
+            new[] { ItemClass, "Title(Item,CO)", "Title (Item,CO)", "String" },
+            new[] { ItemClass, "Description(Item,CO)", "Description (Item,CO)", "String" },
+            new[] { ItemClass, "State", "State", "String" },
+            new[] { ItemClass, "CategoryName", "Category Name", "String" },
+            new[] { ItemClass, "ControlledByChangeOrder", "Controlled by Change Order", "Bool" },
+            new[] { ItemClass, "Units", "Units", "String" },
+            new[] { "REFDES", "Tag", "Tag", "String" },
+            new[] { "REFDES", "Location", "Location", "String" },
+            new[] { "REFDES", "Installation", "Installation", "String" },
+        };
+
         /// <summary>Gives a store the definitions a fresh server has, if it lacks them; true if it did.</summary>
         public static bool EnsureBaseDefinitions(VaultData data)
         {
-            if (data.PropertyDefinitions.Count > 0 && data.Categories.Count > 0 && data.LifeCycleStates.Count > 0)
+            bool hasItemDefinitions = data.PropertyDefinitions.Any(p => p.EntityClass == ItemClass);
+            if (data.PropertyDefinitions.Count > 0 && hasItemDefinitions && data.Categories.Count > 0 && data.LifeCycleStates.Count > 0)
                 return false;
             if (data.PropertyDefinitions.Count == 0)
                 foreach (string[] p in s_fileProperties)
                     data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = FileClass, SysName = p[0], DispName = p[1], DataType = p[2] });
+            if (!hasItemDefinitions)
+                foreach (string[] p in s_itemProperties)
+                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = p[0], SysName = p[1], DispName = p[2], DataType = p[3] });
             if (data.Categories.Count == 0)
                 data.Categories.Add(new CategoryRecord { Id = data.NewId(), EntityClass = FileClass, Name = "Base" });
             if (data.LifeCycleStates.Count == 0)

@@ -33,6 +33,9 @@ namespace VaultServer
 
         public List<JobRecord> Jobs = new List<JobRecord>();
 
+        /// <summary>The settings the server keeps for its clients.</summary>
+        public List<ClientSettingRecord> ClientSettings = new List<ClientSettingRecord>();
+
         /// <summary>Whether the server takes jobs for its job processors.</summary>
         public bool JobQueueEnabled = true;
 
@@ -152,6 +155,16 @@ namespace VaultServer
     {
         [XmlAttribute] public string Name;
         [XmlAttribute] public string Value;
+    }
+
+    /// <summary>A setting of a client for a server host and vault, at a level (User or System).</summary>
+    public class ClientSettingRecord
+    {
+        [XmlAttribute] public string Host;
+        [XmlAttribute] public string Vault;
+        [XmlAttribute] public string Level;
+        [XmlAttribute] public string Name;
+        public List<string> Values = new List<string>();
     }
 
     public class SessionRecord

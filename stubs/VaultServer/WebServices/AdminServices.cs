@@ -42,7 +42,48 @@ namespace Autodesk.Connectivity.WebServices
         }
     }
 
-    public class KnowledgeVaultService : WebServiceBase<KnowledgeVaultSvc.SecurityHeader> { public KnowledgeVaultService() : base("KnowledgeVaultService.asmx") { } }
+    /// <summary>
+    /// The vaults' service; here the settings the server keeps for its clients (the web client's),
+    /// by the server host name and vault the client names and by level.
+    /// </summary>
+    public class KnowledgeVaultService : WebServiceBase<KnowledgeVaultSvc.SecurityHeader>
+    {
+        public KnowledgeVaultService() : base("KnowledgeVaultService.asmx") { }
+
+        /// <summary>The client settings kept for a server host and vault, at every level.</summary>
+        public ClientSetting[] GetClientSettings(string host, string vault)
+        {
+            return (ClientSetting[])Invoke("GetClientSettings", new object[] { host, vault }, () => Call((data, session) =>
+                new object[] { data.ClientSettings.Where(s => IsOf(s, host, vault))
+                    .Select(s => new ClientSetting { Level = s.Level, Name = s.Name, Values = s.Values.ToArray() }).ToArray() }))[0];
+        }
+
+        /// <summary>Keeps a client setting's values, in place of those it had.</summary>
+        public void SetClientSetting(string host, string vault, string level, string name, string[] values)
+        {
+            Invoke("SetClientSetting", new object[] { host, vault, level, name, values }, () => Call((data, session) =>
+            {
+                data.ClientSettings.RemoveAll(s => IsOf(s, host, vault) && s.Level == level && s.Name == name);
+                data.ClientSettings.Add(new ClientSettingRecord { Host = host, Vault = vault, Level = level, Name = name, Values = values.ToList() });
+                return new object[] { null };
+            }));
+        }
+
+        /// <summary>Forgets a client setting.</summary>
+        public void DeleteClientSetting(string host, string vault, string level, string name)
+        {
+            Invoke("DeleteClientSetting", new object[] { host, vault, level, name }, () => Call((data, session) =>
+            {
+                data.ClientSettings.RemoveAll(s => IsOf(s, host, vault) && s.Level == level && s.Name == name);
+                return new object[] { null };
+            }));
+        }
+
+        private static bool IsOf(ClientSettingRecord setting, string host, string vault)
+        {
+            return string.Equals(setting.Host, host, StringComparison.OrdinalIgnoreCase) && string.Equals(setting.Vault, vault, StringComparison.OrdinalIgnoreCase);
+        }
+    }
     public class DocumentServiceExtensions : WebServiceBase<DocumentExSvc.SecurityHeader> { public DocumentServiceExtensions() : base("DocumentServiceExtensions.asmx") { } }
     public class BehaviorService : WebServiceBase<BehaviorSvc.SecurityHeader> { public BehaviorService() : base("BehaviorService.asmx") { } }
     public class CategoryService : WebServiceBase<CategorySvc.SecurityHeader> { public CategoryService() : base("CategoryService.asmx") { } }

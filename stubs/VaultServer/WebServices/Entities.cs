@@ -53,6 +53,14 @@ namespace Autodesk.Connectivity.WebServices
         public string Val { get; set; }
     }
 
+    /// <summary>A setting the server keeps for a client, at its level (User or System).</summary>
+    public class ClientSetting
+    {
+        public string Level { get; set; }
+        public string Name { get; set; }
+        public string[] Values { get; set; }
+    }
+
     /// <summary>Who takes the licence for a sign-in.</summary>
     public enum LicensingAgent
     {
