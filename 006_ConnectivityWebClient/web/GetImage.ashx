@@ -3,9 +3,13 @@ using System;
 using System.IO;
 using System.Web;
 
+using Connectivity.WebClient.Framework;
+
 /// <summary>
-/// Images of the pages: the banner, and the thumbnails and category glyphs, which are the named
-/// default image (DefaultImg, from the images folder) since the server keeps none of them.
+/// Images of the pages: the header's banner (asked for without a file, item or colour), which is
+/// the header graphic the administrator chose for the signed-in vault, if any; and the thumbnails
+/// and category glyphs. Otherwise the named default image (DefaultImg, from the images folder),
+/// as the server keeps no thumbnails or glyphs.
 /// </summary>
 public class GetImage : IHttpHandler
 {
@@ -23,8 +27,13 @@ public class GetImage : IHttpHandler
             context.Response.StatusCode = 404;
             return;
         }
+        bool banner = context.Request.QueryString["fileid"] == null && context.Request.QueryString["itemid"] == null
+            && context.Request.QueryString["colorindex"] == null;
+        string graphic = banner ? new ConfigMgr().GetConfigNodeStringByNodeName("HeaderGraphic", ConfigType.ConfigModule) : null;
+        if (graphic != null && File.Exists(graphic))
+            path = graphic;
         context.Response.ContentType = MimeMapping.GetMimeMapping(path);
-        context.Response.Cache.SetCacheability(HttpCacheability.Public);
+        context.Response.Cache.SetCacheability(banner ? HttpCacheability.NoCache : HttpCacheability.Public);
         context.Response.TransmitFile(path);
     }
 }

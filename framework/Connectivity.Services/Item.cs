@@ -17,4 +17,17 @@ namespace Connectivity.Services.Item
         public DateTime EffectStartDate { get; set; }
         public DateTime EffectEndDate { get; set; }
     }
+
+    /// <summary>The bill of materials of an item revision: the links to its children and their revisions.</summary>
+    public class BOMLinkAndRevisions
+    {
+        /// <summary>What a view of a bill of materials shows.</summary>
+        [Flags]
+        public enum BOMViewEditOptions
+        {
+            ShowChildren = 1,
+            ShowBOM = 2,
+            CollapseBOMToRootPartOnlyIfItHasNoChildren = 4
+        }
+    }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -153,14 +152,10 @@ namespace Connectivity.Tests
             AddFile("released.ipt", new byte[5]);
             string draft = AddFile("draft.ipt", new byte[6]);
             m_server.DocumentService.UpdateFileLifeCycleState(Stored("released.ipt").MasterId, "Released", "ready");
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!System.IO.File.Exists(Path.Combine(root, "Connectivity.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            string settings = Path.Combine(root, "006_ConnectivityWebClient", "web", "App_Data", "Config", "127.0.0.1", "Vault", "WebClient.xml");
-            Directory.CreateDirectory(Path.GetDirectoryName(settings));
-            System.IO.File.WriteAllText(settings, "<Configuration><Node name=\"DisplayReleasedFileOnly\">true</Node></Configuration>");
+            ShowReleasedFilesOnly(true);
             try
             {
+                Assert.Matches("id=\"ctl00_idContent_showReleaseFileCheckBox\"[^>]* checked=", Get("Configure.aspx"));
                 string body;
                 Follow("fileslist.aspx?FolderId=" + m_folder.Id, out body);
                 Assert.Contains(">released.ipt<", body);
@@ -170,8 +165,15 @@ namespace Connectivity.Tests
             }
             finally
             {
-                System.IO.File.Delete(settings);
+                ShowReleasedFilesOnly(false);
             }
+        }
+
+        /// <summary>Shows the vault's released files only, or all, as an administrator sets it on the display settings page.</summary>
+        private void ShowReleasedFilesOnly(bool releasedOnly)
+        {
+            string body;
+            Assert.Equal("Configure.aspx", Click("DisplaySettingsConfig.aspx", Get("DisplaySettingsConfig.aspx"), "doneBtn", out body, "RelFileChecked", releasedOnly ? "True" : "False"));
         }
     }
 }

@@ -138,12 +138,30 @@ namespace Connectivity.Tests
             return response.Headers.Location == null ? url : Follow(response.Headers.Location.OriginalString, out body);
         }
 
+        /// <summary>
+        /// Clicks a button of the page's content, with the page's hidden fields and the fields given
+        /// (name, value, ...) set as the page's script sets them; where it ends.
+        /// </summary>
+        protected string Click(string url, string page, string button, out string body, params string[] fields)
+        {
+            Dictionary<string, string> form = Fields(page);
+            foreach (Match field in Regex.Matches(page, "<input name=\"([^\"]+)\" id=\"[^\"]*\" type=\"hidden\"(?: value=\"([^\"]*)\")?"))
+                form[field.Groups[1].Value] = WebUtility.HtmlDecode(field.Groups[2].Value);
+            form["__EVENTTARGET"] = "ctl00$idContent$" + button;
+            form["__EVENTARGUMENT"] = string.Empty;
+            for (int i = 0; i < fields.Length; i += 2)
+                form["ctl00$idContent$" + fields[i]] = fields[i + 1];
+            HttpResponseMessage response = Send(url, new FormUrlEncodedContent(form));
+            body = response.Content.ReadAsStringAsync().Result;
+            return response.Headers.Location == null ? url : Follow(response.Headers.Location.OriginalString, out body);
+        }
+
         /// <summary>Fills the login page's form and posts it; the page it redirects to.</summary>
-        protected string LogIn(string password, string server = "127.0.0.1")
+        protected string LogIn(string password, string server = "127.0.0.1", string user = "Administrator")
         {
             string page = Get("login.aspx");
             Dictionary<string, string> fields = Fields(page);
-            fields["m_userTextBox"] = "Administrator";
+            fields["m_userTextBox"] = user;
             fields["m_pwdTextBox"] = password;
             fields["m_svrTextBox"] = server;
             fields["m_vaultTextBox"] = "Vault";

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Connectivity.WebClient.Framework;
 
-using Connectivity.Services.Item.BOMLinkAndRevisions;
+using static Connectivity.Services.Item.BOMLinkAndRevisions;
 
 
 namespace Connectivity.WebClient.Application

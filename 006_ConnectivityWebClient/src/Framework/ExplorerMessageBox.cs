@@ -19,9 +19,10 @@ namespace Connectivity.WebClient.Framework
     {
         ENOUSERCREDENTIALS = 304,
         NoAdminRights = 20001,
-        ADMIN_ROLE_REQUIRED,
-        NoConfigurePermission,
-        AdministratorOnly,
+        // the administration pages refuse other users under these names too: one refusal, one message
+        ADMIN_ROLE_REQUIRED = NoAdminRights,
+        NoConfigurePermission = NoAdminRights,
+        AdministratorOnly = 20004,
         UserNoItemPermission,
         NoWebFilesPermission,
         ErrHasNoPermissionView,
@@ -93,8 +94,6 @@ namespace Connectivity.WebClient.Framework
         private static readonly Dictionary<int, string> s_messages = new Dictionary<int, string>
         {
             { (int)SecurityExCode.NoAdminRights, "Only an administrator can do this." },
-            { (int)SecurityExCode.ADMIN_ROLE_REQUIRED, "Only an administrator can configure the web client." },
-            { (int)SecurityExCode.NoConfigurePermission, "You have no permission to change the display settings." },
             { (int)SecurityExCode.AdministratorOnly, "This page is for administrators only." },
             { (int)SecurityExCode.UserNoItemPermission, "You have no permission to see items." },
             { (int)SecurityExCode.NoWebFilesPermission, "Files are not shown in the web client of this vault." },

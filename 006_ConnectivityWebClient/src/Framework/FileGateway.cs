@@ -143,7 +143,7 @@ namespace Connectivity.WebClient.Framework
             VisualizationCompliance = id("VisualizationCompliance");
         }
 
-        private static EDataType DataTypeOf(WS.DataType type)
+        internal static EDataType DataTypeOf(WS.DataType type)
         {
             switch (type)
             {
@@ -158,6 +158,19 @@ namespace Connectivity.WebClient.Framework
         public PropertyDefinitionList GetAllFilePropertyDefinitions()
         {
             return m_definitions;
+        }
+
+        /// <summary>
+        /// The properties of a file version: the file's, with the historical ones ("State(Ver)")
+        /// in place of their twins that show the latest version ("State").
+        /// </summary>
+        public PropertyDefinitionList GetAllFileVersionPropertyDefinitions()
+        {
+            var definitions = new PropertyDefinitionList();
+            foreach (WebPropertyDefinition definition in m_definitions.Values)
+                if (!m_definitions.Values.Any(d => d.Name == definition.Name + "(Ver)"))
+                    definitions[definition.Id] = definition;
+            return definitions;
         }
 
         public Folder GetRootFolder()
@@ -301,11 +314,71 @@ namespace Connectivity.WebClient.Framework
     /// <summary>The web client's way to the vault's items.</summary>
     public class ItemGateway
     {
-        private readonly Connection m_connection;
+        private const string ItemClass = "ITEM";
+        private const string RefDesClass = "REFDES";
 
+        /// <summary>The columns of a bill of materials' rows that the client fills itself: (id, display name).</summary>
+        private static readonly Tuple<long, string>[] s_bomRowColumns =
+        {
+            Tuple.Create(-199991L, "Detail ID"), Tuple.Create(-199998L, "Quantity"), Tuple.Create(-199997L, "File Name"),
+            Tuple.Create(-199996L, "File Version"), Tuple.Create(-199993L, "BOM Order")
+        };
+
+        public static long CategoryName, ControlledByChangeOrder, Description, ITEM_INSTALLATION_PROPERTY, ITEM_LOCATION_PROPERTY,
+            ITEM_TAG_PROPERTY, ItemNumber, RevNumber, State, Title;
+
+        private readonly Connection m_connection;
+        private PropertyDefinitionList m_definitions;
+        private PropertyDefinitionList m_bomDefinitions;
+
+        /// <summary>Reads the server's item and reference designator property definitions, which give the property ids.</summary>
         public ItemGateway(Connection connection)
         {
             m_connection = connection;
+            if (connection != null)
+                LoadDefinitions();
+        }
+
+        private void LoadDefinitions()
+        {
+            var ids = new Dictionary<string, long>();
+            m_definitions = Definitions(ItemClass, ids);
+            m_bomDefinitions = new PropertyDefinitionList();
+            foreach (var definition in m_definitions.Concat(Definitions(RefDesClass, ids)))
+                m_bomDefinitions[definition.Key] = definition.Value;
+            foreach (var column in s_bomRowColumns)
+                m_bomDefinitions[column.Item1] = new WebPropertyDefinition { Id = column.Item1, Name = column.Item2, Key = column.Item2, DisplayName = column.Item2, DataType = EDataType.Text, Internal = true };
+            Func<string, long> id = name => ids.ContainsKey(name) ? ids[name] : 0;
+            ItemNumber = id("Number"); RevNumber = id("Revision"); Title = id("Title(Item,CO)"); Description = id("Description(Item,CO)");
+            State = id("State"); CategoryName = id("CategoryName"); ControlledByChangeOrder = id("ControlledByChangeOrder");
+            ITEM_TAG_PROPERTY = id("Tag"); ITEM_LOCATION_PROPERTY = id("Location"); ITEM_INSTALLATION_PROPERTY = id("Installation");
+        }
+
+        /// <summary>The server's property definitions of an entity class; their ids by system name go to ids.</summary>
+        private PropertyDefinitionList Definitions(string entityClass, Dictionary<string, long> ids)
+        {
+            var definitions = new PropertyDefinitionList();
+            foreach (WS.PropDef def in m_connection.WebServiceManager.PropertyService.GetPropertyDefinitionsByEntityClassId(entityClass))
+            {
+                ids[def.SysName] = def.Id;
+                definitions[def.Id] = new WebPropertyDefinition
+                {
+                    Id = def.Id, Name = def.SysName, Key = def.SysName, DisplayName = def.DispName, DataType = FileGateway.DataTypeOf(def.Typ),
+                    FormatString = def.Typ == WS.DataType.DateTime ? "g" : string.Empty, Searchable = def.Typ != WS.DataType.Image
+                };
+            }
+            return definitions;
+        }
+
+        public PropertyDefinitionList GetAllItemPropertyDefinitions()
+        {
+            return m_definitions;
+        }
+
+        /// <summary>The properties a bill of materials shows: the items', their reference designators' and its rows'.</summary>
+        public PropertyDefinitionList GetAllItemBomPropertyDefinitions()
+        {
+            return m_bomDefinitions;
         }
 
         /// <summary>The watermark that the item's state asks for on the DWF of one of its files.</summary>

@@ -1,0 +1,1 @@
+HeaderGraphic.aspx
