@@ -208,10 +208,14 @@ namespace Connectivity.Services.Item
             Engineering
         }
 
-        /// <summary>What the BOM is read for.</summary>
+        /// <summary>What the BOM is read for, and what a view of it shows.</summary>
+        [Flags]
         public enum BOMViewEditOptions
         {
-            View
+            View = 0,
+            ShowChildren = 1,
+            ShowBOM = 2,
+            CollapseBOMToRootPartOnlyIfItHasNoChildren = 4
         }
 
         private readonly List<ItemRevision> m_revisions;

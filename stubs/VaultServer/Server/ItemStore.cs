@@ -105,6 +105,7 @@ namespace VaultServer
     internal static class ItemStore
     {
         public const string ItemClass = "ITEM";
+        public const string RefDesClass = "REFDES";
 
         /// <summary>The item properties of a fresh server: (system name, display name, type).</summary>
         private static readonly string[][] s_itemProperties =
@@ -120,6 +121,15 @@ namespace VaultServer
             new[] { "LastModifiedDate", "Last Updated", "DateTime" },
             new[] { "EffectiveStart", "Effectivity Start", "DateTime" },
             new[] { "Thumbnail", "Thumbnail", "Image" },
+            new[] { "ControlledByChangeOrder", "Controlled by Change Order", "Bool" },
+        };
+
+        /// <summary>The properties of the reference designators of a bill of materials on a fresh server.</summary>
+        private static readonly string[][] s_refDesProperties =
+        {
+            new[] { "Tag", "Tag", "String" },
+            new[] { "Location", "Location", "String" },
+            new[] { "Installation", "Installation", "String" },
         };
 
         /// <summary>Gives a store the item definitions a fresh server has, if it lacks them; true if it did.</summary>
@@ -130,6 +140,12 @@ namespace VaultServer
             {
                 foreach (string[] p in s_itemProperties)
                     data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = ItemClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = true });
+                changed = true;
+            }
+            if (!data.PropertyDefinitions.Any(p => p.EntityClass == RefDesClass))
+            {
+                foreach (string[] p in s_refDesProperties)
+                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = RefDesClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = true });
                 changed = true;
             }
             if (!data.Categories.Any(c => c.EntityClass == ItemClass))
@@ -239,6 +255,7 @@ namespace VaultServer
                     return creator != null ? creator.Name : null;
                 case "LastModifiedDate": return item.CreateDate;
                 case "EffectiveStart": return item.EffectiveStart;
+                case "ControlledByChangeOrder": return data.ChangeOrders.Any(c => c.IsOpen && c.ItemMasterIds.Contains(item.MasterId));
                 case null:
                     PropValueRecord value = item.Properties.FirstOrDefault(p => p.DefId == def.Id);
                     return value == null ? null : Parse(value.Value, def.DataType);
