@@ -354,7 +354,7 @@ namespace Connectivity.Services.Item
     }
 
     /// <summary>The item services of the vault the application is signed in to.</summary>
-    public class ItemServices
+    public partial class ItemServices
     {
         private static readonly ItemServices s_instance = new ItemServices();
 

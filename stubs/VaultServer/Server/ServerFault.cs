@@ -30,6 +30,7 @@ namespace VaultServer
         public static class Restriction
         {
             public const int DuplicateItemNumber = 5;
+            public const int ItemCircularDependency = 14;
             public const int ItemInvalidStateTransition = 21;
             public const int ItemLocked = 25;
         }

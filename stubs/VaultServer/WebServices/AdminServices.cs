@@ -18,7 +18,7 @@ namespace Autodesk.Connectivity.WebServices
         }
     }
 
-    public class AdminService : AdminServiceBase
+    public partial class AdminService : AdminServiceBase
     {
         public Permission[] GetPermissionsByUserId(long userId)
         {
@@ -46,7 +46,7 @@ namespace Autodesk.Connectivity.WebServices
     /// The vaults' service; here the settings the server keeps for its clients (the web client's),
     /// by the server host name and vault the client names and by level.
     /// </summary>
-    public class KnowledgeVaultService : WebServiceBase<KnowledgeVaultSvc.SecurityHeader>
+    public partial class KnowledgeVaultService : WebServiceBase<KnowledgeVaultSvc.SecurityHeader>
     {
         public KnowledgeVaultService() : base("KnowledgeVaultService.asmx") { }
 
@@ -115,7 +115,7 @@ namespace Autodesk.Connectivity.WebServices
             }))[0];
         }
     }
-    public class PackageService : WebServiceBase<PackageSvc.SecurityHeader> { public PackageService() : base("PackageService.asmx") { } }
-    public class ReplicationService : WebServiceBase<ReplicationSvc.SecurityHeader> { public ReplicationService() : base("ReplicationService.asmx") { } }
+    public partial class PackageService : WebServiceBase<PackageSvc.SecurityHeader> { public PackageService() : base("PackageService.asmx") { } }
+    public partial class ReplicationService : WebServiceBase<ReplicationSvc.SecurityHeader> { public ReplicationService() : base("ReplicationService.asmx") { } }
     public class RevisionService : WebServiceBase<RevisionSvc.SecurityHeader> { public RevisionService() : base("RevisionService.asmx") { } }
 }

@@ -10,7 +10,7 @@ using VaultServer;
 
 namespace Autodesk.Connectivity.WebServices
 {
-    public class DocumentService : WebServiceBase<DocumentSvc.SecurityHeader>
+    public partial class DocumentService : WebServiceBase<DocumentSvc.SecurityHeader>
     {
         public DocumentService() : base("DocumentService.asmx") { }
 
@@ -340,7 +340,7 @@ namespace Autodesk.Connectivity.WebServices
         }
     }
 
-    public class PropertyService : WebServiceBase<PropertySvc.SecurityHeader>
+    public partial class PropertyService : WebServiceBase<PropertySvc.SecurityHeader>
     {
         public PropertyService() : base("PropertyService.asmx") { }
 

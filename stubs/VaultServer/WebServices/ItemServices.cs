@@ -114,7 +114,7 @@ namespace Autodesk.Connectivity.WebServices
         public string StateName { get; set; }
     }
 
-    public class ChangeOrderService : WebServiceBase<ChangeOrderSvc.SecurityHeader>
+    public partial class ChangeOrderService : WebServiceBase<ChangeOrderSvc.SecurityHeader>
     {
         public ChangeOrderService() : base("ChangeOrderService.asmx") { }
 
@@ -130,7 +130,7 @@ namespace Autodesk.Connectivity.WebServices
         }
     }
 
-    public class CategoryService : WebServiceBase<CategorySvc.SecurityHeader>
+    public partial class CategoryService : WebServiceBase<CategorySvc.SecurityHeader>
     {
         public CategoryService() : base("CategoryService.asmx") { }
 
@@ -143,7 +143,7 @@ namespace Autodesk.Connectivity.WebServices
         }
     }
 
-    public class ItemService : WebServiceBase<ItemSvc.SecurityHeader>
+    public partial class ItemService : WebServiceBase<ItemSvc.SecurityHeader>
     {
         public ItemService() : base("ItemService.asmx") { }
 
@@ -173,7 +173,8 @@ namespace Autodesk.Connectivity.WebServices
 
         /// <summary>
         /// A new uncommitted iteration of the item revision's latest iteration, for the session's
-        /// user to edit; refused while another user edits the item.
+        /// user to edit; refused while another user edits the item. Editing a released revision
+        /// starts the item's next revision, in work in progress.
         /// </summary>
         public Item EditItem(long itemRevisionId)
         {
@@ -190,7 +191,50 @@ namespace Autodesk.Connectivity.WebServices
                     throw ServerFault.Create(ServerFault.RestrictionsOccurred, "The item is being edited by another user.",
                         new object[] { ServerFault.Restriction.ItemLocked, latest.ItemNumber, latest.Revision, user != null ? user.Name : string.Empty });
                 }
-                return new object[] { ToItem(data, ItemStore.NewIteration(data, session, latest)) };
+                ItemRecord iteration = ItemStore.NewIteration(data, session, latest);
+                if (latest.LifeCycleStateId == ReleasedState)
+                {
+                    iteration.RevisionId = data.NewId();
+                    iteration.Revision = NextRevision(latest.Revision);
+                    iteration.LifeCycleStateId = 0;
+                }
+                return new object[] { ToItem(data, iteration) };
+            }))[0];
+        }
+
+        private const long ReleasedState = 2;
+
+        /// <summary>The label after the one given: A, B, ... Z, AA, AB, ...</summary>
+        internal static string NextRevision(string revision)
+        {
+            char[] label = (revision ?? string.Empty).ToCharArray();
+            for (int n = label.Length - 1; n >= 0; n--)
+            {
+                if (label[n] < 'Z')
+                {
+                    label[n]++;
+                    return new string(label);
+                }
+                label[n] = 'A';
+            }
+            return "A" + new string(label);
+        }
+
+        /// <summary>Replaces the bill of materials of the session's uncommitted iteration: each child item (by one of its iterations) with its quantity, order and whether the quantity is static.</summary>
+        public Item SetItemBOMAssociations(long itemId, ItemAssoc[] associations)
+        {
+            return (Item)Invoke("SetItemBOMAssociations", new object[] { itemId, associations }, () => Call((data, session) =>
+            {
+                ItemRecord item = Uncommitted(data, session, itemId);
+                item.BomLinks = associations.Select(a => new BomLinkRecord
+                {
+                    Id = a.Id != 0 ? a.Id : data.NewId(), ChildMasterId = ItemStore.Iteration(data, session, a.CldItemId).MasterId,
+                    Quantity = a.Quant, BomOrder = a.BOMOrder, IsStatic = a.IsStatic, Units = a.Units
+                }).ToList();
+                if (item.BomLinks.Any(l => l.ChildMasterId == item.MasterId))
+                    throw ServerFault.Create(ServerFault.RestrictionsOccurred, "An item cannot be in its own bill of materials.",
+                        new object[] { ServerFault.Restriction.ItemCircularDependency, item.ItemNumber });
+                return new object[] { ToItem(data, item) };
             }))[0];
         }
 
