@@ -44,7 +44,7 @@ namespace Connectivity.Explorer.Item
         public ItemMasterControl()
         {
             m_view = (GridView)m_grid.MainView;
-            m_view.SelectionChanged += (sender, e) => ExplorerApp.Application.ExplorerForm.CommandManager.UpdateItems();
+            m_view.SelectionChanged += (sender, e) => ExplorerApp.Application.ExplorerForm.ViewSelectionChanged();
             m_view.DoubleClick += (sender, e) => ShowItem();
             m_view.MouseDown += OnMouseDown;
             Controls.Add(m_grid);

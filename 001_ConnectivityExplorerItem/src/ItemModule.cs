@@ -20,6 +20,8 @@ namespace Connectivity.Explorer.Item
             ExplorerTypeManager.Register(application, new ItemObjectType());
             ExplorerTypeManager.Register(application, new ItemMasterType());
             application.CommandConfiguration.LoadResourceConfiguration(typeof(ItemModule).Assembly, CommandConfigurationResource);
+            ItemVerticalGridProvider.Register();
+            ItemAssociatedFileVerticalGridProvider.Register();
             application.AppSignin += OnSignin;
             application.ShellWindowLoaded += OnShellWindowLoaded;
         }

@@ -3,3 +3,5 @@ namespace Connectivity.ClientShared.Doc.API { }
 namespace Connectivity.ClientShared.Doc.Presentation.API { }
 namespace Connectivity.Explorer.Document.Objects { }
 namespace Connectivity.Explorer.ChangeOrderObjects.Objects { }
+namespace Connectivity.Request.Runtime { }
+namespace Connectivity.Request.Item.Exceptions { }

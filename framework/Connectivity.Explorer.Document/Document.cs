@@ -232,6 +232,13 @@ namespace Connectivity.Explorer.Foundation
             return null;
         }
 
+        /// <summary>The ids of the properties whose values break their policies in the item's iteration.</summary>
+        public static object GetPropertyComplianceFailures(ItemRevision itemRevision)
+        {
+            return ItemServices.Instance.GetPropConstraintFailuresByMasterIds(new List<long> { itemRevision.MasterID })
+                .Where(f => f.ItemIterationId == itemRevision.IterationID).Select(f => f.PropertyDefinitionId).ToList();
+        }
+
         /// <summary>The property definition of the entity class with the id; null if there is none.</summary>
         public static PropertyDefinition GetPropertyDefinitionFromId(string entityClassId, long propertyDefinitionId)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -41,6 +42,7 @@ namespace Connectivity.Explorer.Framework
         private readonly NavigationControl m_navigationControl;
         private readonly ExplorerStatusBar m_statusBar = new ExplorerStatusBar();
         private readonly ExplorerPreviewPanel m_previewPanel = new ExplorerPreviewPanel();
+        private readonly PropertyPane m_propertyPane = new PropertyPane { Dock = DockStyle.Right, Width = 290 };
         private ExplorerSelectionSet m_navSelection = new ExplorerSelectionSet();
         private IExplorerControl m_activeView;
         private int m_navigationWidth = 300;
@@ -60,6 +62,8 @@ namespace Connectivity.Explorer.Framework
             m_previewPanel.Control.Dock = DockStyle.Bottom;
             m_previewPanel.Control.Height = 150;
             m_split.Panel2.Controls.Add(m_viewHost);
+            m_split.Panel2.Controls.Add(new Splitter { Dock = DockStyle.Right });
+            m_split.Panel2.Controls.Add(m_propertyPane);
             m_split.Panel2.Controls.Add(m_previewPanel.Control);
             m_split.Panel2.Controls.Add(m_titleBar);
 
@@ -145,6 +149,13 @@ namespace Connectivity.Explorer.Framework
             return new ExplorerCommandContext(m_navSelection, inView ? m_activeView.SelectionSet : m_navSelection) { ActiveControl = active };
         }
 
+        /// <summary>Called by a view when its selection changes: the commands and the property pane follow it.</summary>
+        public void ViewSelectionChanged()
+        {
+            m_commandManager.UpdateItems();
+            m_propertyPane.ShowObjects(m_activeView != null && m_activeView.SelectionSet != null ? m_activeView.SelectionSet.Objects : new List<IExplorerObject>());
+        }
+
         /// <summary>Shows what a command changed: the view reads its objects again and selects an object added.</summary>
         internal void ApplyChanges(ChangeList changes)
         {
@@ -153,7 +164,7 @@ namespace Connectivity.Explorer.Framework
             m_activeView.Refresh();
             if (changes.Additions.Count == 1)
                 m_activeView.SetSelection(changes.Additions.Cast<IExplorerObject>().First(), null);
-            m_commandManager.UpdateItems();
+            ViewSelectionChanged();
         }
 
         /// <summary>Selects the object in the navigation pane, which shows its view; false if the pane does not show it.</summary>
@@ -200,6 +211,7 @@ namespace Connectivity.Explorer.Framework
                     m_viewHost.Controls.Remove(m_activeView.Control);
             }
             m_activeView = view;
+            m_propertyPane.ShowObjects(new List<IExplorerObject>());
             if (view != null)
             {
                 if (view.Control.Parent != m_viewHost)

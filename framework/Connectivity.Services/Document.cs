@@ -116,7 +116,7 @@ namespace Connectivity.Services.Document
     }
 
     /// <summary>One version of a file.</summary>
-    public class FileVersion : IComparable<FileVersion>
+    public class FileVersion : IComparable<FileVersion>, IEntity
     {
         public enum DependencyRelationEnum
         {
@@ -189,6 +189,12 @@ namespace Connectivity.Services.Document
         }
 
         public long MasterId { get; private set; }
+
+        public long EntityMasterId
+        {
+            get { return MasterId; }
+        }
+
         public string Name { get; private set; }
         public int VersionNumber { get; private set; }
         public string Comment { get; private set; }

@@ -197,6 +197,24 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void PropertyPaneGroupsItemsByCategoryAndLoadsTheirValues()
+        {
+            SignedIn();
+            var items = new[] { "Shaft", "Gear" }.Select(t => new ItemRevisionExplorerObject(CreateItem(t))).ToList();
+            ItemRevision part = ItemDataMgr.Instance.EditItemRevision(CreateItem("Pin"));
+            part.CategoryId = VaultServerFixture.Read().Categories.Single(c => c.Name == "Part").Id;
+            ItemDataMgr.Instance.UpdateItems(new List<ItemRevision> { part });
+            items.Add(new ItemRevisionExplorerObject(ItemServices.Instance.GetTipItemRevision(part.MasterID)));
+
+            var provider = CommonApp.Instance.Services.Get<IVerticalGridProvider, Type>(typeof(ItemRevisionExplorerObject));
+            List<VerticalGridBoundObject> bound = items.Select(i => provider.GetBoundObject(i)).ToList();
+            Assert.Equal(new[] { "General (2 items)", "Part (1 items)" }, provider.GetWildcards(bound).Select(w => w.Text).OrderBy(t => t));
+
+            provider.BulkLoadPropertyValues(bound, new List<string>(), 2);
+            Assert.Equal(new object[] { "Shaft", "Gear", "Pin" }, bound.Select(b => b.Values.Single(v => v.Key.SystemName == "Title(Item,CO)").Value));
+        }
+
+        [Fact]
         public void ItemSwitchOffHidesGoToItem()
         {
             SignedIn();
