@@ -60,6 +60,7 @@ namespace Connectivity.Explorer.Item
         private readonly EditCreateTabControl m_tabControl = new EditCreateTabControl { Dock = DockStyle.Fill };
         private readonly Button m_okButton = new Button { Text = "OK", DialogResult = DialogResult.OK };
         private readonly Button m_cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+        private readonly Button m_editButton = new Button { Text = "Edit" };
         private ItemRevisionExplorerObject m_itemRevision;
 
         public EditCreateForm()
@@ -72,12 +73,14 @@ namespace Connectivity.Explorer.Item
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 40, Padding = new Padding(6) };
             buttons.Controls.Add(m_cancelButton);
             buttons.Controls.Add(m_okButton);
+            buttons.Controls.Add(m_editButton);
             Controls.Add(m_tabControl);
             Controls.Add(m_header);
             Controls.Add(buttons);
             AcceptButton = m_okButton;
             CancelButton = m_cancelButton;
             m_okButton.Click += OnOk;
+            m_editButton.Click += OnEdit;
             SetMode(ComponentMode.READ_MODE);
         }
 
@@ -96,6 +99,7 @@ namespace Connectivity.Explorer.Item
             Mode = mode;
             Text = mode == ComponentMode.NEW_MODE ? "New Item" : mode == ComponentMode.EDIT_MODE ? "Edit Item" : "Item";
             m_okButton.Visible = mode != ComponentMode.READ_MODE;
+            m_editButton.Visible = mode == ComponentMode.READ_MODE && ExplorerDataModel != null;
             m_cancelButton.Text = mode == ComponentMode.READ_MODE ? "Close" : "Cancel";
             if (m_itemRevision != null)
                 m_tabControl.GeneralControl.SetItemRevision(m_itemRevision, mode);
@@ -118,6 +122,20 @@ namespace Connectivity.Explorer.Item
         {
             m_header.Text = number + "  (" + m_itemRevision.ItemRevision.Revision + ")";
             m_tabControl.GeneralControl.SetDisplayNumber(number);
+        }
+
+        /// <summary>Opens the item shown for editing: a new iteration of it, which OK then stores and Cancel deletes.</summary>
+        private void OnEdit(object sender, EventArgs e)
+        {
+            try
+            {
+                SetItemRevision(new ItemRevisionExplorerObject(ExplorerDataModel.EditItemRevision(m_itemRevision.ItemRevision)));
+                SetMode(ComponentMode.EDIT_MODE);
+            }
+            catch (Exception ex)
+            {
+                ItemRestrictionUtility.HandleException(ex, (long)ProductOperations.EditItem);
+            }
         }
 
         /// <summary>Keeps the form open while a value is not valid or breaks the property policies.</summary>

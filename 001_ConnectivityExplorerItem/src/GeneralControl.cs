@@ -25,7 +25,7 @@ namespace Connectivity.Explorer.Item
         private readonly TextBox m_description = new TextBox { Dock = DockStyle.Fill, Multiline = true, Height = 48 };
         private readonly ComboBox m_category = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
         private readonly TextBox m_units = new TextBox { Dock = DockStyle.Fill };
-        private readonly Label m_state = new Label { Dock = DockStyle.Fill, TextAlign = System.Drawing.ContentAlignment.MiddleLeft };
+        private readonly ComboBox m_state = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
         private readonly DataGridView m_properties = new DataGridView
         {
             Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false,
@@ -83,7 +83,17 @@ namespace Connectivity.Explorer.Item
             m_title.Text = revision.Title;
             m_description.Text = revision.Description;
             m_units.Text = revision.Unit;
-            m_state.Text = ItemUI.ItemStateName(revision.LifecycleID);
+            // the state, and in a form that changes the item, the states it may go to
+            List<LifeCycleDefinition> states = ItemDataMgr.Instance.GetLifeCycleDefinitions();
+            LifeCycleDefinition state = states.FirstOrDefault(d => d.Id == revision.LifecycleID);
+            m_state.Items.Clear();
+            if (state != null)
+            {
+                m_state.Items.Add(state);
+                if (mode != ComponentMode.READ_MODE)
+                    m_state.Items.AddRange(states.Where(d => state.SuccessorStateIDs.Contains(d.Id)).Cast<object>().ToArray());
+                m_state.SelectedIndex = 0;
+            }
 
             var categories = new GetAvailableCategories("ITEM");
             RequestRuntimeManager.Instance.RequestExecutor.Execute(categories);
@@ -102,7 +112,7 @@ namespace Connectivity.Explorer.Item
             bool editing = mode != ComponentMode.READ_MODE;
             m_number.ReadOnly = mode != ComponentMode.NEW_MODE;
             m_title.ReadOnly = m_description.ReadOnly = m_units.ReadOnly = !editing;
-            m_category.Enabled = editing;
+            m_category.Enabled = m_state.Enabled = editing;
             m_properties.ReadOnly = !editing;
             m_properties.Columns[0].ReadOnly = true;
             m_fileLinks.Mode = mode;
@@ -141,6 +151,8 @@ namespace Connectivity.Explorer.Item
             revision.Unit = m_units.Text;
             if (m_category.SelectedItem != null)
                 revision.CategoryId = ((EntityCategory)m_category.SelectedItem).ID;
+            if (m_state.SelectedItem != null)
+                revision.LifecycleID = ((LifeCycleDefinition)m_state.SelectedItem).Id;
             foreach (KeyValuePair<ItemProperty, object> value in values)
                 value.Key.PropertyItem.Value = value.Value;
         }

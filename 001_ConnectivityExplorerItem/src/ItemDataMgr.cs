@@ -83,6 +83,23 @@ namespace Connectivity.Explorer.Item
             return committed;
         }
 
+        /// <summary>
+        /// Gives the iterations this user edits of the revisions given their effective and expire
+        /// dates (start[n] and end[n] for revision n) and, with commit, stores them.
+        /// </summary>
+        public List<ItemRevision> UpdateItemEffectivities(List<long> revisionIds, List<DateTime> effectStartDates, List<DateTime> effectEndDates, bool commit)
+        {
+            var editing = new List<ItemRevision>();
+            for (int n = 0; n < revisionIds.Count; n++)
+            {
+                ItemRevision itemRevision = m_revisions.GetAllItemRevisionList().Where(r => r.RevisionID == revisionIds[n] && !r.Committed).OrderByDescending(r => r.IterationID).First();
+                itemRevision.EffectStartDate = effectStartDates[n];
+                itemRevision.EffectEndDate = effectEndDates[n];
+                editing.Add(itemRevision);
+            }
+            return commit ? Commit(editing) : editing;
+        }
+
         /// <summary>Deletes an uncommitted iteration, as a cancelled create or edit does.</summary>
         public void DeleteItemIteration(ItemRevision itemRevision)
         {

@@ -183,24 +183,43 @@ namespace Connectivity.Explorer.Item
                     m_view.SelectRow(row);
         }
 
-        /// <summary>The item of the row clicked, shown in a form that changes nothing.</summary>
+        /// <summary>
+        /// The item of the row clicked, shown in the item form; where the user chose to edit it
+        /// there, OK stores the edited iteration and Cancel deletes it.
+        /// </summary>
         private void ShowItem()
         {
             int[] rows = m_view.GetSelectedRows();
             if (rows.Length != 1)
                 return;
+            EditCreateForm form = null;
             try
             {
-                using (var form = new EditCreateForm())
+                form = new EditCreateForm();
+                form.ExplorerDataModel = ItemDataMgr.Instance;
+                form.SetItemRevision(ObjectAt(rows[0]));
+                form.SetMode(ComponentMode.READ_MODE);
+                DialogResult result = form.ShowDialog(FindForm());
+                if (form.Mode == ComponentMode.EDIT_MODE)
                 {
-                    form.ExplorerDataModel = ItemDataMgr.Instance;
-                    form.SetItemRevision(ObjectAt(rows[0]));
-                    form.ShowDialog(FindForm());
+                    if (result == DialogResult.OK)
+                        ItemDataMgr.Instance.UpdateItem(form.GetItemRevision());
+                    else
+                        ItemDataMgr.Instance.DeleteItemIteration(form.GetItemRevision().ItemRevision);
+                    Reload();
+                    ExplorerApp.Application.ExplorerForm.ViewSelectionChanged();
                 }
             }
             catch (Exception ex)
             {
-                CommonMessageBox.Show(ex);
+                if (form != null && form.Mode == ComponentMode.EDIT_MODE)
+                    ItemDataMgr.Instance.DeleteItemIteration(form.GetItemRevision().ItemRevision);
+                ItemRestrictionUtility.HandleException(ex, (long)ProductOperations.UpdateItem);
+            }
+            finally
+            {
+                if (form != null)
+                    form.Dispose();
             }
         }
 

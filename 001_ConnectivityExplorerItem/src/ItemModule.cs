@@ -2,6 +2,7 @@ using System;
 
 using Connectivity.Application.VaultBase;
 using Connectivity.Common;
+using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Framework;
 
 namespace Connectivity.Explorer.Item
@@ -34,7 +35,7 @@ namespace Connectivity.Explorer.Item
             ItemDataMgr.Instance.Refresh();
         }
 
-        /// <summary>The context menus of the item master node and of items.</summary>
+        /// <summary>The context menus of the item master node, of items and of files.</summary>
         private static void OnShellWindowLoaded(object sender, EventArgs e)
         {
             var application = (ApplicationClass)sender;
@@ -42,6 +43,9 @@ namespace Connectivity.Explorer.Item
                 new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "ItemMaster.ContextMenu") });
             CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(ItemRevisionExplorerObject),
                 new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "Item.ContextMenu") });
+            ExplorerContextMenu files = CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "File.ContextMenu");
+            CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(FileExplorerObject), new[] { files });
+            CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(FileVersionExplorerObject), new[] { files });
         }
     }
 }

@@ -5,3 +5,5 @@ namespace Connectivity.Explorer.Document.Objects { }
 namespace Connectivity.Explorer.ChangeOrderObjects.Objects { }
 namespace Connectivity.Request.Runtime { }
 namespace Connectivity.Request.Item.Exceptions { }
+namespace Connectivity.Explorer.ChangeOrderObjects.Forms { }
+namespace Connectivity.Application.Explorer { }

@@ -134,7 +134,7 @@ namespace Connectivity.Explorer.Document
                         CommonMessageBox.Show(obj.Name + " has no primary file to view.", ExplorerApp.Instance.Title);
                         continue;
                     }
-                    Open(Download(versionId));
+                    Open(DocServices.Instance.DownloadFileVersion(versionId));
                 }
             }
             catch (Exception ex)
@@ -153,28 +153,6 @@ namespace Connectivity.Explorer.Document
             return primary != null ? primary.FileIterationID : 0;
         }
 
-        /// <summary>Downloads the version's contents under the user's temporary folder; the path of the copy.</summary>
-        internal static string Download(long versionId)
-        {
-            var manager = ConnectionManager.Instance.Connection.WebServiceManager;
-            WS.File version = manager.DocumentService.GetFileById(versionId);
-            WS.ByteArray ticket = manager.DocumentService.GetDownloadTicketsByFileIds(new[] { versionId })[0];
-            string folder = Path.Combine(Path.GetTempPath(), "VaultView", versionId.ToString());
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, version.Name);
-            FileSystemRequest.DeleteLocalFile(path);
-            using (FileStream file = System.IO.File.Create(path))
-            {
-                const long partSize = 1024 * 1024;
-                for (long first = 0; first < version.FileSize; first += partSize)
-                {
-                    byte[] part = manager.FilestoreService.DownloadFilePart(ticket.Bytes, first, Math.Min(first + partSize, version.FileSize) - 1, true);
-                    file.Write(part, 0, part.Length);
-                }
-            }
-            return path;
-        }
-
         private static void Open(string path)
         {
             try
@@ -188,6 +166,19 @@ namespace Connectivity.Explorer.Document
             {
                 CommonMessageBox.Show("No program on this machine opens '" + path + "'.", ExplorerApp.Instance.Title);
             }
+        }
+    }
+
+    /// <summary>The document requests, as the explorer modules use them.</summary>
+    public static class RequestWrapper
+    {
+        /// <summary>The DWF attached to the version (its visualization file); null if it has none.</summary>
+        public static FileVersion GetAssociatedDWFFileVersionRequestWrapper(FileVersion fileVersion)
+        {
+            var connection = ConnectionManager.Instance.Connection;
+            WS.FileAssoc dwf = connection.WebServiceManager.DocumentService.GetFileAssociationsByIds(new[] { fileVersion.VersionId }, false, false)
+                .FirstOrDefault(a => a.Typ == "Attachment" && (a.CldFile.Name.EndsWith(".dwf", StringComparison.OrdinalIgnoreCase) || a.CldFile.Name.EndsWith(".dwfx", StringComparison.OrdinalIgnoreCase)));
+            return dwf == null ? null : File.FromWebService(connection, dwf.CldFile).VersionOf(dwf.CldFile);
         }
     }
 
@@ -252,6 +243,31 @@ namespace Connectivity.Explorer.Foundation
 
 namespace Connectivity.Services.Document
 {
+    /// <summary>A file and its path in the vault.</summary>
+    public class FilePath
+    {
+        public FilePath(File file, string path)
+        {
+            File = file;
+            Path = path;
+        }
+
+        public File File { get; private set; }
+        public string Path { get; private set; }
+    }
+
+    /// <summary>A document operation refused for restrictions: RestrictionsDialog.RestrictionReasonPair entries.</summary>
+    public class DocumentException : Exception
+    {
+        public DocumentException(string message, System.Collections.ArrayList restrictionList)
+            : base(message)
+        {
+            RestrictionList = restrictionList;
+        }
+
+        public System.Collections.ArrayList RestrictionList { get; private set; }
+    }
+
     /// <summary>The document services of the vault the application is signed in to.</summary>
     public class DocServices
     {
@@ -260,6 +276,45 @@ namespace Connectivity.Services.Document
         public static DocServices Instance
         {
             get { return s_instance; }
+        }
+
+        /// <summary>A file, seen through the version given (rather than its latest).</summary>
+        public File GetFileByVersionId(long fileVersionId)
+        {
+            return File.OfVersion(ConnectionManager.Instance.Connection.WebServiceManager.DocumentService.GetFileById(fileVersionId));
+        }
+
+        /// <summary>The versions' files (each seen through the version given) with their paths in the vault.</summary>
+        public List<FilePath> GetFilePathsByFileIds(long[] fileVersionIds)
+        {
+            var service = ConnectionManager.Instance.Connection.WebServiceManager.DocumentService;
+            return fileVersionIds.Select(id =>
+            {
+                WS.File version = service.GetFileById(id);
+                return new FilePath(File.OfVersion(version), service.GetFolderById(version.FolderId).FullName + "/" + version.Name);
+            }).ToList();
+        }
+
+        /// <summary>Downloads the version's contents under the user's temporary folder; the path of the copy.</summary>
+        public string DownloadFileVersion(long versionId)
+        {
+            var manager = ConnectionManager.Instance.Connection.WebServiceManager;
+            WS.File version = manager.DocumentService.GetFileById(versionId);
+            WS.ByteArray ticket = manager.DocumentService.GetDownloadTicketsByFileIds(new[] { versionId })[0];
+            string folder = Path.Combine(Path.GetTempPath(), "VaultView", versionId.ToString());
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, version.Name);
+            FileSystemRequest.DeleteLocalFile(path);
+            using (FileStream file = System.IO.File.Create(path))
+            {
+                const long partSize = 1024 * 1024;
+                for (long first = 0; first < version.FileSize; first += partSize)
+                {
+                    byte[] part = manager.FilestoreService.DownloadFilePart(ticket.Bytes, first, Math.Min(first + partSize, version.FileSize) - 1, true);
+                    file.Write(part, 0, part.Length);
+                }
+            }
+            return path;
         }
 
         public List<FileVersion> GetFileVersionsByIDs(long[] fileVersionIds)

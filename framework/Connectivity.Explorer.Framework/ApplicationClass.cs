@@ -224,6 +224,7 @@ namespace Connectivity.Explorer.Framework
     {
         private static readonly ExplorerApp s_instance = new ExplorerApp();
         private static readonly PropertyManager s_propertyManager = new PropertyManager();
+        private static readonly ExplorerShortcutMgr s_shortcutMgr = new ExplorerShortcutMgr();
 
         private ExplorerApp()
         {
@@ -240,6 +241,12 @@ namespace Connectivity.Explorer.Framework
         public static PropertyManager PropertyManager
         {
             get { return s_propertyManager; }
+        }
+
+        /// <summary>The user's shortcuts.</summary>
+        public static ExplorerShortcutMgr ShortcutMgr
+        {
+            get { return s_shortcutMgr; }
         }
 
         /// <summary>The application's title, for the shell's messages.</summary>

@@ -43,7 +43,7 @@ namespace Connectivity.Explorer.Framework
         public RestrictionsDialog(ArrayList restrictionReasonPairs)
         {
             Size = new Size(520, 380);
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             MinimizeBox = MaximizeBox = false;
             ShowInTaskbar = false;
             m_list.Columns.Add("Restriction", 200);

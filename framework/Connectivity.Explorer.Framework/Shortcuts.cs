@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
 
 namespace Connectivity.Explorer.Framework.ShortcutMgr
 {
@@ -56,6 +58,106 @@ namespace Connectivity.Explorer.Framework.ShortcutMgr
             if (form.ViewControl == null)
                 throw new InvalidOperationException(NavigationContext.Object.Name + " has no view to show " + ViewContext.Object.Name + " in.");
             form.ViewControl.SetSelection(ViewContext.Object, callback);
+        }
+    }
+}
+
+namespace Connectivity.Explorer.Framework
+{
+    using Connectivity.ClientShared.VaultManager;
+    using Connectivity.Explorer.Framework.ShortcutMgr;
+
+    /// <summary>
+    /// The user's shortcuts of this session: a panel of the navigation pane lists them, and a
+    /// double click on one goes to its object.
+    /// </summary>
+    public class ExplorerShortcutMgr
+    {
+        private readonly List<Shortcut> m_shortcuts = new List<Shortcut>();
+        private ShortcutsView m_view;
+
+        public IList<Shortcut> Shortcuts
+        {
+            get { return m_shortcuts.AsReadOnly(); }
+        }
+
+        /// <summary>Adds the shortcut to the list, which the navigation pane shows from the first one on.</summary>
+        public void AddShortcutNode(Shortcut shortcut)
+        {
+            m_shortcuts.Add(shortcut);
+            ExplorerForm form = ExplorerApp.Application.ExplorerForm;
+            if (m_view == null || m_view.List.IsDisposed)
+            {
+                m_view = new ShortcutsView();
+                form.NavigationControl.AddGroup("ShortcutsGroup", "Shortcuts", null).AddPanel("ShortcutsPanel", m_view, "Shortcuts", -1, 25);
+            }
+            m_view.List.Items.Add(shortcut);
+        }
+
+        /// <summary>The list of the shortcuts.</summary>
+        private class ShortcutsView : IExplorerControl
+        {
+            public readonly ListBox List = new ListBox { DisplayMember = "Name", IntegralHeight = false };
+
+            public ShortcutsView()
+            {
+                List.DoubleClick += (sender, e) =>
+                {
+                    var shortcut = List.SelectedItem as Shortcut;
+                    if (shortcut == null)
+                        return;
+                    try
+                    {
+                        shortcut.Select(null);
+                    }
+                    catch (Exception ex)
+                    {
+                        ManagerMessageBox.Show(ex);
+                    }
+                };
+            }
+
+            public void Activate(IExplorerObject activator)
+            {
+            }
+
+            public void Deactivate()
+            {
+            }
+
+            public CommandProviderSet CommandProviders
+            {
+                get { return null; }
+            }
+
+            public Control Control
+            {
+                get { return List; }
+            }
+
+            public ICustomizer Customizer
+            {
+                get { return null; }
+            }
+
+            public ISelectionProvider SelectionProvider
+            {
+                get { return null; }
+            }
+
+            public ExplorerSelectionSet SelectionSet
+            {
+                get { return new ExplorerSelectionSet(); }
+            }
+
+            public void SetSelection(IExplorerObject selection, SetSelectionCallback callback)
+            {
+            }
+
+            public void Refresh()
+            {
+                List.Refresh();
+            }
         }
     }
 }

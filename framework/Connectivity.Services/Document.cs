@@ -108,6 +108,12 @@ namespace Connectivity.Services.Document
             return new File(latest, version.FolderId);
         }
 
+        /// <summary>A file seen through the version given, whether or not it is the latest.</summary>
+        public static File OfVersion(WS.File version)
+        {
+            return new File(version, version.FolderId);
+        }
+
         /// <summary>The version of this file the server returned.</summary>
         public FileVersion VersionOf(WS.File version)
         {

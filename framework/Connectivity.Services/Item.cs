@@ -69,8 +69,25 @@ namespace Connectivity.Services.Item
         }
     }
 
+    /// <summary>A file version linked to an item iteration, as the iteration's links are read for restoring it.</summary>
+    public class ItemFileLink
+    {
+        internal ItemFileLink(WS.ItemFileAssoc link)
+        {
+            FileIterationID = link.CldFileId;
+            FileCloaked = link.Cloaked;
+            Type = FileAssociation.FromWebService(link).FileLinkType;
+        }
+
+        public long FileIterationID { get; private set; }
+        public ItemFileLinkType Type { get; private set; }
+
+        /// <summary>Whether the user may not see the file.</summary>
+        public bool FileCloaked { get; private set; }
+    }
+
     /// <summary>An iteration of an item revision, as the server returned it; the edit form changes its values.</summary>
-    public class ItemRevision : IEntity
+    public class ItemRevision : IEntity, ILifeCycleControlled
     {
         /// <summary>How an item is added to a change order.</summary>
         public enum AddToCOTypes
@@ -137,6 +154,23 @@ namespace Connectivity.Services.Item
         public DateTime LastModifiedDate { get; private set; }
         public DateTime EffectStartDate { get; set; }
         public DateTime EffectEndDate { get; set; }
+
+        string ILifeCycleControlled.Number
+        {
+            get { return ItemNumber; }
+        }
+
+        DateTime ILifeCycleControlled.EffectiveDate
+        {
+            get { return EffectStartDate; }
+            set { EffectStartDate = value; }
+        }
+
+        DateTime ILifeCycleControlled.ExpireDate
+        {
+            get { return EffectEndDate; }
+            set { EffectEndDate = value; }
+        }
 
         /// <summary>Whether the iteration is stored for everyone; false while it is created or edited.</summary>
         public bool Committed { get; private set; }
@@ -404,6 +438,37 @@ namespace Connectivity.Services.Item
                 CldFileId = a.FileIterationID,
                 Typ = (a.FileLinkType == ItemFileLinkType.Primary ? "Primary" : a.FileLinkType == ItemFileLinkType.PrimarySub ? "PrimarySub" : a.FileLinkType.ToString())
             }).ToArray()));
+        }
+
+        /// <summary>The file links of the iteration as the server has them now, with the links to files cloaked for this user marked so.</summary>
+        public List<ItemFileLink> GetItemFileLinks(ItemRevision itemRevision)
+        {
+            return (Service.GetItemById(itemRevision.IterationID).FileAssocs ?? new WS.ItemFileAssoc[0]).Select(l => new ItemFileLink(l)).ToList();
+        }
+
+        /// <summary>The earlier revisions of the item that were released, which it can be restored to: the latest iteration of each, the first revision first.</summary>
+        public List<ItemRevision> GetRestorableItemRevisions(long itemMasterId)
+        {
+            ItemRevision tip = GetTipItemRevision(itemMasterId);
+            return GetItemRevisionHistory(tip).Where(r => r.RevisionID != tip.RevisionID && r.LifecycleID == ReleasedStateId).ToList();
+        }
+
+        /// <summary>The id of the released state of the items' lifecycle.</summary>
+        private const long ReleasedStateId = 2;
+
+        /// <summary>
+        /// Restores an uncommitted iteration to an earlier one (its values too, unless
+        /// restoreFileOnly), with the design links given, and commits it.
+        /// </summary>
+        public ItemRevision RestoreItem(long itemIterationId, long fromItemIterationId, long primaryId, bool isPrimarySubcomp, List<long> secondaryIds, List<long> standardComponentIds, List<long> secondarySubcompIds, bool restoreFileOnly)
+        {
+            var links = new List<WS.ItemFileAssoc>();
+            if (primaryId > 0)
+                links.Add(new WS.ItemFileAssoc { CldFileId = primaryId, Typ = isPrimarySubcomp ? "PrimarySub" : "Primary" });
+            links.AddRange(secondaryIds.Select(id => new WS.ItemFileAssoc { CldFileId = id, Typ = ItemFileLinkType.SECONDARY.ToString() }));
+            links.AddRange(standardComponentIds.Select(id => new WS.ItemFileAssoc { CldFileId = id, Typ = ItemFileLinkType.STANDARD_COMPONENT.ToString() }));
+            links.AddRange(secondarySubcompIds.Select(id => new WS.ItemFileAssoc { CldFileId = id, Typ = ItemFileLinkType.SECONDARY_SUBCOMP.ToString() }));
+            return new ItemRevision(Service.RestoreItem(itemIterationId, fromItemIterationId, links.ToArray(), restoreFileOnly));
         }
 
         /// <summary>The latest revisions of the items that link a version of the file.</summary>

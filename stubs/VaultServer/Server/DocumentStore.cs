@@ -46,6 +46,8 @@ namespace VaultServer
         [XmlAttribute] public long CheckedOutUserId;
         [XmlAttribute] public string CheckedOutPath;
         [XmlAttribute] public bool Hidden;
+        /// <summary>The users who may not see the file (it is cloaked for them).</summary>
+        public List<long> CloakedFor = new List<long>();
     }
 
     public class FileVersionRecord

@@ -159,7 +159,8 @@ namespace VaultServer
                 // the ids the clients know: work in progress 0, in review 1, released 2, obsolete 3
                 data.ItemLifeCycleStates.Add(State(0, "Work in Progress", 1, 2));
                 data.ItemLifeCycleStates.Add(State(1, "In Review", 0, 2));
-                data.ItemLifeCycleStates.Add(State(2, "Released", 3));
+                // a released item taken back to work in progress starts its next revision
+                data.ItemLifeCycleStates.Add(State(2, "Released", 0, 3));
                 data.ItemLifeCycleStates.Add(State(3, "Obsolete"));
                 changed = true;
             }

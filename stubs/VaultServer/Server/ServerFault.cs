@@ -31,6 +31,7 @@ namespace VaultServer
         {
             public const int DuplicateItemNumber = 5;
             public const int ItemCircularDependency = 14;
+            public const int ItemEffectivityStartMustBeImmediateOrFuture = 17;
             public const int ItemInvalidStateTransition = 21;
             public const int ItemLocked = 25;
         }

@@ -173,8 +173,7 @@ namespace Autodesk.Connectivity.WebServices
 
         /// <summary>
         /// A new uncommitted iteration of the item revision's latest iteration, for the session's
-        /// user to edit; refused while another user edits the item. Editing a released revision
-        /// starts the item's next revision, in work in progress.
+        /// user to edit; refused while another user edits the item.
         /// </summary>
         public Item EditItem(long itemRevisionId)
         {
@@ -191,14 +190,7 @@ namespace Autodesk.Connectivity.WebServices
                     throw ServerFault.Create(ServerFault.RestrictionsOccurred, "The item is being edited by another user.",
                         new object[] { ServerFault.Restriction.ItemLocked, latest.ItemNumber, latest.Revision, user != null ? user.Name : string.Empty });
                 }
-                ItemRecord iteration = ItemStore.NewIteration(data, session, latest);
-                if (latest.LifeCycleStateId == ReleasedState)
-                {
-                    iteration.RevisionId = data.NewId();
-                    iteration.Revision = NextRevision(latest.Revision);
-                    iteration.LifeCycleStateId = 0;
-                }
-                return new object[] { ToItem(data, iteration) };
+                return new object[] { ToItem(data, ItemStore.NewIteration(data, session, latest)) };
             }))[0];
         }
 
@@ -240,8 +232,10 @@ namespace Autodesk.Connectivity.WebServices
 
         /// <summary>
         /// Stores the values of the session's uncommitted iterations given (number, title,
-        /// description, units, category, effectivity, state) and commits them; a number that
-        /// another item has is refused.
+        /// description, units, category, effectivity, state) and commits them. A number that
+        /// another item has, a state the item's state does not lead to and an effectivity that
+        /// starts before today are refused. A released item taken back to work in progress
+        /// starts its next revision.
         /// </summary>
         public Item[] UpdateAndCommitItems(Item[] items)
         {
@@ -259,6 +253,10 @@ namespace Autodesk.Connectivity.WebServices
                 if (refused.Count > 0)
                     throw ServerFault.Create(ServerFault.RestrictionsOccurred, "The item cannot change to that state.",
                         refused.Select(p => new object[] { ServerFault.Restriction.ItemInvalidStateTransition, p.r.ItemNumber }).ToArray());
+                var past = items.Zip(records, (i, r) => new { i, r }).Where(p => p.i.EffStart != p.r.EffectiveStart && p.i.EffStart.Date < DateTime.Today).ToList();
+                if (past.Count > 0)
+                    throw ServerFault.Create(ServerFault.RestrictionsOccurred, "An effectivity cannot start in the past.",
+                        past.Select(p => new object[] { ServerFault.Restriction.ItemEffectivityStartMustBeImmediateOrFuture, p.r.ItemNumber }).ToArray());
                 for (int n = 0; n < items.Length; n++)
                 {
                     Item item = items[n];
@@ -269,6 +267,11 @@ namespace Autodesk.Connectivity.WebServices
                     record.Units = item.Units;
                     if (data.Categories.Any(c => c.EntityClass == ItemStore.ItemClass && c.Id == item.CatId))
                         record.CategoryId = item.CatId;
+                    if (record.LifeCycleStateId == ReleasedState && item.LfCycStateId == 0)
+                    {
+                        record.RevisionId = data.NewId();
+                        record.Revision = NextRevision(record.Revision);
+                    }
                     record.LifeCycleStateId = item.LfCycStateId;
                     record.EffectiveStart = item.EffStart;
                     record.EffectiveEnd = item.EffEnd;
@@ -306,11 +309,43 @@ namespace Autodesk.Connectivity.WebServices
                 new object[] { ToItem(data, ItemStore.Tip(data, session, itemMasterId)) }))[0];
         }
 
-        /// <summary>An iteration by its id.</summary>
+        /// <summary>An iteration by its id; its links to files cloaked for the session's user are marked so.</summary>
         public Item GetItemById(long itemId)
         {
             return (Item)Invoke("GetItemById", new object[] { itemId }, () => Call((data, session) =>
-                new object[] { ToItem(data, ItemStore.Iteration(data, session, itemId)) }))[0];
+                new object[] { ToItem(data, ItemStore.Iteration(data, session, itemId), session.UserId) }))[0];
+        }
+
+        /// <summary>
+        /// Gives the session's uncommitted iteration the values of an earlier iteration of the item
+        /// (title, description, units, category, properties and bill of materials) unless
+        /// filesOnly, and the design links given (its attachments stay), and commits it.
+        /// </summary>
+        public Item RestoreItem(long itemId, long fromItemId, ItemFileAssoc[] fileLinks, bool filesOnly)
+        {
+            return (Item)Invoke("RestoreItem", new object[] { itemId, fromItemId, fileLinks, filesOnly }, () => Call((data, session) =>
+            {
+                ItemRecord item = Uncommitted(data, session, itemId);
+                ItemRecord from = ItemStore.Iteration(data, session, fromItemId);
+                if (from.MasterId != item.MasterId)
+                    throw ServerFault.Create(ServerFault.NotFound, "Item iteration " + fromItemId + " is not an iteration of " + item.ItemNumber + ".");
+                if (!filesOnly)
+                {
+                    ItemRecord copy = ItemStore.NewIteration(data, session, from);
+                    data.Items.Remove(copy);
+                    item.Title = copy.Title;
+                    item.Description = copy.Description;
+                    item.Units = copy.Units;
+                    item.CategoryId = copy.CategoryId;
+                    item.Properties = copy.Properties;
+                    item.BomLinks = copy.BomLinks;
+                }
+                item.FileLinks = item.FileLinks.Where(l => l.Type == "Attachment").Concat(fileLinks.Select(l => new ItemFileLinkRecord { FileVersionId = l.CldFileId, Type = l.Typ })).ToList();
+                item.CreateDate = DateTime.Now;
+                item.Committed = true;
+                item.EditUserId = 0;
+                return new object[] { ToItem(data, item) };
+            }))[0];
         }
 
         /// <summary>The latest iteration of each revision of the item, the first revision first.</summary>
@@ -476,6 +511,12 @@ namespace Autodesk.Connectivity.WebServices
 
         internal static Item ToItem(VaultData data, ItemRecord item)
         {
+            return ToItem(data, item, 0);
+        }
+
+        /// <summary>The entity of an iteration; its links to files cloaked for the user given are marked so.</summary>
+        internal static Item ToItem(VaultData data, ItemRecord item, long userId)
+        {
             CategoryRecord category = data.Categories.FirstOrDefault(c => c.Id == item.CategoryId);
             return new Item
             {
@@ -488,7 +529,8 @@ namespace Autodesk.Connectivity.WebServices
                 FileAssocs = item.FileLinks.Select(l =>
                 {
                     FileVersionRecord version = data.FileVersions.FirstOrDefault(v => v.Id == l.FileVersionId);
-                    return new ItemFileAssoc { CldFileId = l.FileVersionId, FileName = version != null ? version.Name : string.Empty, Typ = l.Type };
+                    FileMasterRecord master = version != null ? data.FileMasters.FirstOrDefault(m => m.Id == version.MasterId) : null;
+                    return new ItemFileAssoc { CldFileId = l.FileVersionId, FileName = version != null ? version.Name : string.Empty, Typ = l.Type, Cloaked = master != null && master.CloakedFor.Contains(userId) };
                 }).ToArray()
             };
         }
