@@ -445,7 +445,7 @@ namespace Autodesk.Connectivity.WebServices
                     return state != null && state.Released && !data.FileVersions.Any(v => v.MasterId == master.Id && v.VersionNumber > version.VersionNumber
                         && data.LifeCycleStates.Any(s => s.Id == v.LifeCycleStateId && s.Released));
                 case "RevisionConsumable": return state != null && state.Released;
-                case "ItemLinked":
+                case "ItemLinked": return data.Items.Any(i => i.Committed && i.FileLinks.Any(l => data.FileVersions.Any(v => v.Id == l.FileVersionId && v.MasterId == master.Id)));
                 case "ControlledByChangeOrder": return false;
                 case "NumManualAttachments": return 0;
                 case "FileSize": return version.Size;
