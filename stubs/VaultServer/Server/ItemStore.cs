@@ -85,6 +85,13 @@ namespace VaultServer
         [XmlAttribute] public long Id;
         [XmlAttribute] public long StateId;
         [XmlAttribute] public string Text;
+        [XmlAttribute] public string FontName;
+        /// <summary>"Small", "Medium" or "Large".</summary>
+        [XmlAttribute] public string FontSize;
+        /// <summary>The text's colour, as ARGB.</summary>
+        [XmlAttribute] public int Color;
+        /// <summary>"Horizontal", "Diagonal" or "Border".</summary>
+        [XmlAttribute] public string Position;
     }
 
     /// <summary>A change order and the items it controls while it is neither closed nor cancelled.</summary>

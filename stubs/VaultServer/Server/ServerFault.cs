@@ -22,6 +22,8 @@ namespace VaultServer
         public const int FileExists = 1008;
         public const int RestrictionsOccurred = 1100;
         public const int NotPermitted = 1016;
+        public const int UnitInUse = 1017;
+        public const int MessageQueuingNotInstalled = 1018;
         public const int UnknownVault = Connectivity.Server.Common.Currency.ErrorEnums.KnowledgeVaultDoesNotExist;
 
         private const string Namespace = "http://AutodeskDM/Services";
@@ -34,6 +36,7 @@ namespace VaultServer
             public const int ItemEffectivityStartMustBeImmediateOrFuture = 17;
             public const int ItemInvalidStateTransition = 21;
             public const int ItemLocked = 25;
+            public const int ItemNotEditable = 30;
         }
 
         public static SoapException Create(int code, string message)

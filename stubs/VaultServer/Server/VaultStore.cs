@@ -37,6 +37,22 @@ namespace VaultServer
         public List<PropConstraintRecord> PropConstraints = new List<PropConstraintRecord>();
         public List<WatermarkRecord> Watermarks = new List<WatermarkRecord>();
         public List<ChangeOrderRecord> ChangeOrders = new List<ChangeOrderRecord>();
+        public List<UnitRecord> Units = new List<UnitRecord>();
+        public List<RevisionSchemeRecord> RevisionSchemes = new List<RevisionSchemeRecord>();
+        public List<TransitionActionRecord> TransitionActions = new List<TransitionActionRecord>();
+
+        /// <summary>Whether only the users the list allows may change items in the released and obsolete states.</summary>
+        public bool UseItemStateAcl;
+        public List<StateAclEntryRecord> ItemStateAcl = new List<StateAclEntryRecord>();
+
+        /// <summary>Whether a design file may be linked to one item only.</summary>
+        public bool RestrictAssignDesignFiles;
+
+        /// <summary>Whether the DWFs of items' files show their lifecycle state's watermark.</summary>
+        public bool WatermarkingEnabled;
+
+        /// <summary>The message queues of the link to an ERP system; null while none is set.</summary>
+        public MsmqSettingsRecord MsmqSettings;
 
         /// <summary>The number the item numbering gives next.</summary>
         public long NextItemNumber = 100001;
@@ -239,7 +255,7 @@ namespace VaultServer
                 using (FileStream file = OpenExclusive(path))
                 {
                     VaultData data = file.Length == 0 ? NewServer(path) : (VaultData)s_serializer.Deserialize(file);
-                    bool upgraded = DocumentStore.EnsureBaseDefinitions(data) | ItemStore.EnsureItemDefinitions(data);
+                    bool upgraded = DocumentStore.EnsureBaseDefinitions(data) | ItemStore.EnsureItemDefinitions(data) | ItemAdminStore.EnsureItemAdministration(data);
                     T result = call(data);
                     if (writes || upgraded || file.Length == 0)
                     {

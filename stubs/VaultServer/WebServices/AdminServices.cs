@@ -115,7 +115,5 @@ namespace Autodesk.Connectivity.WebServices
             }))[0];
         }
     }
-    public partial class PackageService : WebServiceBase<PackageSvc.SecurityHeader> { public PackageService() : base("PackageService.asmx") { } }
     public partial class ReplicationService : WebServiceBase<ReplicationSvc.SecurityHeader> { public ReplicationService() : base("ReplicationService.asmx") { } }
-    public class RevisionService : WebServiceBase<RevisionSvc.SecurityHeader> { public RevisionService() : base("RevisionService.asmx") { } }
 }

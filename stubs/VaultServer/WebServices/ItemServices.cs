@@ -87,6 +87,13 @@ namespace Autodesk.Connectivity.WebServices
         public long Id { get; set; }
         public long LfCycStateId { get; set; }
         public string Text { get; set; }
+        public string FontName { get; set; }
+        /// <summary>"Small", "Medium" or "Large".</summary>
+        public string FontSize { get; set; }
+        /// <summary>The text's colour, as ARGB.</summary>
+        public int Color { get; set; }
+        /// <summary>"Horizontal", "Diagonal" or "Border".</summary>
+        public string Position { get; set; }
     }
 
     /// <summary>A constraint of a property's values; CatId 0 is for every category.</summary>
@@ -183,6 +190,9 @@ namespace Autodesk.Connectivity.WebServices
                 ItemRecord latest = ItemStore.Visible(data, session).Where(i => i.RevisionId == itemRevisionId && i.Committed).OrderByDescending(i => i.Id).FirstOrDefault();
                 if (latest == null)
                     throw ServerFault.Create(ServerFault.NotFound, "There is no item revision " + itemRevisionId + " in this vault.");
+                if (!ItemAdminStore.MayChange(data, session.UserId, latest.LifeCycleStateId))
+                    throw ServerFault.Create(ServerFault.RestrictionsOccurred, "The item's state is locked for you.",
+                        new object[] { ServerFault.Restriction.ItemNotEditable, latest.ItemNumber });
                 ItemRecord editing = data.Items.FirstOrDefault(i => i.MasterId == latest.MasterId && !i.Committed && i.EditUserId != session.UserId);
                 if (editing != null)
                 {
@@ -193,8 +203,6 @@ namespace Autodesk.Connectivity.WebServices
                 return new object[] { ToItem(data, ItemStore.NewIteration(data, session, latest)) };
             }))[0];
         }
-
-        private const long ReleasedState = 2;
 
         /// <summary>The label after the one given: A, B, ... Z, AA, AB, ...</summary>
         internal static string NextRevision(string revision)
@@ -234,8 +242,9 @@ namespace Autodesk.Connectivity.WebServices
         /// Stores the values of the session's uncommitted iterations given (number, title,
         /// description, units, category, effectivity, state) and commits them. A number that
         /// another item has, a state the item's state does not lead to and an effectivity that
-        /// starts before today are refused. A released item taken back to work in progress
-        /// starts its next revision.
+        /// starts before today are refused. A state change whose transition has the next-revision
+        /// action (a released item taken back to work in progress, on a fresh server) starts the
+        /// item's next revision.
         /// </summary>
         public Item[] UpdateAndCommitItems(Item[] items)
         {
@@ -267,7 +276,7 @@ namespace Autodesk.Connectivity.WebServices
                     record.Units = item.Units;
                     if (data.Categories.Any(c => c.EntityClass == ItemStore.ItemClass && c.Id == item.CatId))
                         record.CategoryId = item.CatId;
-                    if (record.LifeCycleStateId == ReleasedState && item.LfCycStateId == 0)
+                    if (item.LfCycStateId != record.LifeCycleStateId && (ItemAdminStore.TransitionAction(data, record.LifeCycleStateId, item.LfCycStateId) & ItemAdminStore.NextRevisionAction) != 0)
                     {
                         record.RevisionId = data.NewId();
                         record.Revision = NextRevision(record.Revision);
@@ -385,7 +394,7 @@ namespace Autodesk.Connectivity.WebServices
         public WatermarkingParameter[] GetAllDWFWatermarkDefinitions()
         {
             return (WatermarkingParameter[])Invoke("GetAllDWFWatermarkDefinitions", new object[0], () => Call((data, session) =>
-                new object[] { data.Watermarks.Select(w => new WatermarkingParameter { Id = w.Id, LfCycStateId = w.StateId, Text = w.Text }).ToArray() }))[0];
+                new object[] { data.Watermarks.Select(w => new WatermarkingParameter { Id = w.Id, LfCycStateId = w.StateId, Text = w.Text, FontName = w.FontName, FontSize = w.FontSize, Color = w.Color, Position = w.Position }).ToArray() }))[0];
         }
 
         /// <summary>Sets user-defined property values of the session's uncommitted iterations: values[n] for itemIds[n], propDefIds[n].</summary>
