@@ -50,12 +50,14 @@ namespace Connectivity.Services.Document
             CheckInSource = 1
         }
 
-        /// <summary>A search for files by one property's value.</summary>
+        /// <summary>A search for files by one property's value, or by any property's (and the contents).</summary>
         public class SearchCondition
         {
             public enum PropertySearchType
             {
-                SingleProperty
+                SingleProperty,
+                AllProperties,
+                AllPropertiesAndContent
             }
 
             public long PropertyDefinitionID { get; set; }

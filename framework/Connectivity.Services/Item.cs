@@ -178,7 +178,7 @@ namespace Connectivity.Services.Item
     }
 
     /// <summary>A BOM link: the parent iteration uses the child iteration, so many times.</summary>
-    public class ItemIterationDependency
+    public partial class ItemIterationDependency
     {
         internal ItemIterationDependency(WS.ItemAssoc link)
         {
@@ -201,7 +201,7 @@ namespace Connectivity.Services.Item
     }
 
     /// <summary>A bill of materials as of a date: the revisions in it and the links between them.</summary>
-    public class BOMLinkAndRevisions
+    public partial class BOMLinkAndRevisions
     {
         public enum BOMType
         {
@@ -215,7 +215,15 @@ namespace Connectivity.Services.Item
             View = 0,
             ShowChildren = 1,
             ShowBOM = 2,
-            CollapseBOMToRootPartOnlyIfItHasNoChildren = 4
+            CollapseBOMToRootPartOnlyIfItHasNoChildren = 4,
+            // the web client's views of a BOM: one level, the parts list, a row per reference
+            // designator (which adds their columns); UNLOCKED is a BOM viewed, not edited, and All
+            // every level of it
+            REFDES = CollapseBOMToRootPartOnlyIfItHasNoChildren,
+            UNLOCKED = 8,
+            FIRSTLEVEL = 16,
+            PARTLIST = 32,
+            All = UNLOCKED | ShowBOM
         }
 
         private readonly List<ItemRevision> m_revisions;

@@ -272,6 +272,9 @@ namespace Janus.Web.GridEX
         private readonly Dictionary<GridEXBuiltInText, string> m_texts = new Dictionary<GridEXBuiltInText, string>();
         private readonly List<GridEXRow> m_rows = new List<GridEXRow>();
 
+        /// <summary>The sort keys the rows were put in order by.</summary>
+        private string m_sortedBy;
+
         public GridEX()
             : base(HtmlTextWriterTag.Table)
         {
@@ -303,13 +306,18 @@ namespace Janus.Web.GridEX
         /// <summary>The rows on the top level.</summary>
         public GridEXRow[] GetRows()
         {
+            EnsureSorted();
             return m_rows.ToArray();
         }
 
         /// <summary>The rows on every level.</summary>
         public int RowCount
         {
-            get { return Flatten(m_rows).Count(); }
+            get
+            {
+                EnsureSorted();
+                return Flatten(m_rows).Count();
+            }
         }
 
         public int CurrentPageIndex { get; private set; }
@@ -336,17 +344,8 @@ namespace Janus.Web.GridEX
             var table = set != null && set.Tables.Count > 0 ? set.Tables[0] : DataSource as DataTable;
             if (table == null)
                 return;
-            IEnumerable<DataRow> rows = table.Rows.Cast<DataRow>();
-            foreach (GridEXSortKey key in Enumerable.Reverse(RootTable.SortKeys))
-            {
-                string member = key.Column.DataMember;
-                if (!table.Columns.Contains(member))
-                    continue;
-                rows = key.SortOrder == SortOrder.Descending
-                    ? rows.OrderByDescending(r => r[member] as IComparable, Comparer<IComparable>.Create(Compare))
-                    : rows.OrderBy(r => r[member] as IComparable, Comparer<IComparable>.Create(Compare));
-            }
-            List<DataRow> ordered = rows.ToList();
+            List<DataRow> ordered = Order(table.Rows.Cast<DataRow>(), r => r).ToList();
+            m_sortedBy = SortedBy();
             if (Hierarchical && RootTable.KeyMember != null && RootTable.ParentMember != null)
             {
                 var byKey = new Dictionary<object, GridEXRow>();
@@ -364,6 +363,42 @@ namespace Janus.Web.GridEX
             }
             else
                 m_rows.AddRange(ordered.Select(r => new GridEXRow(r, 0)));
+        }
+
+        /// <summary>Rows in the order of the sort keys, the first key first.</summary>
+        private IEnumerable<T> Order<T>(IEnumerable<T> rows, Func<T, DataRow> data)
+        {
+            foreach (GridEXSortKey key in Enumerable.Reverse(RootTable.SortKeys))
+            {
+                string member = key.Column.DataMember;
+                Func<T, IComparable> value = r => data(r).Table.Columns.Contains(member) ? data(r)[member] as IComparable : null;
+                rows = key.SortOrder == SortOrder.Descending
+                    ? rows.OrderByDescending(value, Comparer<IComparable>.Create(Compare))
+                    : rows.OrderBy(value, Comparer<IComparable>.Create(Compare));
+            }
+            return rows;
+        }
+
+        private string SortedBy()
+        {
+            return string.Join(",", RootTable.SortKeys.Select(k => k.Column.DataMember + ":" + k.SortOrder));
+        }
+
+        /// <summary>Puts the rows (each level among itself) in the order of sort keys set after they were bound.</summary>
+        private void EnsureSorted()
+        {
+            if (m_sortedBy == null || m_sortedBy == SortedBy())
+                return;
+            m_sortedBy = SortedBy();
+            Action<List<GridEXRow>> reorder = null;
+            reorder = rows =>
+            {
+                List<GridEXRow> ordered = Order(rows, r => r.DataRow).ToList();
+                rows.Clear();
+                rows.AddRange(ordered);
+                rows.ForEach(r => reorder(r.Children));
+            };
+            reorder(m_rows);
         }
 
         private static int Compare(IComparable x, IComparable y)
@@ -424,6 +459,7 @@ namespace Janus.Web.GridEX
             }
             writer.Write("</tr>");
 
+            EnsureSorted();
             List<GridEXRow> rows = Hierarchical ? Flatten(m_rows).ToList() : m_rows;
             if (rows.Count == 0)
             {

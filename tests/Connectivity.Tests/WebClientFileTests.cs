@@ -48,12 +48,6 @@ namespace Connectivity.Tests
             return m_server.DocumentService.GetLatestFilesByFolderId(m_folder.Id, true).Single(f => f.Name == name);
         }
 
-        private static string Text(string page)
-        {
-            string text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(page, "<script.*?</script>", " ", RegexOptions.Singleline), "<[^>]+>", " "));
-            return Regex.Replace(text.Replace('\u00a0', ' '), "\\s+", " ");
-        }
-
         /// <summary>The answer to a post of the page's form, unfollowed.</summary>
         private byte[] Post(string url, string page, string target)
         {

@@ -170,6 +170,13 @@ namespace Connectivity.Tests
             return response.Headers.Location.OriginalString;
         }
 
+        /// <summary>A page's text as the browser shows it, its white space made single spaces.</summary>
+        protected static string Text(string page)
+        {
+            string text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(page, "<script.*?</script>", " ", RegexOptions.Singleline), "<[^>]+>", " "));
+            return Regex.Replace(text.Replace('\u00a0', ' '), "\\s+", " ");
+        }
+
         protected static string Message(string infoPage)
         {
             return WebUtility.HtmlDecode(Regex.Match(infoPage, "<span id=\"m_errMsgLable\"[^>]*>(.*?)</span>", RegexOptions.Singleline).Groups[1].Value);
@@ -181,16 +188,17 @@ namespace Connectivity.Tests
     public class WebClientTests : SiteClient
     {
         [Fact]
-        public void APasswordLoginReachesTheFileListWithItsFrame()
+        public void APasswordLoginReachesTheItemListAndTheFilesWithTheFrame()
         {
             Assert.Equal("/default.aspx", LogIn(""));
 
             string body;
-            Assert.Equal("fileslist.aspx", Follow("default.aspx", out body));
+            Assert.Equal("itemslist.aspx", Follow("default.aspx", out body));
+            Assert.Matches("class=\"navbutton navactive\"[^>]*>Items</a>", body);
+            body = Get("fileslist.aspx");
             Assert.Contains("127.0.0.1 | Vault | Administrator", body);
             Assert.Contains(">Logout</a>", body);
             Assert.Matches("class=\"navbutton navactive\"[^>]*>Files</a>", body);
-            Assert.DoesNotContain(">Items</a>", body);
             Assert.Contains("window.location.href = \"AdvancedSearchForm.aspx?\"", body);
             Assert.Contains("f.action = \"/fileslist.aspx?preview=true\"", body);
             Assert.Contains("File List is empty", body);
@@ -223,7 +231,7 @@ namespace Connectivity.Tests
                 Assert.Equal("/default.aspx", location);
 
                 string body;
-                Assert.Equal("fileslist.aspx", Follow("default.aspx", out body));
+                Assert.Equal("itemslist.aspx", Follow("default.aspx", out body));
                 Assert.Contains("localhost | Vault | VAULT\\Administrator", body);
             }
         }

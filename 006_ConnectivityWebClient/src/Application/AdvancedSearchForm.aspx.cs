@@ -11,19 +11,15 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Xml;
 
-using Connectivity.Request.Foundation.Admin.TypeSystem;
-using Connectivity.Services.CommonUtil;
 using Connectivity.Services.Document;
-using Connectivity.Services.Foundation;
 using Connectivity.Services.Item;
-using Connectivity.Services.Vaults;
 using Connectivity.WebClient.Framework;
 using Janus.Web.GridEX;
 using Janus.Web.GridEX.EditControls.CalendarCombo;
 using AFS = Connectivity.Request.Foundation.Currency.PropertyDefinition;
-using Connectivity.Services.Document.File;
+using SearchCondition = Connectivity.Services.Document.File.SearchCondition;
 
-using ResourceUtil;
+using static Connectivity.WebClient.Application.ResourceUtil;
 using Connectivity.Web.UI.Controls;
 using Connectivity.Request.Foundation.Currency;
 
@@ -87,9 +83,9 @@ namespace Connectivity.WebClient.Application
 
                 // Results are shown for a quick search, for the print view, or once a search has
                 // run on this page. Printing is offered only outside the print view itself.
-                if (QuickSearchText != null || GenericUtil.IsPrintView() || showResult)
+                if (QuickSearchText != null || Framework.GenericUtil.IsPrintView() || showResult)
                 {
-                    m_printPreviewEnabled = !GenericUtil.IsPrintView();
+                    m_printPreviewEnabled = !Framework.GenericUtil.IsPrintView();
                     ShowResultsGrid();
                     if (SearchTypes.ItemSearch == SearchType)
                         SetItemGridControlState();
@@ -690,7 +686,7 @@ namespace Connectivity.WebClient.Application
                     {
                         // For list properties the display shows the chosen entry's label instead
                         // of its stored value.
-                        displayString = string.Format(ResourceUtility.GetString("searchConditionFormat2"),
+                        displayString = string.Format(ResourceUtility.GetString("searchConditionFormat1"),
                             propDef.ToString(), comparer.ToString(), valueDropDownList.SelectedItem.Text);
                     }
                     else
@@ -923,7 +919,7 @@ namespace Connectivity.WebClient.Application
             // The print view posts the serialized conditions, because the printing request has no
             // view state from this page. Quick search passes only the text, and advanced search
             // passes only the stored conditions.
-            if (QuickSearchText == null && GenericUtil.IsPrintView())
+            if (QuickSearchText == null && Framework.GenericUtil.IsPrintView())
             {
                 List<WebSearchCondition> searchConditionsPrintView = null;
 
@@ -952,7 +948,7 @@ namespace Connectivity.WebClient.Application
             ArrayList arFiles = null;
 
             List<PropertySortDefinition> oSorts = new List<PropertySortDefinition>();
-            GenericUtil oGenericUtil = new GenericUtil();
+            Framework.GenericUtil oGenericUtil = new Framework.GenericUtil();
             // The cookie holds "propertyId|direction". For example, "42|Descending" sorts by
             // property 42 descending. Any direction other than "Ascending" (case-insensitive)
             // means descending, and an empty id before the bar is ignored.
@@ -984,7 +980,7 @@ namespace Connectivity.WebClient.Application
             if (Request.QueryString["folderid"] != null)
                 long.TryParse(Request.QueryString["folderid"], out lngRootFolderID);
 
-            if (QuickSearchText == null && GenericUtil.IsPrintView())
+            if (QuickSearchText == null && Framework.GenericUtil.IsPrintView())
             {
                 List<WebSearchCondition> searchConditionsPrintView = null;
 

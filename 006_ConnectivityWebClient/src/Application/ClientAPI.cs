@@ -24,6 +24,8 @@ namespace Connectivity.WebClient.Application
     public enum TreeType
     {
         BomUses = 0,
+        BOM = BomUses,
+        Leveragability = BomUses,
         WhereUsed
     }
 

@@ -14,7 +14,7 @@ using Connectivity.Services.Item;
 using Connectivity.Services.Document;
 using Connectivity.WebClient.Framework;
 using Connectivity.Shared.Logging;
-using ResourceUtil;
+using static Connectivity.WebClient.Application.ResourceUtil;
 
 namespace Connectivity.WebClient.Application
 {
@@ -168,7 +168,7 @@ namespace Connectivity.WebClient.Application
 
             List<PropertySortDefinition> sortDefList = new List<PropertySortDefinition>();
 
-            GenericUtil util = new GenericUtil();
+            Framework.GenericUtil util = new Framework.GenericUtil();
             string userCookie = util.GetCookie(cookiePropertyID, string.Empty);
             if (userCookie != null && string.Empty != userCookie)
             {

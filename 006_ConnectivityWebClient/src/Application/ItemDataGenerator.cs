@@ -5,7 +5,7 @@ using System.Data;
 using System.IO;
 using System.Web;
 using Connectivity.WebClient.Framework;
-using ResourceUtil;
+using static Connectivity.WebClient.Application.ResourceUtil;
 using Connectivity.Request.Document.Currency;
 using Connectivity.Services.Item;
 using System.Globalization;

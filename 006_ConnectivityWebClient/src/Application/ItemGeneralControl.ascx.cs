@@ -48,7 +48,7 @@ namespace Connectivity.WebClient.Application
       titleLabel.Text = titleStr;
       Page.Title = titleStr;
 
-      WebPersistentObject persistentObj = new WebItemPersistentObject("ItemList");
+      IPersistentObject persistentObj = new WebItemPersistentObject("ItemList");
       List<long> propList = persistentObj.LoadProperties();
 
       IWebPropertyProvider propProvider = new WebItemObjectType(BasePage.VDFConnection);

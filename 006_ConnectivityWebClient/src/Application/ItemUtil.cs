@@ -7,7 +7,7 @@ using Connectivity.Services.Document;
 using Connectivity.Services.Item;
 using ExplorerException = Connectivity.WebClient.Framework.ExplorerException;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
-using Connectivity.Services.Item.BOMLinkAndRevisions;
+using static Connectivity.Services.Item.BOMLinkAndRevisions;
 using Connectivity.Request.Foundation.Currency;
 
 namespace Connectivity.WebClient.Application

@@ -64,7 +64,7 @@ namespace Connectivity.WebClient.Application
                     GetLocalizedString("IDS_BC_ITEMSLIST"), -1);
 
                 // The print view sets the active button without the current URL.
-                if (!GenericUtil.IsPrintView())
+                if (!Framework.GenericUtil.IsPrintView())
                 {
                     this.Master.NavigationBar.SetActiveButton(NavigationButtonIds.ItemsButtonId, this.Request.Url.AbsoluteUri);
                 }

@@ -157,7 +157,7 @@ namespace Connectivity.WebClient.Application
             // format as a valued comparison.
             if (null == m_property)
             {
-                return string.Format(ResourceUtil.ResourceUtility.GetString("searchConditionFormat2"),
+                return string.Format(ResourceUtil.ResourceUtility.GetString("searchConditionFormat1"),
                                      ResourceUtil.ResourceUtility.GetString("searchConditionAnyProperty"),
                                      strComparer, 
                                      m_value);
@@ -167,12 +167,12 @@ namespace Connectivity.WebClient.Application
                 || (m_comparer.Code == SearchConditionType.LastModifiedDay)
                 || (m_comparer.Code == SearchConditionType.LastDays))
             {
-                return string.Format(ResourceUtil.ResourceUtility.GetString("searchConditionFormat1"),
+                return string.Format(ResourceUtil.ResourceUtility.GetString("searchConditionFormat2"),
                                      m_property.ToString(),
                                      strComparer);
             }
 
-            return string.Format(ResourceUtil.ResourceUtility.GetString("searchConditionFormat2"),
+            return string.Format(ResourceUtil.ResourceUtility.GetString("searchConditionFormat1"),
                                  m_property.ToString(),
                                  strComparer,  
                                  m_value);
@@ -328,9 +328,7 @@ namespace Connectivity.WebClient.Application
                     searchConditionType = SearchConditionType.GreaterThanOrEqualTo;
                     break;
                 case SearchConditionType.Before:
-                // Before and LessThanOrEalTo are both sent as a strict LessThan with the value
-                // left unchanged.
-                case SearchConditionType.LessThanOrEalTo:
+                    // Before is sent as a strict LessThan with the value left unchanged.
                     searchConditionType = SearchConditionType.LessThan;
                     break;
                 case SearchConditionType.OnOrBefore:

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 using Connectivity.Services.Document;
 
-using Connectivity.Common.ServiceObjects;
-
 using Connectivity.WebClient.Framework;
 
 namespace Connectivity.WebClient.Application

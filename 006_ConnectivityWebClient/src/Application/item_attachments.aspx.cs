@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Janus.Web.GridEX;
-using Janus.Web.Data;
 
 using Connectivity.Services.Document;
 using Connectivity.WebClient.Framework;
@@ -117,7 +116,7 @@ namespace Connectivity.WebClient.Application
 			GenericUtil.SetJanusGridEmptyText(m_associatedGrid, BasePage.BaseCulture, BasePage.GetLocalizedString("IDS_FILEATTACHMENT_NONEITEM"));
 			
 			//To purify Grid
-			GenericUtil.GlobGridTopPanelText( m_associatedGrid );
+			Framework.GenericUtil.GlobGridTopPanelText( m_associatedGrid );
 			DataTable m_table = new DataTable();
 			m_table.Columns.Add ("ClientFileName", System.Type.GetType ("System.String"));
 
@@ -126,7 +125,7 @@ namespace Connectivity.WebClient.Application
 			column.Key = "ClientFileName";
 			column.Caption = BasePage.GetLocalizedString("IDS_ITEM_GRID_COLUMN_CAPTION_FILE_NAME");
 			column.ColumnType = Janus.Web.GridEX.ColumnType.HyperLink;
-			if(GenericUtil.IsPrintView())
+			if(Framework.GenericUtil.IsPrintView())
 			{
 				column.AllowSort = false;
 			}
@@ -149,7 +148,7 @@ namespace Connectivity.WebClient.Application
 					
 					if(fileVersion.File.Cloaked == false)
 					{
-						if (!GenericUtil.IsPrintView())
+						if (!Framework.GenericUtil.IsPrintView())
 						{
 							FileRevisionFilter fileRevFilter = new FileRevisionFilter(BasePage.FileGateway);
 							string strName = String.Format("FilePreviewPage.aspx?iterationId={0}&itemid={1}&referrer={2}&bc={3}", fileVersion.VersionId, m_itemIterationId, "ia", m_guidBreadCrumb);
@@ -196,7 +195,7 @@ namespace Connectivity.WebClient.Application
 
 		protected void m_grid_FormattingRow(object sender, Janus.Web.GridEX.RowLoadEventArgs e)
 		{
-			GenericUtil.OnFormattingRow(sender, e);
+			Framework.GenericUtil.OnFormattingRow(sender, e);
 		}
 
 		protected void m_associatedGrid_ColumnHeaderClick ( object sender, Janus.Web.GridEX.ColumnActionEventArgs e )

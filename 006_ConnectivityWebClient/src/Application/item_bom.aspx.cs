@@ -214,7 +214,7 @@ namespace Connectivity.WebClient.Application
         {
             Janus.Web.GridEX.EditControls.ComboBoxItem item = new Janus.Web.GridEX.EditControls.ComboBoxItem();
             item.Text = text;
-            item.Image = System.IO.Path.Combine(GenericUtil.GetImagePath(),imageName);
+            item.Image = System.IO.Path.Combine(Framework.GenericUtil.GetImagePath(),imageName);
             item.Value	= value;	
             return item;
         }

@@ -5,6 +5,7 @@ using System.Linq;
 
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
 using Connectivity.Request.Document.Request.File;
+using Connectivity.Request.Foundation.Currency;
 using Connectivity.Services.Document;
 using EDataType = Connectivity.Request.Foundation.Currency.PropertyDefinition.EDataType;
 using WS = Autodesk.Connectivity.WebServices;
@@ -292,6 +293,31 @@ namespace Connectivity.WebClient.Framework
             return request.Result;
         }
 
+        /// <summary>
+        /// The files under a folder, in its subfolders too, whose versions meet every condition:
+        /// the latest version of each file (as File), or with latestOnly false every version (as
+        /// FileVersion); in the order of the sorts given. Without a folder (0) or from the
+        /// product's root folder id (1) the whole vault is searched.
+        /// </summary>
+        public ArrayList GetFileVersionsByPropertySearchConditions(long rootFolderId, File.SearchCondition[] conditions, bool latestOnly, List<PropertySortDefinition> sorts)
+        {
+            long folderId = rootFolderId > 1 ? rootFolderId : GetRootFolder().Id;
+            WS.SrchCond[] search = conditions.Select(c => new WS.SrchCond
+            {
+                PropDefId = c.PropertyDefinitionID, SrchOper = c.SearchOperator, SrchTxt = c.SearchText, PropTyp = c.PropSearchType.ToString()
+            }).ToArray();
+            WS.SrchSort[] order = (sorts ?? new List<PropertySortDefinition>()).Select(s => new WS.SrchSort { PropDefId = s.Property.Id, SortAsc = s.Ascending }).ToArray();
+            WS.File[] found = Documents.FindFilesBySearchConditions(folderId, search, order, latestOnly);
+            return new ArrayList(latestOnly ? found.Select(f => (object)File.FromWebService(m_connection, f)).ToList()
+                : found.Select(f => (object)File.FromWebService(m_connection, f).VersionOf(f)).ToList());
+        }
+
+        /// <summary>The file versions with the ids given.</summary>
+        public List<FileVersion> GetFilesByVersionIds(long[] versionIds)
+        {
+            return versionIds.Select(id => Documents.GetFileById(id)).Select(v => File.FromWebService(m_connection, v).VersionOf(v)).ToList();
+        }
+
         /// <summary>The server's values of the properties given of the file versions given.</summary>
         public List<WebPropertyItem> GetPropertyItems(List<long> versionIds, List<long> propertyDefinitionIds)
         {
@@ -311,89 +337,46 @@ namespace Connectivity.WebClient.Framework
         }
     }
 
-    /// <summary>The web client's way to the vault's items.</summary>
-    public class ItemGateway
-    {
-        private const string ItemClass = "ITEM";
-        private const string RefDesClass = "REFDES";
-
-        /// <summary>The columns of a bill of materials' rows that the client fills itself: (id, display name).</summary>
-        private static readonly Tuple<long, string>[] s_bomRowColumns =
-        {
-            Tuple.Create(-199991L, "Detail ID"), Tuple.Create(-199998L, "Quantity"), Tuple.Create(-199997L, "File Name"),
-            Tuple.Create(-199996L, "File Version"), Tuple.Create(-199993L, "BOM Order")
-        };
-
-        public static long CategoryName, ControlledByChangeOrder, Description, ITEM_INSTALLATION_PROPERTY, ITEM_LOCATION_PROPERTY,
-            ITEM_TAG_PROPERTY, ItemNumber, RevNumber, State, Title;
-
-        private readonly Connection m_connection;
-        private PropertyDefinitionList m_definitions;
-        private PropertyDefinitionList m_bomDefinitions;
-
-        /// <summary>Reads the server's item and reference designator property definitions, which give the property ids.</summary>
-        public ItemGateway(Connection connection)
-        {
-            m_connection = connection;
-            if (connection != null)
-                LoadDefinitions();
-        }
-
-        private void LoadDefinitions()
-        {
-            var ids = new Dictionary<string, long>();
-            m_definitions = Definitions(ItemClass, ids);
-            m_bomDefinitions = new PropertyDefinitionList();
-            foreach (var definition in m_definitions.Concat(Definitions(RefDesClass, ids)))
-                m_bomDefinitions[definition.Key] = definition.Value;
-            foreach (var column in s_bomRowColumns)
-                m_bomDefinitions[column.Item1] = new WebPropertyDefinition { Id = column.Item1, Name = column.Item2, Key = column.Item2, DisplayName = column.Item2, DataType = EDataType.Text, Internal = true };
-            Func<string, long> id = name => ids.ContainsKey(name) ? ids[name] : 0;
-            ItemNumber = id("Number"); RevNumber = id("Revision"); Title = id("Title(Item,CO)"); Description = id("Description(Item,CO)");
-            State = id("State"); CategoryName = id("CategoryName"); ControlledByChangeOrder = id("ControlledByChangeOrder");
-            ITEM_TAG_PROPERTY = id("Tag"); ITEM_LOCATION_PROPERTY = id("Location"); ITEM_INSTALLATION_PROPERTY = id("Installation");
-        }
-
-        /// <summary>The server's property definitions of an entity class; their ids by system name go to ids.</summary>
-        private PropertyDefinitionList Definitions(string entityClass, Dictionary<string, long> ids)
-        {
-            var definitions = new PropertyDefinitionList();
-            foreach (WS.PropDef def in m_connection.WebServiceManager.PropertyService.GetPropertyDefinitionsByEntityClassId(entityClass))
-            {
-                ids[def.SysName] = def.Id;
-                definitions[def.Id] = new WebPropertyDefinition
-                {
-                    Id = def.Id, Name = def.SysName, Key = def.SysName, DisplayName = def.DispName, DataType = FileGateway.DataTypeOf(def.Typ),
-                    FormatString = def.Typ == WS.DataType.DateTime ? "g" : string.Empty, Searchable = def.Typ != WS.DataType.Image
-                };
-            }
-            return definitions;
-        }
-
-        public PropertyDefinitionList GetAllItemPropertyDefinitions()
-        {
-            return m_definitions;
-        }
-
-        /// <summary>The properties a bill of materials shows: the items', their reference designators' and its rows'.</summary>
-        public PropertyDefinitionList GetAllItemBomPropertyDefinitions()
-        {
-            return m_bomDefinitions;
-        }
-
-        /// <summary>The watermark that the item's state asks for on the DWF of one of its files.</summary>
-        public WatermarkUtil.WMParameters GetDocumentDWFWatermarkByItemIdAndFileId(long itemId, long fileId)
-        {
-            throw new NotSupportedException("The items of the vault are not shown by this site yet.");
-        }
-    }
-
     public static class FileUtil
     {
         /// <summary>The files in a folder, each with its latest version.</summary>
         public static List<File> GetFilesByParentFolderId(FileGateway gateway, long folderId)
         {
             return gateway.GetFilesByFolderId(folderId);
+        }
+
+        /// <summary>The condition that a file version is released: its revision may be used by others.</summary>
+        public static File.SearchCondition CreateReleasedCondition()
+        {
+            return new File.SearchCondition
+            {
+                PropertyDefinitionID = FileGateway.RevisionConsumable, PropSearchType = File.SearchCondition.PropertySearchType.SingleProperty,
+                ValueType = EDataType.Bool, SearchOperator = (long)SearchConditionType.IsTrue
+            };
+        }
+
+        /// <summary>
+        /// The latest versions of the files under a folder with the text in any property, or in
+        /// their contents when the site's content search is on (isContentSearch then says so); with
+        /// releasedOnly the latest released version of each file.
+        /// </summary>
+        public static ArrayList GetLatestFileVersionsByQuickSearch(FileGateway gateway, long rootFolderId, string searchText, List<PropertySortDefinition> sorts,
+            bool releasedOnly, ref bool isContentSearch)
+        {
+            isContentSearch = new ConfigMgr().NodeValueIsTrue("ContentSearch");
+            var conditions = new List<File.SearchCondition>
+            {
+                new File.SearchCondition
+                {
+                    PropSearchType = isContentSearch ? File.SearchCondition.PropertySearchType.AllPropertiesAndContent : File.SearchCondition.PropertySearchType.AllProperties,
+                    SearchOperator = (long)SearchConditionType.Contains, SearchText = searchText
+                }
+            };
+            if (!releasedOnly)
+                return gateway.GetFileVersionsByPropertySearchConditions(rootFolderId, conditions.ToArray(), true, sorts);
+            conditions.Add(CreateReleasedCondition());
+            var released = gateway.GetFileVersionsByPropertySearchConditions(rootFolderId, conditions.ToArray(), false, sorts).Cast<FileVersion>().ToList();
+            return new ArrayList(released.Where(v => !released.Any(o => o.MasterId == v.MasterId && o.VersionNumber > v.VersionNumber)).ToList());
         }
 
         /// <summary>The MIME type of a file, from its extension.</summary>

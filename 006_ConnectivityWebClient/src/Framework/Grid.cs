@@ -44,6 +44,7 @@ namespace Connectivity.WebClient.Framework
         List<long> LoadProperties(string serviceName);
     }
 
+    /// <summary>How a column shows its cells: text, an image or icon (from the image field), or a link (to the link field).</summary>
     public enum GridDataColumnType
     {
         Text,
@@ -209,8 +210,8 @@ namespace Connectivity.WebClient.Framework
                 table.Columns.Add(idColumn);
                 bindData.IdColumnMember = idColumn.ColumnName;
             }
-            if (style == GridDataStyle.TreeStyle)
-                table.Columns.Add("PID", typeof(long));
+            // the row's parent in a tree: 0 for a row at the top; a flat grid leaves it so
+            table.Columns.Add("PID", typeof(long));
             foreach (WebPropertyDefinition property in properties)
             {
                 GridDataColumn column = GetGridDataColumn(property);
@@ -415,16 +416,21 @@ namespace Connectivity.WebClient.Framework
 
         public void ShowGrid()
         {
-            Show(m_generator.GenerateBindData(GridDataStyle.Ungrouped));
+            Show(m_generator.GenerateBindData(GridDataStyle.Ungrouped), false);
         }
 
+        /// <summary>
+        /// Shows a tree: its rows nest under their parents (PID), unless the generator grouped
+        /// them (the rows of one level, without their root), which shows them as a list.
+        /// </summary>
         public void ShowTreeListGrid()
         {
-            Show(m_generator.GenerateBindData(GridDataStyle.TreeStyle));
+            Show(m_generator.GenerateBindData(GridDataStyle.TreeStyle), true);
         }
 
-        private void Show(GridBindData bindData)
+        private void Show(GridBindData bindData, bool asTree)
         {
+            bool tree = asTree && bindData.GridDataStyle != GridDataStyle.Grouped;
             var table = new GridEXTable();
             foreach (GridDataColumn column in bindData.Columns)
             {
@@ -433,7 +439,7 @@ namespace Connectivity.WebClient.Framework
                     Key = column.FieldName,
                     DataMember = column.FieldName,
                     Caption = column.Caption,
-                    ColumnType = column.ColumnType == GridDataColumnType.Image ? ColumnType.Image
+                    ColumnType = column.ColumnType == GridDataColumnType.Image || column.ColumnType == GridDataColumnType.DownloadIcon ? ColumnType.Image
                         : column.ColumnType == GridDataColumnType.Text ? ColumnType.Text : ColumnType.HyperLink,
                     UrlMember = column.ImageLinkFieldName,
                     ToolTipMember = column.TooltipFieldName,
@@ -442,7 +448,7 @@ namespace Connectivity.WebClient.Framework
                     Width = column.Width
                 });
             }
-            if (bindData.GridDataStyle == GridDataStyle.TreeStyle)
+            if (tree)
             {
                 table.KeyMember = bindData.IdColumnMember;
                 table.ParentMember = "PID";
@@ -461,7 +467,7 @@ namespace Connectivity.WebClient.Framework
             else if (m_generator != null && !m_generator.Ascending && table.Columns.Count > 0)
                 table.SortKeys.Add(new GridEXSortKey(table.Columns.First(), SortOrder.Descending));
 
-            m_grid.Hierarchical = bindData.GridDataStyle == GridDataStyle.TreeStyle;
+            m_grid.Hierarchical = tree;
             m_grid.RootTable = table;
             m_grid.DataSource = bindData.BindDataTable;
             m_grid.DataBind();

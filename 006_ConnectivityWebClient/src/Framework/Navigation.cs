@@ -181,14 +181,14 @@ namespace Connectivity.WebClient.Framework
         string GetButtonUrl(NavigationButtonId buttonId);
     }
 
-    /// <summary>What the quick search looks in.</summary>
+    /// <summary>What the quick search looks in; the pages name the same two fields in several ways.</summary>
     public enum SearchField
     {
         Items,
         Files,
-        Item,
-        File,
-        ItemSearch
+        Item = Items,
+        File = Files,
+        ItemSearch = Items
     }
 
     public interface IQuickSearch

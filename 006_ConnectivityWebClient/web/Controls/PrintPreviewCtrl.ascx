@@ -6,8 +6,9 @@ function PrintPreview() {
     f.method = "post";
     f.target = "_blank";
     f.action = "<%= HttpUtility.JavaScriptStringEncode(GetAction()) %>";
+<%-- the form data are HTML text, as a page would write them into its form --%>
 <% foreach (Connectivity.WebClient.Framework.FormData d in GetFormData()) { if (d == null) continue; %>
-    AddField(f, "<%= HttpUtility.JavaScriptStringEncode(d.Name) %>", "<%= HttpUtility.JavaScriptStringEncode(d.Value) %>");
+    AddField(f, "<%= HttpUtility.JavaScriptStringEncode(d.Name) %>", "<%= HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlDecode(d.Value)) %>");
 <% } %>
     document.body.appendChild(f);
     f.submit();

@@ -17,7 +17,7 @@ namespace VaultServer
     /// The store's contents as they are written to the data file.
     /// </summary>
     [XmlRoot("VaultServer")]
-    public class VaultData
+    public partial class VaultData
     {
         public long NextId = 1;
         public List<UserRecord> Users = new List<UserRecord>();
@@ -198,6 +198,9 @@ namespace VaultServer
         /// <summary>The administration permission; the console requires it.</summary>
         public const long AdministrationPermission = 46;
 
+        /// <summary>The permission to see items, which a fresh server's administrator has too.</summary>
+        public const long ItemReadPermission = 81;
+
         /// <summary>A ticket not used for this long is expired.</summary>
         private static readonly TimeSpan SessionTimeout = TimeSpan.FromHours(8);
 
@@ -277,6 +280,7 @@ namespace VaultServer
             var admin = new UserRecord { Id = data.NewId(), Name = "Administrator" };
             admin.SetPassword(string.Empty);
             admin.Permissions.Add(AdministrationPermission);
+            admin.Permissions.Add(ItemReadPermission);
             data.Users.Add(admin);
             AddVault(data, "Vault", Path.Combine(Path.GetDirectoryName(path), "FileStore"));
             return data;

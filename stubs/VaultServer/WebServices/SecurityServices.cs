@@ -167,10 +167,10 @@ namespace Autodesk.Connectivity.WebServices
             return (string)Invoke("Discover", new object[0], () => new object[] { ServerVersion })[0];
         }
 
-        /// <summary>The products this server runs; this one is the base vault server, without items.</summary>
+        /// <summary>The products this server runs: the base vault server and the professional one, with items.</summary>
         public string[] GetSupportedProducts()
         {
-            return (string[])Invoke("GetSupportedProducts", new object[0], () => new object[] { new[] { "Vault" } })[0];
+            return (string[])Invoke("GetSupportedProducts", new object[0], () => new object[] { new[] { "Vault", "VaultProfessional" } })[0];
         }
 
         public ServerIdentities GetServerIdentities()
