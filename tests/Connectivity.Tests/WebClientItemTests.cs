@@ -6,6 +6,9 @@ using System.Text.RegularExpressions;
 
 using Autodesk.Connectivity.WebServices;
 using Autodesk.Connectivity.WebServicesTools;
+using Autodesk.DataManagement.Client.Framework.Vault;
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
+using Connectivity.WebClient.Framework;
 using File = Autodesk.Connectivity.WebServices.File;
 using Xunit;
 
@@ -214,6 +217,23 @@ namespace Connectivity.Tests
             // the item's file is viewed as the DWF attached to it
             string viewer = "Forms/FileViewer.aspx?itemid=" + nut.Id + "&fileid=" + part.Id;
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, Send(viewer, new FormUrlEncodedContent(Fields(Get(viewer)))).Content.ReadAsByteArrayAsync().Result);
+        }
+
+        [Fact]
+        public void TheWatermarkOfAnItemsFileIsTheOneOfTheItemsLifecycleState()
+        {
+            File part = Upload("part.ipt", new byte[1]), other = Upload("other.ipt", new byte[1]);
+            Item bolt = NewItem("Bolt", 2, new[] { new ItemFileAssoc { CldFileId = part.Id, Typ = "Primary" } });
+            Item nut = NewItem("Nut", 0, new[] { new ItemFileAssoc { CldFileId = part.Id, Typ = "Primary" } });
+            VaultServerFixture.Edit(data => data.Watermarks.Add(new VaultServer.WatermarkRecord { Id = data.NewId(), StateId = 2, Text = "Released " + m_tag }));
+
+            Connection connection = Library.ConnectionManager.LogIn("localhost", "Vault", "Administrator", "", AuthenticationFlags.Standard, null).Connection;
+            var gateway = new ItemGateway(connection);
+            Assert.Equal("Released " + m_tag, gateway.GetDocumentDWFWatermarkByItemIdAndFileId(bolt.Id, part.Id).Text);
+            Assert.Null(gateway.GetDocumentDWFWatermarkByItemIdAndFileId(nut.Id, part.Id).Text);
+            var refused = Assert.Throws<ExplorerException>(() => gateway.GetDocumentDWFWatermarkByItemIdAndFileId(bolt.Id, other.Id));
+            Assert.Equal((int)ItemExCode.ITEM_FILEATTACHMENT_INVALIDFILEITERATIONID, refused.Code);
+            Library.ConnectionManager.LogOut(connection);
         }
 
         /// <summary>Picks a property and a condition on the advanced search page, enters the value and clicks the button given; the page it shows.</summary>
