@@ -69,23 +69,6 @@ namespace Connectivity.Services.Item
         }
     }
 
-    /// <summary>A file version linked to an item iteration, as the iteration's links are read for restoring it.</summary>
-    public class ItemFileLink
-    {
-        internal ItemFileLink(WS.ItemFileAssoc link)
-        {
-            FileIterationID = link.CldFileId;
-            FileCloaked = link.Cloaked;
-            Type = FileAssociation.FromWebService(link).FileLinkType;
-        }
-
-        public long FileIterationID { get; private set; }
-        public ItemFileLinkType Type { get; private set; }
-
-        /// <summary>Whether the user may not see the file.</summary>
-        public bool FileCloaked { get; private set; }
-    }
-
     /// <summary>An iteration of an item revision, as the server returned it; the edit form changes its values.</summary>
     public class ItemRevision : IEntity, ILifeCycleControlled
     {
@@ -212,7 +195,7 @@ namespace Connectivity.Services.Item
     }
 
     /// <summary>A BOM link: the parent iteration uses the child iteration, so many times.</summary>
-    public class ItemIterationDependency
+    public partial class ItemIterationDependency
     {
         internal ItemIterationDependency(WS.ItemAssoc link)
         {
@@ -235,7 +218,7 @@ namespace Connectivity.Services.Item
     }
 
     /// <summary>A bill of materials as of a date: the revisions in it and the links between them.</summary>
-    public class BOMLinkAndRevisions
+    public partial class BOMLinkAndRevisions
     {
         public enum BOMType
         {
@@ -249,7 +232,15 @@ namespace Connectivity.Services.Item
             View = 0,
             ShowChildren = 1,
             ShowBOM = 2,
-            CollapseBOMToRootPartOnlyIfItHasNoChildren = 4
+            CollapseBOMToRootPartOnlyIfItHasNoChildren = 4,
+            // the web client's views of a BOM: one level, the parts list, a row per reference
+            // designator (which adds their columns); UNLOCKED is a BOM viewed, not edited, and All
+            // every level of it
+            REFDES = CollapseBOMToRootPartOnlyIfItHasNoChildren,
+            UNLOCKED = 8,
+            FIRSTLEVEL = 16,
+            PARTLIST = 32,
+            All = UNLOCKED | ShowBOM
         }
 
         private readonly List<ItemRevision> m_revisions;
