@@ -11,8 +11,12 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Xml;
 
+using Connectivity.Request.Foundation.Admin.TypeSystem;
+using Connectivity.Services.CommonUtil;
 using Connectivity.Services.Document;
+using Connectivity.Services.Foundation;
 using Connectivity.Services.Item;
+using Connectivity.Services.Vaults;
 using Connectivity.WebClient.Framework;
 using Janus.Web.GridEX;
 using Janus.Web.GridEX.EditControls.CalendarCombo;

@@ -1,7 +1,9 @@
 using System;
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
 
 using Connectivity.Services.Document;
 using Connectivity.WebClient.Framework;
+using Connectivity.Services.Job;
 using Autodesk.Connectivity.WebServices;
 
 namespace Connectivity.WebClient.Application

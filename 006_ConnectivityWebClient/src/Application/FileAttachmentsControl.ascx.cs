@@ -12,6 +12,7 @@ using System.Data;
 
 using Connectivity.Services.Document;
 using static Connectivity.Services.Document.FileVersion;
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
 
 
 namespace Connectivity.WebClient.Application

@@ -5,6 +5,7 @@ using Connectivity.Request.Vault.Request.Authentication;
 using System.Security.Cryptography.X509Certificates;
 
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
 
 using Connectivity.Request.Document.Request.File;
 using Connectivity.Services.Document;

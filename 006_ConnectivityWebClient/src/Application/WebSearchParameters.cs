@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
+using Connectivity.Common.ServiceObjects;
 using Connectivity.Services.Document;
 
 using Connectivity.WebClient.Framework;

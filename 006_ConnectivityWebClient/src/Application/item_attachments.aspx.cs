@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Janus.Web.GridEX;
+using Janus.Web.Data;
 
 using Connectivity.Services.Document;
 using Connectivity.WebClient.Framework;

@@ -4,6 +4,7 @@ using Connectivity.Services.Item;
 using Connectivity.Common;
 using Connectivity.WebClient.Framework;
 using Janus.Web.GridEX;
+using Janus.Web.Data;
 using Connectivity.Services.Document;
 
 namespace Connectivity.WebClient.Application
