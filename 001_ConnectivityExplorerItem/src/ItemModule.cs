@@ -2,6 +2,7 @@ using System;
 
 using Connectivity.Application.VaultBase;
 using Connectivity.Common;
+using Connectivity.Explorer.Admin;
 using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Framework;
 
@@ -9,7 +10,8 @@ namespace Connectivity.Explorer.Item
 {
     /// <summary>
     /// The item module's registration with the vault explorer: its explorer types, its commands
-    /// and menus, and what it does when the explorer signs in. The host calls Register once,
+    /// and menus, its pages of the administration dialog, and what it does when the explorer
+    /// signs in. The host calls Register once,
     /// before it runs the shell.
     /// </summary>
     public static class ItemModule
@@ -23,6 +25,9 @@ namespace Connectivity.Explorer.Item
             application.CommandConfiguration.LoadResourceConfiguration(typeof(ItemModule).Assembly, CommandConfigurationResource);
             ItemVerticalGridProvider.Register();
             ItemAssociatedFileVerticalGridProvider.Register();
+            AdminToolTabControl.TabManager.RegisterAdminTab(typeof(Admin.ItemsAdminPage));
+            AdminToolTabControl.TabManager.RegisterAdminTab(typeof(Admin.ItemOptionsControl));
+            AdminToolTabControl.TabManager.RegisterAdminTab(typeof(Admin.DwfWaterMarkControl));
             application.AppSignin += OnSignin;
             application.ShellWindowLoaded += OnShellWindowLoaded;
         }

@@ -7,3 +7,7 @@ namespace Connectivity.Request.Runtime { }
 namespace Connectivity.Request.Item.Exceptions { }
 namespace Connectivity.Explorer.ChangeOrderObjects.Forms { }
 namespace Connectivity.Application.Explorer { }
+namespace DevExpress.Data.Filtering { }
+namespace DevExpress.XtraBars { }
+namespace DevExpress.XtraGrid.Views.Layout { }
+namespace DevExpress.XtraPrinting { }

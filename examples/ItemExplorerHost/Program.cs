@@ -30,8 +30,8 @@ namespace ItemExplorerHost
 
     /// <summary>
     /// The vault explorer, as far as the item module needs it: it registers the module, signs in
-    /// to the vault of its settings and shows the vault with its item master in the navigation
-    /// pane.
+    /// to the vault of its settings and shows the vault with its item master and its folders in
+    /// the navigation pane; its Tools menu opens the administration dialog.
     /// </summary>
     public class ItemExplorerApplication : VaultExplorerAppBase
     {
@@ -46,6 +46,7 @@ namespace ItemExplorerHost
         public override void Initialize()
         {
             base.Initialize();
+            CommandConfiguration.LoadResourceConfiguration(typeof(ItemExplorerApplication).Assembly, "ItemExplorerHost.Configurations.CommandConfiguration.xml");
             ItemModule.Register(this);
             ShellWindowLoaded += OnShellWindowLoaded;
             ManagerMessageBox.MessageTitle = Title;

@@ -69,8 +69,10 @@ namespace Connectivity.Explorer.Admin
         {
             foreach (Type type in TabManager.Tabs)
             {
-                var tab = (AdminTab)Activator.CreateInstance(type);
-                if (tab.AdminTabType != rightsType)
+                // a module's page is an AdminTab, or a control named by its Text that any administrator gets
+                var tab = (Control)Activator.CreateInstance(type);
+                var adminTab = tab as AdminTab;
+                if (adminTab != null && adminTab.AdminTabType != rightsType)
                 {
                     tab.Dispose();
                     continue;
@@ -78,7 +80,7 @@ namespace Connectivity.Explorer.Admin
                 var initializer = tab as IAdminInitializer;
                 if (initializer != null && !initializer.Initialize(rightsType))
                     return false;
-                var page = new TabPage(tab.Label) { Tag = tab };
+                var page = new TabPage(adminTab != null ? adminTab.Label : string.IsNullOrEmpty(tab.Text) ? tab.Name : tab.Text) { Tag = tab };
                 tab.Dock = DockStyle.Fill;
                 page.Controls.Add(tab);
                 TabPages.Add(page);
@@ -137,6 +139,117 @@ namespace Connectivity.Explorer.Admin
             var tab = m_tabs.SelectedTab != null ? m_tabs.SelectedTab.Tag as AdminTab : null;
             if (tab != null && CommonApp.Instance.HelpRequested_New != null)
                 CommonApp.Instance.HelpRequested_New(CommonApp.Instance.HelpProductName, tab.HelpKeyword);
+        }
+    }
+
+    /// <summary>Opens the administration dialog with the pages the application's modules registered.</summary>
+    public class AdministrationCommand : Connectivity.Explorer.Framework.ExplorerCommand
+    {
+        public override void OnExecute(Connectivity.Explorer.Framework.ExplorerCommandContext context)
+        {
+            using (var form = new AdminToolForm(Connectivity.Explorer.Framework.ExplorerApp.Instance.Title))
+            {
+                if (form.Initialize(AdminToolRightsTypeEnum.Admin))
+                    form.ShowDialog(CommonApp.Instance.MainForm);
+            }
+        }
+
+        public override void OnUpdate(Connectivity.Explorer.Framework.ExplorerCommandContext context, ref CommandState commandState)
+        {
+            commandState.Visible = true;
+            commandState.Enabled = true;
+        }
+    }
+}
+
+namespace Connectivity.Explorer.Admin
+{
+    /// <summary>A state's name as the system knows it and the name it is shown by.</summary>
+    public class RealNameDisplayNamePair
+    {
+        public RealNameDisplayNamePair(string realName, string displayName)
+        {
+            RealName = realName;
+            DisplayName = displayName;
+        }
+
+        public string RealName { get; private set; }
+        public string DisplayName { get; set; }
+    }
+
+    /// <summary>A lifecycle scheme whose states may be renamed.</summary>
+    public interface ILifeCyclesSchemeNamesControlled
+    {
+        RealNameDisplayNamePair Scheme { get; }
+        List<RealNameDisplayNamePair> States { get; }
+    }
+
+    public class LifeCyclesSchemeNamedControlled : ILifeCyclesSchemeNamesControlled
+    {
+        public LifeCyclesSchemeNamedControlled(RealNameDisplayNamePair scheme, List<RealNameDisplayNamePair> states)
+        {
+            Scheme = scheme;
+            States = states;
+        }
+
+        public RealNameDisplayNamePair Scheme { get; private set; }
+        public List<RealNameDisplayNamePair> States { get; private set; }
+    }
+
+    /// <summary>The lifecycle schemes whose state names the names dialog edits, and their storing.</summary>
+    public interface ILifeCyclesSchemeNamesController
+    {
+        bool init();
+        int GetSchemeCount();
+        ILifeCyclesSchemeNamesControlled GetScheme(int schemeIdx);
+        void SyncToServer();
+    }
+
+    /// <summary>Renames the states of lifecycle schemes: a row per state, its name and the name it is shown by.</summary>
+    public class LifeCycleSchemeNamesDialog : Connectivity.Explorer.Framework.ExplorerDialog
+    {
+        private readonly ILifeCyclesSchemeNamesController m_controller;
+        private readonly DataGridView m_grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
+
+        public LifeCycleSchemeNamesDialog(ILifeCyclesSchemeNamesController controller)
+        {
+            m_controller = controller;
+            Text = "Lifecycle State Names";
+            Size = new Size(420, 300);
+            StartPosition = FormStartPosition.CenterScreen;
+            MinimizeBox = MaximizeBox = false;
+            ShowInTaskbar = false;
+            m_grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "State", ReadOnly = true });
+            m_grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Display Name" });
+            for (int n = 0; n < controller.GetSchemeCount(); n++)
+            {
+                foreach (RealNameDisplayNamePair state in controller.GetScheme(n).States)
+                {
+                    int row = m_grid.Rows.Add(state.RealName, state.DisplayName);
+                    m_grid.Rows[row].Tag = state;
+                }
+            }
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 40, Padding = new Padding(6) };
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            ok.Click += (sender, e) =>
+            {
+                m_grid.EndEdit();
+                foreach (DataGridViewRow row in m_grid.Rows)
+                    ((RealNameDisplayNamePair)row.Tag).DisplayName = Convert.ToString(row.Cells[1].Value);
+                try
+                {
+                    m_controller.SyncToServer();
+                }
+                catch (Exception ex)
+                {
+                    ManagerMessageBox.Show(ex);
+                    DialogResult = DialogResult.None;
+                }
+            };
+            buttons.Controls.Add(new Button { Text = "Cancel", DialogResult = DialogResult.Cancel });
+            buttons.Controls.Add(ok);
+            Controls.Add(m_grid);
+            Controls.Add(buttons);
         }
     }
 }

@@ -118,6 +118,21 @@ namespace Connectivity.Request.Foundation.Currency
         }
     }
 
+    /// <summary>A revision scheme: the revision labels in order, and the delimiter of its levels.</summary>
+    public class RevisionScheme
+    {
+        public RevisionScheme(string name, List<string> values, string delimiter)
+        {
+            Name = name;
+            Values = values;
+            Delimiter = delimiter;
+        }
+
+        public string Name { get; private set; }
+        public List<string> Values { get; private set; }
+        public string Delimiter { get; private set; }
+    }
+
     /// <summary>Property definitions by id, and by system name.</summary>
     public class PropertyDefinitionDictionary : Dictionary<long, PropertyDefinition>
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Connectivity.Services.LifeCyclesAndRevisions
 {
@@ -6,7 +7,7 @@ namespace Connectivity.Services.LifeCyclesAndRevisions
     public interface ILifeCycleState
     {
         long Id { get; }
-        string Name { get; }
+        string Name { get; set; }
         string DefaultName { get; }
     }
 
@@ -30,5 +31,61 @@ namespace Connectivity.Services.LifeCyclesAndRevisions
         Effective,
         Superceded,
         Expired
+    }
+
+    /// <summary>What a lifecycle transition does besides changing the state.</summary>
+    public interface ILifeCycleAction
+    {
+        long Id { get; }
+        string Name { get; }
+    }
+
+    public class LifeCycleAction : ILifeCycleAction
+    {
+        public LifeCycleAction(long id, string name)
+        {
+            Id = id;
+            Name = name;
+        }
+
+        public long Id { get; private set; }
+        public string Name { get; private set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    /// <summary>A transition of a lifecycle, as the lifecycle dialog lists it.</summary>
+    public class LifeCycleDefEx
+    {
+        public string FromState { get; set; }
+        public string ToState { get; set; }
+        public string Description { get; set; }
+        public string LifecycleType { get; set; }
+        public long FromStateId { get; set; }
+        public long ToStateId { get; set; }
+
+        /// <summary>The short text that names the transition in the dialog that edits it.</summary>
+        [System.ComponentModel.Browsable(false)]
+        public string HintLabel { get; private set; }
+
+        public void SetHintLabel(string hintLabel)
+        {
+            HintLabel = hintLabel;
+        }
+    }
+
+    /// <summary>The lifecycles of a kind of entity and the actions of their transitions, for the lifecycle dialog.</summary>
+    public interface ILifeCycleController
+    {
+        /// <summary>The names of the lifecycle definitions to choose from; null when there is one.</summary>
+        List<string> GetLifeCycleDefNames();
+        List<LifeCycleDefEx> GetLifeCycleExtDefs(string defName);
+        List<ILifeCycleAction> GetLifeCycleActions();
+        string GetActionDescription(long actionId);
+        long GetLifeCycleTransitionAction(LifeCycleDefEx transitionDef);
+        void SetLifeCycleTransitionAction(LifeCycleDefEx transitionDef, long oldAction, long action);
     }
 }

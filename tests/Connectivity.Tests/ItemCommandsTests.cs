@@ -73,23 +73,7 @@ namespace Connectivity.Tests
         /// <summary>Runs the host with the test's steps once its window shows; the steps get the item master's view.</summary>
         private static void InHost(Action<ItemExplorerApplication, ItemMasterControl> steps)
         {
-            var app = new ItemExplorerApplication();
-            Exception failure = null;
-            app.ShellWindowLoaded += (sender, e) => app.ExplorerForm.Shown += (s, args) => app.ExplorerForm.BeginInvoke((Action)(() =>
-            {
-                try
-                {
-                    steps(app, (ItemMasterControl)app.ExplorerForm.ViewControl);
-                }
-                catch (Exception ex)
-                {
-                    failure = ex;
-                }
-                app.Exit();
-            }));
-            app.Run();
-            if (failure != null)
-                throw new Exception("The host's steps failed", failure);
+            Host.Run(app => steps(app, (ItemMasterControl)app.ExplorerForm.ViewControl));
         }
 
         private static ItemRecord Tip(long masterId)

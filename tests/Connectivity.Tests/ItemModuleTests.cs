@@ -18,15 +18,14 @@ using Xunit;
 
 namespace Connectivity.Tests
 {
-    /// <summary>Part 001: the item module in the explorer host, on the server stand-in.</summary>
-    [Collection("VaultServer")]
-    public class ItemModuleTests
+    /// <summary>The explorer host of part 001's tests.</summary>
+    internal static class Host
     {
         /// <summary>
         /// Runs the host as its user starts it and, once its window shows the item master, the
         /// test's steps in its message loop; then closes it.
         /// </summary>
-        private static void InHost(Action<ItemExplorerApplication> steps)
+        public static void Run(Action<ItemExplorerApplication> steps)
         {
             var app = new ItemExplorerApplication();
             Exception failure = null;
@@ -45,6 +44,16 @@ namespace Connectivity.Tests
             app.Run();
             if (failure != null)
                 throw new Exception("The host's steps failed", failure);
+        }
+    }
+
+    /// <summary>Part 001: the item module in the explorer host, on the server stand-in.</summary>
+    [Collection("VaultServer")]
+    public class ItemModuleTests
+    {
+        private static void InHost(Action<ItemExplorerApplication> steps)
+        {
+            Host.Run(steps);
         }
 
         /// <summary>A host signed in, without its window, for the module's services.</summary>

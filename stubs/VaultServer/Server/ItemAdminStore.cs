@@ -33,7 +33,7 @@ namespace VaultServer
         [XmlAttribute] public bool Allow;
     }
 
-    /// <summary>What a lifecycle transition does besides changing the state: 8 starts the item's next revision.</summary>
+    /// <summary>What a lifecycle transition does besides changing the state: 8, 16 or 32 starts the item's next revision (of the primary, secondary or tertiary level).</summary>
     public class TransitionActionRecord
     {
         [XmlAttribute] public long FromStateId;
@@ -50,8 +50,9 @@ namespace VaultServer
 
     internal static class ItemAdminStore
     {
-        /// <summary>The transition action that starts the item's next revision.</summary>
+        /// <summary>The transition action that starts the item's next primary revision, and those that start any next revision.</summary>
         public const long NextRevisionAction = 8;
+        public const long NextRevisionActions = 8 | 16 | 32;
 
         /// <summary>Gives a store what a fresh server has of item administration, if it lacks it; true if it did.</summary>
         public static bool EnsureItemAdministration(VaultData data)

@@ -276,7 +276,7 @@ namespace Autodesk.Connectivity.WebServices
                     record.Units = item.Units;
                     if (data.Categories.Any(c => c.EntityClass == ItemStore.ItemClass && c.Id == item.CatId))
                         record.CategoryId = item.CatId;
-                    if (item.LfCycStateId != record.LifeCycleStateId && (ItemAdminStore.TransitionAction(data, record.LifeCycleStateId, item.LfCycStateId) & ItemAdminStore.NextRevisionAction) != 0)
+                    if (item.LfCycStateId != record.LifeCycleStateId && (ItemAdminStore.TransitionAction(data, record.LifeCycleStateId, item.LfCycStateId) & ItemAdminStore.NextRevisionActions) != 0)
                     {
                         record.RevisionId = data.NewId();
                         record.Revision = NextRevision(record.Revision);
