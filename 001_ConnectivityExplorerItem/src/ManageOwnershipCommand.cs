@@ -24,6 +24,7 @@ using Connectivity.Services.Document;
 using Connectivity.Services.Item;
 
 using Autodesk.Connectivity.WebServices;
+using File = Connectivity.Services.Document.File;
 
 namespace Connectivity.Explorer.Item
 {

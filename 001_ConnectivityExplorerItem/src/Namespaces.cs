@@ -7,3 +7,4 @@ namespace Connectivity.Request.Runtime { }
 namespace Connectivity.Request.Item.Exceptions { }
 namespace Connectivity.Explorer.ChangeOrderObjects.Forms { }
 namespace Connectivity.Application.Explorer { }
+namespace Connectivity.ClientShared.Doc.Presentation.API.Utils.Constants { }

@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
 
+using Autodesk.Connectivity.WebServices;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
 using Connectivity.Explorer.Framework;
+using Connectivity.Proxies.Replication;
 using Connectivity.Proxies.Utils;
 
 namespace Connectivity.Application.VaultBase
@@ -26,6 +28,23 @@ namespace Connectivity.Application.VaultBase
         public VaultManager VaultManager
         {
             get { return m_vaultManager; }
+        }
+
+        private Wkgrp m_localWorkgroup;
+        private VaultConnection m_localWorkgroupConnection;
+
+        /// <summary>The replication workgroup of the server's site, read once per sign-in.</summary>
+        public Wkgrp LocalWorkgroup
+        {
+            get
+            {
+                if (m_localWorkgroupConnection != m_vaultManager.Connection && m_vaultManager.Connection != null)
+                {
+                    m_localWorkgroup = ReplicationServiceMethods.GetLocalWorkgroup(m_vaultManager.Connection.SecurityContext);
+                    m_localWorkgroupConnection = m_vaultManager.Connection;
+                }
+                return m_localWorkgroup;
+            }
         }
 
         /// <summary>Raised when the application has signed in to a vault.</summary>

@@ -9,7 +9,7 @@ namespace Connectivity.Common
     /// A modal progress window that runs its DoWork handlers on a worker thread once it is shown,
     /// and closes when the work is done.
     /// </summary>
-    public class CommonProgressDlg : Form
+    public class CommonProgressDlg : Form, ICommonProgressReporter
     {
         private readonly BackgroundWorker m_worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
         private readonly Label m_message1 = new Label { Dock = DockStyle.Top, Height = 20 };
@@ -45,8 +45,21 @@ namespace Connectivity.Common
                     RunWorkerCompleted(this, e);
                 Close();
             };
-            Shown += (sender, e) => m_worker.RunWorkerAsync();
+            Shown += (sender, e) => m_worker.RunWorkerAsync(Argument);
         }
+
+        /// <summary>A progress window with three lines of text; with marquee its bar runs without telling how far the work is.</summary>
+        public CommonProgressDlg(string title, string message1, string message2, string message3, bool marquee)
+            : this(title, message1)
+        {
+            m_message2.Text = message2;
+            m_message3.Text = message3;
+            if (marquee)
+                m_progress.Style = ProgressBarStyle.Marquee;
+        }
+
+        /// <summary>The argument the DoWork handlers get.</summary>
+        public object Argument { get; set; }
 
         /// <summary>Runs on the worker thread.</summary>
         public event DoWorkEventHandler DoWork;
@@ -80,5 +93,10 @@ namespace Connectivity.Common
             m_message2.Text = texts[2];
             m_message3.Text = texts[3];
         }
+    }
+
+    /// <summary>What reports a worker's progress: the progress window it runs in.</summary>
+    public interface ICommonProgressReporter
+    {
     }
 }

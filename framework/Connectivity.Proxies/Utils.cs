@@ -12,6 +12,16 @@ namespace Connectivity.Proxies.Utils
         {
             get { return s_instance; }
         }
+
+        /// <summary>The user and session of the vault signed in to; null while signed out.</summary>
+        public SecurityContext SecurityContext
+        {
+            get
+            {
+                var connection = Connectivity.Application.VaultBase.ConnectionManager.Instance.Connection;
+                return connection == null ? null : new SecurityContext(connection.UserID, connection.Ticket);
+            }
+        }
     }
 
     /// <summary>Who a proxy's calls are made for: the user and the session's ticket.</summary>

@@ -78,6 +78,13 @@ namespace Connectivity.Services.Document
         }
 
         public long MasterId { get; private set; }
+
+        /// <summary>The file's id: its master's.</summary>
+        public long Id
+        {
+            get { return MasterId; }
+        }
+
         public string Name { get; private set; }
         public bool Cloaked { get; private set; }
         public bool CheckedOut { get; private set; }

@@ -31,7 +31,7 @@ namespace Connectivity.Services.Item
     /// <summary>A file version linked to an item revision.</summary>
     public class FileAssociation
     {
-        /// <summary>Which links a caller asks for: design links (Primary the primary ones), or attachments.</summary>
+        /// <summary>Which links a caller asks for: design links (Primary the primary ones), attachments, or every link (UpDown).</summary>
         public enum AssociationType
         {
             Primary,
@@ -186,7 +186,7 @@ namespace Connectivity.Services.Item
 
         public List<FileAssociation> GetFileAssociations(FileAssociation.AssociationType type)
         {
-            return m_fileAssociations.Where(a => a.Type == type || (type == FileAssociation.AssociationType.DESIGN && a.Type == FileAssociation.AssociationType.Primary)).ToList();
+            return m_fileAssociations.Where(a => a.Type == type || type == FileAssociation.AssociationType.UpDown || (type == FileAssociation.AssociationType.DESIGN && a.Type == FileAssociation.AssociationType.Primary)).ToList();
         }
 
         /// <summary>Iterations are the same when their ids are.</summary>

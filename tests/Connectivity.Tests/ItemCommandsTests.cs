@@ -33,7 +33,7 @@ namespace Connectivity.Tests
         }
 
         /// <summary>A file in the vault's root folder, as the host's file list shows it.</summary>
-        private static FileExplorerObject AddFile(string name, string contents)
+        internal static FileExplorerObject AddFile(string name, string contents)
         {
             byte[] ticket = Manager.FilestoreService.UploadFilePart(null, System.Text.Encoding.UTF8.GetBytes(contents));
             Autodesk.Connectivity.WebServices.File file = Manager.DocumentService.AddUploadedFile(Manager.DocumentService.GetFolderRoot().Id, name, "", new ByteArray { Bytes = ticket });
@@ -41,7 +41,7 @@ namespace Connectivity.Tests
         }
 
         /// <summary>Stores an item with the values given, the links given and, when released is set, in the released state.</summary>
-        private static ItemRevision StoreItem(string title, bool released, params FileAssociation[] links)
+        internal static ItemRevision StoreItem(string title, bool released, params FileAssociation[] links)
         {
             ItemRevision revision = ItemDataMgr.Instance.CreateItemRevision(-1);
             if (links.Length > 0)
@@ -60,18 +60,18 @@ namespace Connectivity.Tests
             return ItemServices.Instance.GetTipItemRevision(revision.MasterID);
         }
 
-        private static FileAssociation Link(FileExplorerObject file, ItemFileLinkType type)
+        internal static FileAssociation Link(FileExplorerObject file, ItemFileLinkType type)
         {
             return new FileAssociation(file.File.FileVersion.VersionId, file.Name, string.Empty, FileAssociation.AssociationType.Primary, false, type, false);
         }
 
-        private static ExplorerCommandContext Selecting(IExplorerObject obj)
+        internal static ExplorerCommandContext Selecting(IExplorerObject obj)
         {
             return new ExplorerCommandContext(new ExplorerSelectionSet(new ItemMaster()), new ExplorerSelectionSet(obj));
         }
 
         /// <summary>Runs the host with the test's steps once its window shows; the steps get the item master's view.</summary>
-        private static void InHost(Action<ItemExplorerApplication, ItemMasterControl> steps)
+        internal static void InHost(Action<ItemExplorerApplication, ItemMasterControl> steps)
         {
             var app = new ItemExplorerApplication();
             Exception failure = null;

@@ -22,6 +22,9 @@ namespace VaultServer
         public const int FileExists = 1008;
         public const int RestrictionsOccurred = 1100;
         public const int NotPermitted = 1016;
+        public const int OwnedByAnotherWorkgroup = 1017;
+        public const int NotTransferredWithGroup = 1018;
+        public const int MessageQueueUnavailable = 1019;
         public const int UnknownVault = Connectivity.Server.Common.Currency.ErrorEnums.KnowledgeVaultDoesNotExist;
 
         private const string Namespace = "http://AutodeskDM/Services";

@@ -37,6 +37,8 @@ namespace VaultServer
         public List<PropConstraintRecord> PropConstraints = new List<PropConstraintRecord>();
         public List<WatermarkRecord> Watermarks = new List<WatermarkRecord>();
         public List<ChangeOrderRecord> ChangeOrders = new List<ChangeOrderRecord>();
+        public List<WorkgroupRecord> Workgroups = new List<WorkgroupRecord>();
+        public List<OwnershipRecord> Ownerships = new List<OwnershipRecord>();
 
         /// <summary>The number the item numbering gives next.</summary>
         public long NextItemNumber = 100001;
