@@ -11,3 +11,4 @@ namespace DevExpress.Data.Filtering { }
 namespace DevExpress.XtraBars { }
 namespace DevExpress.XtraGrid.Views.Layout { }
 namespace DevExpress.XtraPrinting { }
+namespace Connectivity.ClientShared.Doc.Presentation.API.Utils.Constants { }

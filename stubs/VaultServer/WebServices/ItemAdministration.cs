@@ -277,7 +277,7 @@ namespace Autodesk.Connectivity.WebServices
         {
             return (bool)Invoke("TestMSMQConfiguration", new object[] { settings }, () => Call<object[]>((data, session) =>
             {
-                throw ServerFault.Create(ServerFault.MessageQueuingNotInstalled, "Message Queuing is not installed on the server, so the queues of " + settings.MachineName + " cannot be reached.");
+                throw ServerFault.Create(ServerFault.MessageQueueUnavailable, "Message Queuing is not installed on the server, so the queues of " + settings.MachineName + " cannot be reached.");
             }))[0];
         }
     }
