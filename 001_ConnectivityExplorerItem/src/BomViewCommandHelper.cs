@@ -5,7 +5,7 @@ using DevExpress.XtraTreeList.Nodes;
 using Connectivity.Services.ChangeOrder;
 using Connectivity.Services.Item;
 using Connectivity.Explorer.Framework;
-using Connectivity.Explorer.Explorer.ChangeOrderObjects;
+using Connectivity.Explorer.ChangeOrderObjects;
 using Connectivity.Explorer.ChangeOrderObjects.Services;
 using Connectivity.Explorer.ChangeOrderObjects.Currencies;
 using Connectivity.Explorer.ChangeOrderObjects.ServicesOld;
@@ -37,8 +37,11 @@ namespace Connectivity.Explorer.Item
 
             // A Tag that is not an IExplorerObject reaches the delegate as null.
             IExplorerObject explorerObj = node.Tag as IExplorerObject;
-            // The delegate's out parameters replace both flags at every node visited.
-            queryCheckStateDel(explorerObj, out hasChecked, out hasUnchecked);
+            // Each node visited adds what it has to both flags.
+            bool nodeHasChecked, nodeHasUnchecked;
+            queryCheckStateDel(explorerObj, out nodeHasChecked, out nodeHasUnchecked);
+            hasChecked |= nodeHasChecked;
+            hasUnchecked |= nodeHasUnchecked;
 
             if (true == hasChecked && true == hasUnchecked)
                 return;

@@ -126,6 +126,12 @@ namespace Connectivity.Explorer.Item
             m_number.Text = number;
         }
 
+        /// <summary>Shows a title given to the revision elsewhere in the form.</summary>
+        public void SetDisplayTitle(string title)
+        {
+            m_title.Text = title;
+        }
+
         /// <summary>Reads the revision's links from the server again.</summary>
         internal void ReloadFileLinks()
         {

@@ -4,6 +4,7 @@ using Connectivity.Application.VaultBase;
 using Connectivity.Common;
 using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Framework;
+using Connectivity.Services.Item;
 
 namespace Connectivity.Explorer.Item
 {
@@ -20,6 +21,9 @@ namespace Connectivity.Explorer.Item
         {
             ExplorerTypeManager.Register(application, new ItemObjectType());
             ExplorerTypeManager.Register(application, new ItemMasterType());
+            // the columns of BOM rows: the item properties, then the BOM's own
+            ExplorerTypeManager.Register(application, new ItemPropertyObjectType());
+            ExplorerTypeManager.Register(application, new BOMObjectType());
             application.CommandConfiguration.LoadResourceConfiguration(typeof(ItemModule).Assembly, CommandConfigurationResource);
             ItemVerticalGridProvider.Register();
             ItemAssociatedFileVerticalGridProvider.Register();
@@ -35,7 +39,7 @@ namespace Connectivity.Explorer.Item
             ItemDataMgr.Instance.Refresh();
         }
 
-        /// <summary>The context menus of the item master node, of items and of files.</summary>
+        /// <summary>The context menus of the item master node, of items, of files, of the rows of BOMs and of the file links in the item form.</summary>
         private static void OnShellWindowLoaded(object sender, EventArgs e)
         {
             var application = (ApplicationClass)sender;
@@ -46,6 +50,10 @@ namespace Connectivity.Explorer.Item
             ExplorerContextMenu files = CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "File.ContextMenu");
             CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(FileExplorerObject), new[] { files });
             CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(FileVersionExplorerObject), new[] { files });
+            CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(ItemUIObject),
+                new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "BOM.ContextMenu") });
+            CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(FileAssociation),
+                new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "ItemFileLink.ContextMenu") });
         }
     }
 }

@@ -18,7 +18,8 @@ namespace Connectivity.Explorer.Item
         /// <summary>The item form the command was chosen in; null when it was chosen elsewhere.</summary>
         protected EditCreateForm GetForm(ExplorerCommandContext context)
         {
-            var control = context.ActiveControl as Control;
+            var controlObject = context.ActiveControl as EditCreateForm.EditCreateFormControlObject;
+            var control = controlObject != null ? controlObject.Control : context.ActiveControl as Control;
             return control != null ? control.FindForm() as EditCreateForm : null;
         }
 

@@ -7,3 +7,12 @@ namespace Connectivity.Request.Runtime { }
 namespace Connectivity.Request.Item.Exceptions { }
 namespace Connectivity.Explorer.ChangeOrderObjects.Forms { }
 namespace Connectivity.Application.Explorer { }
+namespace Connectivity.Explorer.ChangeOrderObjects.Services { }
+namespace Connectivity.Explorer.ChangeOrderObjects.ServicesOld { }
+namespace Connectivity.Explorer.ChangeOrderObjects.Currencies { }
+namespace Connectivity.Explorer.Pdm { }
+namespace Connectivity.Explorer.Item.UI { }
+namespace Connectivity.Explorer.Item.Forms { }
+namespace Connectivity.ClientShared.Doc.Util { }
+namespace Connectivity.Common.Util { }
+namespace Autodesk.Connectivity.WebServices.Properties { }

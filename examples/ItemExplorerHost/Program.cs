@@ -41,6 +41,9 @@ namespace ItemExplorerHost
             ExplorerTypeManager.Register(this, new VaultNodeType());
             ExplorerTypeManager.Register(this, new FolderNodeType());
             Services.Add<IVerticalGridProvider, Type>(new FileVerticalGridProvider(), typeof(FileExplorerObject));
+            // an add-in's tab on the details of items, as the explorer loads it from an add-in
+            CommandExtensionTabManager.Instance.AddTab("Item", "ItemExplorerHost.SelectionTab", "Add-in", typeof(SelectionTab),
+                (sender, e) => ((SelectionTab)e.UserControl).Show((ICommandExtensionSelectionIdProvider)e.SelectedObject));
         }
 
         public override void Initialize()
@@ -76,6 +79,22 @@ namespace ItemExplorerHost
         protected override void OnApplicationExit(EventArgs e)
         {
             SignOut();
+        }
+    }
+
+    /// <summary>The control of the example add-in's tab: what the add-in is told of the item shown.</summary>
+    public class SelectionTab : UserControl
+    {
+        private readonly Label m_text = new Label { Dock = DockStyle.Fill, Padding = new Padding(8) };
+
+        public SelectionTab()
+        {
+            Controls.Add(m_text);
+        }
+
+        public void Show(ICommandExtensionSelectionIdProvider selection)
+        {
+            m_text.Text = string.Format("Selected {0}: {1} (id {2})", selection.TypeName, selection.Label, selection.Id);
         }
     }
 

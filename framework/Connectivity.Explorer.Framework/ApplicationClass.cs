@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
@@ -275,7 +276,8 @@ namespace Connectivity.Explorer.Framework
                 IExplorerObjectType type = Application != null ? Application.ExplorerTypeManager[objectType] : null;
                 if (type == null)
                     return null;
-                provider = new Connectivity.Common.PropertyProvider(objectType) { DefinitionProvider = type, ValueProvider = type };
+                List<IExplorerObjectType> types = Application.ExplorerTypeManager.GetTypes(type.Type);
+                provider = new Connectivity.Common.PropertyProvider(objectType) { DefinitionProvider = types.Count > 1 ? new DefinitionUnion(types) : (object)type, ValueProvider = type };
                 m_providers[objectType] = provider;
                 return provider;
             }
@@ -285,16 +287,49 @@ namespace Connectivity.Explorer.Framework
         {
             get { return ExplorerApp.Application; }
         }
+
+        /// <summary>The definitions of every type registered for a class, the first registered first.</summary>
+        private class DefinitionUnion : PropertyProvider.IPropertyDefinitionProvider
+        {
+            private readonly List<IExplorerObjectType> m_types;
+
+            public DefinitionUnion(List<IExplorerObjectType> types)
+            {
+                m_types = types;
+            }
+
+            public Request.Foundation.Currency.PropertyDefinitionDictionary LoadDefinitions()
+            {
+                var definitions = new Request.Foundation.Currency.PropertyDefinitionDictionary();
+                foreach (PropertyProvider.IPropertyDefinitionProvider type in m_types.OfType<PropertyProvider.IPropertyDefinitionProvider>())
+                    foreach (Request.Foundation.Currency.PropertyDefinition definition in type.LoadDefinitions().Values)
+                        definitions.Add(definition);
+                return definitions;
+            }
+        }
     }
 
     /// <summary>The explorer object types of an application, by the class of their objects.</summary>
     public class ExplorerTypeManager
     {
         private readonly Dictionary<Type, IExplorerObjectType> m_types = new Dictionary<Type, IExplorerObjectType>();
+        private readonly Dictionary<Type, List<IExplorerObjectType>> m_allTypes = new Dictionary<Type, List<IExplorerObjectType>>();
 
+        /// <summary>Registers the type for its class; a class may have several, whose property definitions it has together.</summary>
         public static void Register(ApplicationClass application, IExplorerObjectType objectType)
         {
             application.ExplorerTypeManager.m_types[objectType.Type] = objectType;
+            List<IExplorerObjectType> types;
+            if (!application.ExplorerTypeManager.m_allTypes.TryGetValue(objectType.Type, out types))
+                application.ExplorerTypeManager.m_allTypes[objectType.Type] = types = new List<IExplorerObjectType>();
+            types.Add(objectType);
+        }
+
+        /// <summary>Every type registered for the class, the first registered first.</summary>
+        internal List<IExplorerObjectType> GetTypes(Type type)
+        {
+            List<IExplorerObjectType> types;
+            return m_allTypes.TryGetValue(type, out types) ? types : new List<IExplorerObjectType>();
         }
 
         /// <summary>The type registered for the class given or its nearest base; null if none.</summary>

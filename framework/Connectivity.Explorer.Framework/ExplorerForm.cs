@@ -138,14 +138,22 @@ namespace Connectivity.Explorer.Framework
 
         /// <summary>
         /// The current selection is the view's while it has the focus, and the tree's otherwise;
-        /// the active control is the focused control of the active window (this one or a dialog).
+        /// the active control is the focused control of the active window (this one or a dialog;
+        /// where the system does not tell which window is active, the modal dialog open last). A
+        /// control around the focus that provides the commands' context gives its own.
         /// </summary>
         internal ExplorerCommandContext CreateCommandContext()
         {
             bool inView = m_activeView != null && m_activeView.Control.ContainsFocus;
-            Control active = Form.ActiveForm ?? this;
+            Control active = Form.ActiveForm ?? System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal) ?? (Control)this;
             for (var container = active as ContainerControl; container != null && container.ActiveControl != null; container = container.ActiveControl as ContainerControl)
                 active = container.ActiveControl;
+            for (Control around = active; around != null; around = around.Parent)
+            {
+                var provider = around as ICommandContextProvider;
+                if (provider != null)
+                    return new ExplorerCommandContext(m_navSelection, provider.SelectionSet ?? (inView ? m_activeView.SelectionSet : m_navSelection)) { ActiveControl = provider.GetActiveControl(active) ?? active };
+            }
             return new ExplorerCommandContext(m_navSelection, inView ? m_activeView.SelectionSet : m_navSelection) { ActiveControl = active };
         }
 

@@ -121,9 +121,16 @@ namespace Connectivity.Request.Foundation.Currency
     /// <summary>Property definitions by id, and by system name.</summary>
     public class PropertyDefinitionDictionary : Dictionary<long, PropertyDefinition>
     {
+        /// <summary>Adds the definition; the client's own definitions (id 0) are told apart by their system names.</summary>
         public void Add(PropertyDefinition definition)
         {
-            this[definition.Id] = definition;
+            if (definition.Id != 0)
+            {
+                this[definition.Id] = definition;
+                return;
+            }
+            PropertyDefinition same = this[definition.SystemName];
+            this[same != null && same.Id == 0 ? Keys.First(k => this[k] == same) : -1 - Keys.Count(k => k < 0)] = definition;
         }
 
         /// <summary>The definition of the system name given; null if there is none.</summary>

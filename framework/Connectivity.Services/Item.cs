@@ -31,7 +31,7 @@ namespace Connectivity.Services.Item
     /// <summary>A file version linked to an item revision.</summary>
     public class FileAssociation
     {
-        /// <summary>Which links a caller asks for: design links (Primary the primary ones), or attachments.</summary>
+        /// <summary>Which links a caller asks for: design links (Primary the primary ones, Member those to sub-components), or attachments.</summary>
         public enum AssociationType
         {
             Primary,
@@ -41,7 +41,7 @@ namespace Connectivity.Services.Item
             UpDown
         }
 
-        public FileAssociation(long fileIterationId, string fileName, string fileVersion, AssociationType type, bool fileCloaked, ItemFileLinkType fileLinkType, bool isPinned)
+        public FileAssociation(long fileIterationId, string fileName, string fileVersion, AssociationType type, bool isPinned, ItemFileLinkType fileLinkType, bool fileCloaked)
         {
             FileIterationID = fileIterationId;
             FileName = fileName;
@@ -64,8 +64,9 @@ namespace Connectivity.Services.Item
         {
             var linkType = (ItemFileLinkType)Enum.Parse(typeof(ItemFileLinkType), assoc.Typ);
             AssociationType type = linkType == ItemFileLinkType.Attachment || linkType == ItemFileLinkType.SpecialAttachment ? AssociationType.Attachment
-                : linkType == ItemFileLinkType.Primary || linkType == ItemFileLinkType.PrimarySub ? AssociationType.Primary : AssociationType.DESIGN;
-            return new FileAssociation(assoc.CldFileId, assoc.FileName, string.Empty, type, assoc.Cloaked, linkType, false);
+                : linkType == ItemFileLinkType.Primary ? AssociationType.Primary
+                : linkType == ItemFileLinkType.PrimarySub || linkType == ItemFileLinkType.SECONDARY_SUBCOMP ? AssociationType.Member : AssociationType.DESIGN;
+            return new FileAssociation(assoc.CldFileId, assoc.FileName, string.Empty, type, false, linkType, assoc.Cloaked);
         }
     }
 
@@ -186,7 +187,14 @@ namespace Connectivity.Services.Item
 
         public List<FileAssociation> GetFileAssociations(FileAssociation.AssociationType type)
         {
-            return m_fileAssociations.Where(a => a.Type == type || (type == FileAssociation.AssociationType.DESIGN && a.Type == FileAssociation.AssociationType.Primary)).ToList();
+            return m_fileAssociations.Where(a => a.Type == type || (type == FileAssociation.AssociationType.DESIGN && (a.Type == FileAssociation.AssociationType.Primary || a.Type == FileAssociation.AssociationType.Member))).ToList();
+        }
+
+        /// <summary>Takes the file links the iteration has as stored.</summary>
+        internal void TakeFileAssociations(ItemRevision stored)
+        {
+            m_fileAssociations.Clear();
+            m_fileAssociations.AddRange(stored.m_fileAssociations);
         }
 
         /// <summary>Iterations are the same when their ids are.</summary>
@@ -212,7 +220,7 @@ namespace Connectivity.Services.Item
     }
 
     /// <summary>A BOM link: the parent iteration uses the child iteration, so many times.</summary>
-    public class ItemIterationDependency
+    public partial class ItemIterationDependency
     {
         internal ItemIterationDependency(WS.ItemAssoc link)
         {
@@ -235,7 +243,7 @@ namespace Connectivity.Services.Item
     }
 
     /// <summary>A bill of materials as of a date: the revisions in it and the links between them.</summary>
-    public class BOMLinkAndRevisions
+    public partial class BOMLinkAndRevisions
     {
         public enum BOMType
         {
@@ -430,14 +438,16 @@ namespace Connectivity.Services.Item
             Service.DeleteUncommittedItems(itemRevisions.Select(r => r.IterationID).ToArray());
         }
 
-        /// <summary>Replaces the file links of an uncommitted iteration; the iteration with its new links.</summary>
+        /// <summary>Replaces the file links of an uncommitted iteration, which then has them; the iteration with its new links.</summary>
         public ItemRevision SetFileAssociations(ItemRevision itemRevision, List<FileAssociation> associations)
         {
-            return new ItemRevision(Service.SetItemFileAssociations(itemRevision.IterationID, associations.Select(a => new WS.ItemFileAssoc
+            var stored = new ItemRevision(Service.SetItemFileAssociations(itemRevision.IterationID, associations.Select(a => new WS.ItemFileAssoc
             {
                 CldFileId = a.FileIterationID,
                 Typ = (a.FileLinkType == ItemFileLinkType.Primary ? "Primary" : a.FileLinkType == ItemFileLinkType.PrimarySub ? "PrimarySub" : a.FileLinkType.ToString())
             }).ToArray()));
+            itemRevision.TakeFileAssociations(stored);
+            return stored;
         }
 
         /// <summary>The file links of the iteration as the server has them now, with the links to files cloaked for this user marked so.</summary>

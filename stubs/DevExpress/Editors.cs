@@ -18,6 +18,7 @@ namespace DevExpress.Utils
     public class AppearanceOptions
     {
         public bool UseBackColor { get; set; }
+        public bool UseFont { get; set; }
         public bool UseTextOptions { get; set; }
     }
 
@@ -49,6 +50,7 @@ namespace DevExpress.Utils
             }
         }
 
+        public Font Font { get; set; }
         public AppearanceOptions Options { get; private set; }
         public TextOptions TextOptions { get; private set; }
     }

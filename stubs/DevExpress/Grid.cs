@@ -71,7 +71,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
 namespace DevExpress.XtraGrid.Views.Grid
 {
-    public class GridView : BaseView
+    public partial class GridView : BaseView
     {
         private readonly GridColumnCollection m_columns;
 
@@ -94,7 +94,10 @@ namespace DevExpress.XtraGrid.Views.Grid
                 if (MouseDown != null)
                     MouseDown(this, e);
             };
+            HookEditing(grid);
         }
+
+        partial void HookEditing(GridControl grid);
 
         public event MouseEventHandler MouseDown;
 
@@ -171,7 +174,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 namespace DevExpress.XtraGrid.Columns
 {
-    public class GridColumn
+    public partial class GridColumn
     {
         internal readonly DataGridViewTextBoxColumn Column = new DataGridViewTextBoxColumn { SortMode = DataGridViewColumnSortMode.Automatic };
 
@@ -188,7 +191,7 @@ namespace DevExpress.XtraGrid.Columns
         }
     }
 
-    public class GridColumnCollection
+    public partial class GridColumnCollection
     {
         private readonly GridView m_view;
 

@@ -26,7 +26,7 @@ namespace Connectivity.Tests
         /// Runs the host as its user starts it and, once its window shows the item master, the
         /// test's steps in its message loop; then closes it.
         /// </summary>
-        private static void InHost(Action<ItemExplorerApplication> steps)
+        internal static void InHost(Action<ItemExplorerApplication> steps)
         {
             var app = new ItemExplorerApplication();
             Exception failure = null;
@@ -48,7 +48,7 @@ namespace Connectivity.Tests
         }
 
         /// <summary>A host signed in, without its window, for the module's services.</summary>
-        private static ItemExplorerApplication SignedIn()
+        internal static ItemExplorerApplication SignedIn()
         {
             var app = new ItemExplorerApplication();
             app.Initialize();
@@ -74,7 +74,7 @@ namespace Connectivity.Tests
             return VaultServerFixture.Read().Items;
         }
 
-        private static ItemRevision CreateItem(string title)
+        internal static ItemRevision CreateItem(string title)
         {
             ItemRevision revision = ItemDataMgr.Instance.CreateItemRevision(-1);
             revision.Title = title;

@@ -212,7 +212,11 @@ namespace Autodesk.Connectivity.WebServices
             return "A" + new string(label);
         }
 
-        /// <summary>Replaces the bill of materials of the session's uncommitted iteration: each child item (by one of its iterations) with its quantity, order and whether the quantity is static.</summary>
+        /// <summary>
+        /// Replaces the bill of materials of the session's uncommitted iteration: each child item
+        /// (by one of its iterations) with its quantity, order and whether the quantity is static.
+        /// An item that is the iteration's own, or uses it somewhere below, is refused.
+        /// </summary>
         public Item SetItemBOMAssociations(long itemId, ItemAssoc[] associations)
         {
             return (Item)Invoke("SetItemBOMAssociations", new object[] { itemId, associations }, () => Call((data, session) =>
@@ -223,7 +227,11 @@ namespace Autodesk.Connectivity.WebServices
                     Id = a.Id != 0 ? a.Id : data.NewId(), ChildMasterId = ItemStore.Iteration(data, session, a.CldItemId).MasterId,
                     Quantity = a.Quant, BomOrder = a.BOMOrder, IsStatic = a.IsStatic, Units = a.Units
                 }).ToList();
-                if (item.BomLinks.Any(l => l.ChildMasterId == item.MasterId))
+                // nor in the bill of materials of an item below it
+                var below = new HashSet<long>();
+                for (var next = item.BomLinks.Select(l => l.ChildMasterId).ToList(); next.Count > 0; )
+                    next = next.Where(below.Add).SelectMany(m => ItemStore.Tips(data, session).Where(t => t.MasterId == m).SelectMany(t => t.BomLinks).Select(l => l.ChildMasterId)).ToList();
+                if (below.Contains(item.MasterId))
                     throw ServerFault.Create(ServerFault.RestrictionsOccurred, "An item cannot be in its own bill of materials.",
                         new object[] { ServerFault.Restriction.ItemCircularDependency, item.ItemNumber });
                 return new object[] { ToItem(data, item) };
