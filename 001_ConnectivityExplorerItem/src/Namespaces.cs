@@ -12,3 +12,12 @@ namespace DevExpress.XtraBars { }
 namespace DevExpress.XtraGrid.Views.Layout { }
 namespace DevExpress.XtraPrinting { }
 namespace Connectivity.ClientShared.Doc.Presentation.API.Utils.Constants { }
+namespace Connectivity.Explorer.ChangeOrderObjects.Services { }
+namespace Connectivity.Explorer.ChangeOrderObjects.ServicesOld { }
+namespace Connectivity.Explorer.ChangeOrderObjects.Currencies { }
+namespace Connectivity.Explorer.Pdm { }
+namespace Connectivity.Explorer.Item.UI { }
+namespace Connectivity.Explorer.Item.Forms { }
+namespace Connectivity.ClientShared.Doc.Util { }
+namespace Connectivity.Common.Util { }
+namespace Autodesk.Connectivity.WebServices.Properties { }

@@ -153,11 +153,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         RowFocus
     }
 
-    public class GridOptionsBehavior
-    {
-        public bool Editable { get; set; }
-    }
-
     public class GridOptionsCustomization
     {
         public bool AllowColumnMoving { get; set; }
@@ -175,14 +170,13 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool ShowGroupPanel { get; set; }
     }
 
-    public class GridView : BaseView
+    public partial class GridView : BaseView
     {
         private readonly GridColumnCollection m_columns;
 
         public GridView()
         {
             m_columns = new GridColumnCollection(this);
-            OptionsBehavior = new GridOptionsBehavior { Editable = true };
             OptionsCustomization = new GridOptionsCustomization();
             OptionsNavigation = new GridOptionsNavigation();
             OptionsView = new GridOptionsView();
@@ -212,7 +206,10 @@ namespace DevExpress.XtraGrid.Views.Grid
                 if (MouseDown != null)
                     MouseDown(this, e);
             };
+            HookEditing(GridControl);
         }
+
+        partial void HookEditing(GridControl grid);
 
         public GridColumnCollection Columns
         {
@@ -221,7 +218,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public DrawFocusRectStyle FocusRectStyle { get; set; }
         public ShowButtonModeEnum ShowButtonMode { get; set; }
-        public GridOptionsBehavior OptionsBehavior { get; private set; }
         public GridOptionsCustomization OptionsCustomization { get; private set; }
         public GridOptionsNavigation OptionsNavigation { get; private set; }
         public GridOptionsView OptionsView { get; private set; }
@@ -301,20 +297,10 @@ namespace DevExpress.XtraGrid.Columns
 {
     using DevExpress.Data;
 
-    public class OptionsColumn
-    {
-        public bool ShowInCustomizationForm { get; set; }
-    }
-
-    public class GridColumn
+    public partial class GridColumn
     {
         internal readonly DataGridViewTextBoxColumn Column = new DataGridViewTextBoxColumn { SortMode = DataGridViewColumnSortMode.Automatic };
         private ColumnSortOrder m_sortOrder;
-
-        public GridColumn()
-        {
-            OptionsColumn = new OptionsColumn { ShowInCustomizationForm = true };
-        }
 
         public string FieldName
         {
@@ -351,8 +337,6 @@ namespace DevExpress.XtraGrid.Columns
             }
         }
 
-        public OptionsColumn OptionsColumn { get; private set; }
-
         /// <summary>Sorts the grid's rows by the column.</summary>
         public ColumnSortOrder SortOrder
         {
@@ -366,7 +350,7 @@ namespace DevExpress.XtraGrid.Columns
         }
     }
 
-    public class GridColumnCollection
+    public partial class GridColumnCollection
     {
         private readonly GridView m_view;
 
@@ -378,17 +362,6 @@ namespace DevExpress.XtraGrid.Columns
         private DataGridViewColumnCollection Columns
         {
             get { return m_view.Grid.Columns; }
-        }
-
-        public int Count
-        {
-            get { return Columns.Count; }
-        }
-
-        /// <summary>The column of the field; null if there is none.</summary>
-        public GridColumn this[string fieldName]
-        {
-            get { return Columns.Cast<DataGridViewColumn>().Select(c => c.Tag as GridColumn).FirstOrDefault(c => c != null && c.FieldName == fieldName); }
         }
 
         /// <summary>Adds a column that shows the field and is shown after the others.</summary>

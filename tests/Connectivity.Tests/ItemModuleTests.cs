@@ -51,13 +51,13 @@ namespace Connectivity.Tests
     [Collection("VaultServer")]
     public class ItemModuleTests
     {
-        private static void InHost(Action<ItemExplorerApplication> steps)
+        internal static void InHost(Action<ItemExplorerApplication> steps)
         {
             Host.Run(steps);
         }
 
         /// <summary>A host signed in, without its window, for the module's services.</summary>
-        private static ItemExplorerApplication SignedIn()
+        internal static ItemExplorerApplication SignedIn()
         {
             var app = new ItemExplorerApplication();
             app.Initialize();
@@ -83,7 +83,7 @@ namespace Connectivity.Tests
             return VaultServerFixture.Read().Items;
         }
 
-        private static ItemRevision CreateItem(string title)
+        internal static ItemRevision CreateItem(string title)
         {
             ItemRevision revision = ItemDataMgr.Instance.CreateItemRevision(-1);
             revision.Title = title;
