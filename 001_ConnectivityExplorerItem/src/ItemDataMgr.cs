@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Connectivity.Application.VaultBase;
 using Connectivity.Common;
 using Connectivity.Explorer.Framework;
 using Connectivity.Request.Foundation.Currency;
@@ -61,8 +62,8 @@ namespace Connectivity.Explorer.Item
             List<ItemProperty> properties = itemRevision.UDPs.GetPropertyList();
             if (properties.Count > 0)
             {
-                ItemServices.Instance.UpdateItemProperties(
-                    properties.Select(p => itemRevision.ItemRevision.IterationID).ToArray(),
+                ConnectionManager.Instance.Connection.WebServiceManager.ItemService.UpdateItemProperties(
+                    new[] { itemRevision.ItemRevision.IterationID },
                     properties.Select(p => p.PropertyItem.PropertyDefinitionID).ToArray(),
                     properties.Select(p => p.PropertyItem.Value).ToArray());
             }

@@ -29,6 +29,7 @@ namespace Connectivity.Explorer.Item
             application.CommandConfiguration.LoadResourceConfiguration(typeof(ItemModule).Assembly, CommandConfigurationResource);
             ItemVerticalGridProvider.Register();
             ItemAssociatedFileVerticalGridProvider.Register();
+            CommonApp.Instance.Services.Add<IEditPropertiesProvider, Type>(new ItemEditPropertyProvider(), typeof(ItemRevisionExplorerObject));
             AdminToolTabControl.TabManager.RegisterAdminTab(typeof(Admin.ItemsAdminPage));
             AdminToolTabControl.TabManager.RegisterAdminTab(typeof(Admin.ItemOptionsControl));
             AdminToolTabControl.TabManager.RegisterAdminTab(typeof(Admin.DwfWaterMarkControl));

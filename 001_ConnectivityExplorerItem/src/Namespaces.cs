@@ -4,6 +4,7 @@ namespace Connectivity.ClientShared.Doc.Presentation.API { }
 namespace Connectivity.Explorer.Document.Objects { }
 namespace Connectivity.Explorer.ChangeOrderObjects.Objects { }
 namespace Connectivity.Request.Runtime { }
+namespace Connectivity.Request.Foundation.Requests.Currency { }
 namespace Connectivity.Request.Item.Exceptions { }
 namespace Connectivity.Explorer.ChangeOrderObjects.Forms { }
 namespace Connectivity.Application.Explorer { }

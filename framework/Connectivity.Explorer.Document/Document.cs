@@ -180,6 +180,24 @@ namespace Connectivity.Explorer.Document
                 .FirstOrDefault(a => a.Typ == "Attachment" && (a.CldFile.Name.EndsWith(".dwf", StringComparison.OrdinalIgnoreCase) || a.CldFile.Name.EndsWith(".dwfx", StringComparison.OrdinalIgnoreCase)));
             return dwf == null ? null : File.FromWebService(connection, dwf.CldFile).VersionOf(dwf.CldFile);
         }
+
+        /// <summary>The content source that reads the properties of the file version: the one of its file type (its extension).</summary>
+        public static ContentSourceProvider GetContentSourceProviderRequestWrapper(long fileIterationId)
+        {
+            WS.File version = ConnectionManager.Instance.Connection.WebServiceManager.DocumentService.GetFileById(fileIterationId);
+            return new ContentSourceProvider(Path.GetExtension(version.Name).TrimStart('.').ToUpperInvariant());
+        }
+    }
+
+    /// <summary>What reads the properties of a type of file into the vault.</summary>
+    public class ContentSourceProvider
+    {
+        public ContentSourceProvider(string systemName)
+        {
+            SystemName = systemName;
+        }
+
+        public string SystemName { get; private set; }
     }
 
     public static class DeleteUtil

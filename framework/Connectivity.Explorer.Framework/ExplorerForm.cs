@@ -192,12 +192,15 @@ namespace Connectivity.Explorer.Framework
         }
 
         /// <summary>
-        /// Reads the tree again from its objects and shows the selected object's view anew.
+        /// Reads the tree again from its objects and shows the selected object's view anew, which
+        /// reads its objects again.
         /// </summary>
         public void RefreshNavigationTreeAndViews()
         {
             m_navigationControl.RefreshControl();
             ShowView(m_navSelection.GetSingleSelection());
+            if (m_activeView != null)
+                m_activeView.Refresh();
             m_commandManager.UpdateItems();
         }
 

@@ -364,10 +364,12 @@ namespace Connectivity.Services.Item
             m_definitions = definitions;
         }
 
-        /// <summary>A property per definition; one without a value has a null value.</summary>
+        /// <summary>A property per definition; one without a value gets one with a null value, kept for what is then set.</summary>
         public List<ItemProperty> GetPropertyList()
         {
-            return m_definitions.Select(d => m_values.Get(d) ?? new ItemProperty(m_values, d, new PropertyItem(m_values.ItemIterationId, d, null))).ToList();
+            foreach (PropertyDefinition definition in m_definitions.Where(d => m_values.Get(d) == null))
+                m_values.Add(definition, new ItemProperty(m_values, definition, new PropertyItem(m_values.ItemIterationId, definition, null)));
+            return m_definitions.Select(d => m_values.Get(d)).ToList();
         }
     }
 
@@ -517,10 +519,14 @@ namespace Connectivity.Services.Item
             return values.Where(v => v.Val != null).Select(v => new PropertyItem(v.EntityId, v.PropDefId, v.Val)).ToList();
         }
 
-        /// <summary>Sets user-defined property values of uncommitted iterations: values[n] for itemIds[n], propertyDefinitionIds[n].</summary>
+        /// <summary>
+        /// Sets user-defined property values of uncommitted iterations, the values of each
+        /// iteration in turn in the order of the definitions, and commits the iterations.
+        /// </summary>
         public void UpdateItemProperties(long[] itemIterationIds, long[] propertyDefinitionIds, object[] values)
         {
             Service.UpdateItemProperties(itemIterationIds, propertyDefinitionIds, values);
+            Service.UpdateAndCommitItems(itemIterationIds.Select(id => Service.GetItemById(id)).ToArray());
         }
 
         public List<ConstraintFailure> GetPropConstraintFailuresByMasterIds(List<long> itemMasterIds)

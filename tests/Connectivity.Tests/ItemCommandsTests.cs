@@ -9,6 +9,7 @@ using Autodesk.Connectivity.WebServicesTools;
 using Connectivity.Application.VaultBase;
 using Connectivity.Common;
 using Connectivity.Explorer.Document;
+using Connectivity.Explorer.Document.Dialogs;
 using Connectivity.Explorer.Framework;
 using Connectivity.Explorer.Item;
 using Connectivity.Services.Item;
@@ -222,6 +223,55 @@ namespace Connectivity.Tests
                 string copy = Path.Combine(Path.GetTempPath(), "VaultView", drawing.File.FileVersion.VersionId.ToString(), "view.txt");
                 Assert.Equal("to be viewed", System.IO.File.ReadAllText(copy));
             });
+        }
+
+        private static Button ButtonOf(Control owner, string text)
+        {
+            return owner.Controls.Cast<Control>().SelectMany(c => c is Button ? new[] { (Button)c } : c.Controls.OfType<Button>()).Single(b => b.Text == text);
+        }
+
+        [Fact]
+        public void BulkEditWritesWorkInProgressItemsAddedBySearchAndRefusesReleasedOnes()
+        {
+            ItemRevision shaft = null, washer = null, plate = null;
+            var seen = new List<string>();
+            InHost((app, view) =>
+            {
+                shaft = StoreItem("Shaft", false);
+                washer = StoreItem("Washer", false);
+                plate = StoreItem("Plate", true);
+                Action<Form> edit = form => form.BeginInvoke((Action)(() =>
+                {
+                    ButtonOf(form, "Add Items...").PerformClick();
+                    DataGridView grid = DialogScript.Field<DataGridView>(form, "m_grid");
+                    foreach (DataGridViewRow row in grid.Rows)
+                        row.Cells[1].Value = "Steel " + row.Cells[0].Value;
+                    form.BeginInvoke((Action)(() => ButtonOf(form, "OK").PerformClick()));
+                }));
+                Action<Form> search = form =>
+                {
+                    DialogScript.Field<TextBox>(form, "m_value").Text = washer.ItemNumber;
+                    ButtonOf(form, "Find Now").PerformClick();
+                    DialogScript.Field<ListView>(form, "m_results").Items.Cast<ListViewItem>().Single(i => i.Text == washer.ItemNumber).Selected = true;
+                    form.DialogResult = DialogResult.OK;
+                };
+                var objects = new List<IExplorerObject> { new ItemRevisionExplorerObject(shaft), new ItemRevisionExplorerObject(plate) };
+                using (var script = new DialogScript(edit, search, DialogScript.Answer(DialogResult.OK)))
+                {
+                    new EditPropertiesCommand(objects, null).Execute();
+                    seen.AddRange(script.Seen);
+                }
+            });
+
+            Assert.Equal(new[] { "EditPropertiesDialog", "AdvancedSearchForm" }, seen.Take(2));
+            Assert.Equal(new[] { plate.ItemNumber + ": The item is locked and cannot be edited.", shaft.ItemNumber + " - Material: The property was changed.",
+                washer.ItemNumber + " - Material: The property was changed." }, seen[2].Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+            VaultData data = VaultServerFixture.Read();
+            long material = data.PropertyDefinitions.Single(d => d.SysName == "Material").Id;
+            foreach (ItemRevision item in new[] { shaft, washer })
+                Assert.Equal("Steel " + item.ItemNumber, Tip(item.MasterID).Properties.Single(p => p.DefId == material).Value);
+            Assert.Empty(Tip(plate.MasterID).Properties);
+            Assert.All(data.Items.Where(i => new[] { shaft.MasterID, washer.MasterID, plate.MasterID }.Contains(i.MasterId)), i => Assert.True(i.Committed));
         }
     }
 }

@@ -74,6 +74,7 @@ namespace Connectivity.Tests
                     DialogScript.Field<TextBox>(general, "m_number").Text = number;
                 DialogScript.Field<TextBox>(general, "m_title").Text = title;
                 DialogScript.Field<ComboBox>(general, "m_category").SelectedIndex = category;
+                DialogScript.Field<DataGridView>(general, "m_properties").Rows[0].Cells[1].Value = "Steel";
                 DialogScript.Field<Button>(form, "m_okButton").PerformClick();
             };
         }
@@ -110,6 +111,7 @@ namespace Connectivity.Tests
             VaultData data = VaultServerFixture.Read();
             Assert.True(item.Committed);
             Assert.Equal("Bracket", item.Title);
+            Assert.Equal("Steel", item.Properties.Single(p => data.PropertyDefinitions.Single(d => d.Id == p.DefId).SysName == "Material").Value);
             Assert.Equal("Part", data.Categories.Single(c => c.Id == item.CategoryId).Name);
             Assert.Matches("^[0-9]{6}$", item.ItemNumber);
         }

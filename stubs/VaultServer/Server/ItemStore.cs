@@ -131,6 +131,12 @@ namespace VaultServer
             new[] { "ControlledByChangeOrder", "Controlled by Change Order", "Bool" },
         };
 
+        /// <summary>The user-defined item properties of a fresh server.</summary>
+        private static readonly string[][] s_itemUserProperties =
+        {
+            new[] { "Material", "Material", "String" },
+        };
+
         /// <summary>The properties of the reference designators of a bill of materials on a fresh server.</summary>
         private static readonly string[][] s_refDesProperties =
         {
@@ -147,6 +153,8 @@ namespace VaultServer
             {
                 foreach (string[] p in s_itemProperties)
                     data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = ItemClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = true });
+                foreach (string[] p in s_itemUserProperties)
+                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = ItemClass, SysName = p[0], DispName = p[1], DataType = p[2] });
                 changed = true;
             }
             if (!data.PropertyDefinitions.Any(p => p.EntityClass == RefDesClass))

@@ -405,20 +405,27 @@ namespace Autodesk.Connectivity.WebServices
                 new object[] { data.Watermarks.Select(w => new WatermarkingParameter { Id = w.Id, LfCycStateId = w.StateId, Text = w.Text, FontName = w.FontName, FontSize = w.FontSize, Color = w.Color, Position = w.Position }).ToArray() }))[0];
         }
 
-        /// <summary>Sets user-defined property values of the session's uncommitted iterations: values[n] for itemIds[n], propDefIds[n].</summary>
+        /// <summary>
+        /// Sets user-defined property values of the session's uncommitted iterations: for each
+        /// iteration in turn, one value per definition (values[item * propDefIds.Length + n] for propDefIds[n]).
+        /// </summary>
         public void UpdateItemProperties(long[] itemIds, long[] propDefIds, object[] values)
         {
             Invoke("UpdateItemProperties", new object[] { itemIds, propDefIds, values }, () => Call((data, session) =>
             {
-                for (int n = 0; n < itemIds.Length; n++)
+                for (int i = 0; i < itemIds.Length; i++)
                 {
-                    ItemRecord item = Uncommitted(data, session, itemIds[n]);
-                    PropertyDefRecord def = data.PropertyDefinitions.FirstOrDefault(p => p.Id == propDefIds[n] && p.EntityClass == ItemStore.ItemClass && !p.IsSystem);
-                    if (def == null)
-                        throw ServerFault.Create(ServerFault.NotFound, "There is no user-defined item property " + propDefIds[n] + ".");
-                    item.Properties.RemoveAll(p => p.DefId == def.Id);
-                    if (values[n] != null)
-                        item.Properties.Add(new PropValueRecord { DefId = def.Id, Value = ItemStore.Format(values[n]) });
+                    ItemRecord item = Uncommitted(data, session, itemIds[i]);
+                    for (int n = 0; n < propDefIds.Length; n++)
+                    {
+                        PropertyDefRecord def = data.PropertyDefinitions.FirstOrDefault(p => p.Id == propDefIds[n] && p.EntityClass == ItemStore.ItemClass && !p.IsSystem);
+                        if (def == null)
+                            throw ServerFault.Create(ServerFault.NotFound, "There is no user-defined item property " + propDefIds[n] + ".");
+                        object value = values[i * propDefIds.Length + n];
+                        item.Properties.RemoveAll(p => p.DefId == def.Id);
+                        if (value != null)
+                            item.Properties.Add(new PropValueRecord { DefId = def.Id, Value = ItemStore.Format(value) });
+                    }
                 }
                 return new object[] { null };
             }));
