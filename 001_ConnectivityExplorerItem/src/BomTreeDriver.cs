@@ -179,19 +179,25 @@ namespace Connectivity.Explorer.Item
             return table;
         }
 
-        /// <summary>A right click selects the row under the mouse and opens the rows' context menu.</summary>
         private void OnMouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button != MouseButtons.Right || !EnableExplorerObjectMenus)
+            if (EnableExplorerObjectMenus)
+                ShowRowMenu(m_treeList, e);
+        }
+
+        /// <summary>A right click selects the row of the tree under the mouse and opens the rows' context menu.</summary>
+        internal static void ShowRowMenu(TreeList treeList, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Right)
                 return;
-            TreeListNode node = m_treeList.CalcHitInfo(e.Location).Node;
+            TreeListNode node = treeList.CalcHitInfo(e.Location).Node;
             if (node == null)
                 return;
-            m_treeList.FocusedNode = node;
-            m_treeList.Focus();
+            treeList.FocusedNode = node;
+            treeList.Focus();
             foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(ItemUIObject)))
             {
-                menu.Menu.Show(m_treeList, e.Location);
+                menu.Menu.Show(treeList, e.Location);
                 break;
             }
         }

@@ -36,7 +36,7 @@ namespace Connectivity.Explorer.Item
                 column.Caption = definition != null ? definition.DisplayName : key;
             }
             m_treeList.OptionsBehavior.Editable = false;
-            m_treeList.MouseUp += OnMouseUp;
+            m_treeList.MouseUp += (sender, e) => BomTreeDriver.ShowRowMenu(m_treeList, e);
             Controls.Add(m_treeList);
         }
 
@@ -83,23 +83,6 @@ namespace Connectivity.Explorer.Item
                 var parentRow = new ItemUIObject(new ItemRevisionExplorerObject(parent), link.Quantity, link.BOMOrder, link.IsStatic, m_root.RootIID,
                     row.OccurrencePath + "/" + parent.MasterID.ToString(CultureInfo.InvariantCulture), 0, ComponentMode.READ_MODE);
                 AddNode(parentRow, node, whereUsed, links, parent.IterationID);
-            }
-        }
-
-        /// <summary>A right click selects the row under the mouse and opens the rows' context menu.</summary>
-        private void OnMouseUp(object sender, MouseEventArgs e)
-        {
-            if (e.Button != MouseButtons.Right)
-                return;
-            TreeListNode node = m_treeList.CalcHitInfo(e.Location).Node;
-            if (node == null)
-                return;
-            m_treeList.FocusedNode = node;
-            m_treeList.Focus();
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(ItemUIObject)))
-            {
-                menu.Menu.Show(m_treeList, e.Location);
-                break;
             }
         }
     }
