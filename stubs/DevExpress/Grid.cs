@@ -32,9 +32,34 @@ namespace DevExpress.XtraGrid
         }
     }
 
+    /// <summary>
+    /// The DataGridView under a grid, whose rows the mouse selects as in the grid it stands in for:
+    /// Ctrl+click adds or removes the row, Shift+click extends the selection, and a right click on a
+    /// selected row keeps the selection (once the MouseDown handlers have run, Mono's DataGridView makes
+    /// the clicked row the only selection, on a right click too, and then toggles it for Ctrl).
+    /// </summary>
+    internal class SelectingGrid : DataGridView
+    {
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            HitTestInfo hit = HitTest(e.X, e.Y);
+            List<int> rows = SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index).ToList();
+            bool control = e.Button == MouseButtons.Left && (ModifierKeys & Keys.Control) != 0;
+            bool keep = control || (e.Button == MouseButtons.Right && rows.Contains(hit.RowIndex));
+            base.OnMouseDown(e);
+            if (hit.Type != DataGridViewHitTestType.Cell || !keep)
+                return;
+            if (control && !rows.Remove(hit.RowIndex))
+                rows.Add(hit.RowIndex);
+            ClearSelection();
+            foreach (int row in rows)
+                Rows[row].Selected = true;
+        }
+    }
+
     public class GridControl : UserControl, ISupportInitialize
     {
-        private readonly DataGridView m_grid = new DataGridView
+        private readonly DataGridView m_grid = new SelectingGrid
         {
             Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
             AutoGenerateColumns = false, RowHeadersVisible = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
