@@ -10,8 +10,8 @@ using WS = Autodesk.Connectivity.WebServices;
 namespace Connectivity.Services.Item
 {
     /// <summary>
-    /// How a file is linked to an item. The clients spell the link types in two ways; each
-    /// spelling is the same value.
+    /// How a file is linked to an item, by the names the server keeps. The clients spell the
+    /// primary links in two ways; each spelling is the same value, kept as Primary or PrimarySub.
     /// </summary>
     public enum ItemFileLinkType
     {

@@ -186,6 +186,16 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void AnItemWithALinkOfEachTypeIsRead()
+        {
+            SignedIn();
+            var types = new[] { ItemFileLinkType.Primary, ItemFileLinkType.PrimarySub, ItemFileLinkType.SECONDARY, ItemFileLinkType.SECONDARY_SUBCOMP, ItemFileLinkType.TERTIARY, ItemFileLinkType.STANDARD_COMPONENT, ItemFileLinkType.Attachment };
+            ItemRevision item = StoreItem("Linked", types.Select(t => Link(AddFile("Linked " + t + ".ipt"), t)).ToList());
+            Assert.Equal(types, item.GetFileAssociations(FileAssociation.AssociationType.UpDown).Select(a => a.FileLinkType).ToArray());
+            Assert.Equal(types, ItemServices.Instance.GetItemFileLinks(item).Select(l => l.Type).ToArray());
+        }
+
+        [Fact]
         public void BomEditedInTheFormIsStoredWithTheItem()
         {
             SignedIn();

@@ -54,7 +54,7 @@ namespace VaultServer
         [XmlAttribute] public string Value;
     }
 
-    /// <summary>A file version linked to an item iteration: "Primary", "Secondary", "Attachment", ...</summary>
+    /// <summary>A file version linked to an item iteration: "Primary", "SECONDARY", "Attachment", ... (as ItemFileAssoc.Typ).</summary>
     public class ItemFileLinkRecord
     {
         [XmlAttribute] public long FileVersionId;

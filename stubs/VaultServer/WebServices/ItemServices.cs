@@ -41,7 +41,7 @@ namespace Autodesk.Connectivity.WebServices
         public long CldFileId { get; set; }
         public string FileName { get; set; }
         public bool Cloaked { get; set; }
-        /// <summary>"Primary", "PrimarySub", "Secondary", "SecondarySub", "Tertiary", "StandardComponent" or "Attachment".</summary>
+        /// <summary>"Primary", "PrimarySub", "SECONDARY", "SECONDARY_SUBCOMP", "TERTIARY", "STANDARD_COMPONENT" or "Attachment" (the clients' ItemFileLinkType names).</summary>
         public string Typ { get; set; }
     }
 
