@@ -110,8 +110,10 @@ namespace Connectivity.Explorer.Item
         public void DeleteItemIterations(List<ItemRevision> itemRevisions)
         {
             ItemServices.Instance.DeleteItemIterations(itemRevisions);
-            // the cache forgets the items' latest revisions with them: read them again
+            // the cache forgets the items' latest revisions with them: the committed ones it
+            // still holds become the tips again, the others are read again
             m_revisions.Remove(itemRevisions);
+            m_revisions.SyncTipItemRevisions();
             m_tipsRead = false;
         }
 

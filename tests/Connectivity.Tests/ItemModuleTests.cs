@@ -140,6 +140,30 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void CancelledEditKeepsTheItemListedWithItsCommittedValues()
+        {
+            InHost(app =>
+            {
+                var view = (ItemMasterControl)app.ExplorerForm.ViewControl;
+                CreateItem("Other");
+                ItemRevision item = CreateItem("Kept");
+                view.Refresh();
+                view.SetSelection(new ItemRevisionExplorerObject(item), null);
+                // double click, Edit, Cancel
+                using (new DialogScript(form => form.BeginInvoke((Action)(() =>
+                {
+                    DialogScript.Field<Button>(form, "m_editButton").PerformClick();
+                    DialogScript.Field<Button>(form, "m_cancelButton").PerformClick();
+                }))))
+                    typeof(ItemMasterControl).GetMethod("ShowItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(view, null);
+
+                ItemRevision listed = ((ItemRevisionExplorerObject)view.SelectionSet.GetSingleSelection()).ItemRevision;
+                Assert.Equal(item.IterationID, listed.IterationID);
+                Assert.Equal("Kept", listed.Title);
+            });
+        }
+
+        [Fact]
         public void FormKeepsAnItemWhoseValuesBreakThePropertyPolicies()
         {
             SignedIn();
