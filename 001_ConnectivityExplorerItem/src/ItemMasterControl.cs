@@ -115,9 +115,10 @@ namespace Connectivity.Explorer.Item
 
         #endregion
 
-        /// <summary>Reads the item property definitions again (their names and the user-defined ones), then the items.</summary>
+        /// <summary>Reads the item property definitions again (their names and the user-defined ones) and the lifecycle state names, then the items.</summary>
         public void RefreshProperties()
         {
+            ItemDataMgr.Instance.RefreshLifeCycleDefinition();
             PropertyProvider provider = ExplorerApp.PropertyManager.GetProviderCache(typeof(ItemRevisionExplorerObject));
             if (provider != null)
                 provider.ReloadDefinitions();

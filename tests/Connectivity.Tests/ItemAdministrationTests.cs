@@ -119,10 +119,11 @@ namespace Connectivity.Tests
             Host.Run(app =>
             {
                 var names = new ItemLifeCycleNamesController();
-                ((LifeCyclesSchemeNamedControlled)names.GetScheme(0)).States[1].DisplayName = "Checking";
+                ((LifeCyclesSchemeNamedControlled)names.GetScheme(0)).States[2].DisplayName = "Checking";
                 names.SyncToServer();
-                Assert.Equal("Checking", ItemUI.ItemStateName(ItemUI.LifeCycleDef_InReview_StateId));
-                ((LifeCyclesSchemeNamedControlled)names.GetScheme(0)).States[1].DisplayName = "In Review";
+                // the released item's row in the list shows the new name at once
+                Assert.Contains("Checking", ((System.Data.DataTable)DialogScript.Field<DevExpress.XtraGrid.GridControl>(app.ExplorerForm.ViewControl, "m_grid").DataSource).Rows.Cast<System.Data.DataRow>().Select(r => r["State"]));
+                ((LifeCyclesSchemeNamedControlled)names.GetScheme(0)).States[2].DisplayName = "Released";
                 names.SyncToServer();
             });
         }
