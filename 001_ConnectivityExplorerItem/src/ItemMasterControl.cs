@@ -140,6 +140,9 @@ namespace Connectivity.Explorer.Item
         {
             var type = (ItemObjectType)ExplorerApp.Application.ExplorerTypeManager[typeof(ItemRevisionExplorerObject)];
             m_userDefined = type.GetUserDefinedPropertyDefinitionList();
+            // unbound first: Mono's DataGridView paints as it rebinds each column added, and with
+            // the list scrolled sideways it fails while it has fewer columns than it scrolled past
+            m_grid.DataSource = null;
             m_view.Columns.Clear();
             foreach (KeyValuePair<string, Func<ItemRevision, object>> column in s_columns)
             {
@@ -153,6 +156,7 @@ namespace Connectivity.Explorer.Item
 
         private void Reload()
         {
+            List<long> selected = m_view.GetSelectedRows().Select(r => ObjectAt(r).ItemRevision.MasterID).ToList();
             if (!m_columnsBuilt)
                 BuildColumns();
             List<ItemRevisionExplorerObject> items = ItemRevisionExplorerObject.ToExplorer(ItemDataMgr.Instance.GetTipItemRevisions());
@@ -176,7 +180,6 @@ namespace Connectivity.Explorer.Item
                 table.Rows.Add(row);
             }
 
-            List<long> selected = m_view.GetSelectedRows().Select(r => ObjectAt(r).ItemRevision.MasterID).ToList();
             m_grid.DataSource = table;
             m_view.ClearSelection();
             for (int row = 0; m_view.IsValidRowHandle(row); row++)
