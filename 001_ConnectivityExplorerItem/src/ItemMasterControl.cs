@@ -115,9 +115,10 @@ namespace Connectivity.Explorer.Item
 
         #endregion
 
-        /// <summary>Reads the item property definitions again (their names and the user-defined ones), then the items.</summary>
+        /// <summary>Reads the item property definitions again (their names and the user-defined ones) and the lifecycle state names, then the items.</summary>
         public void RefreshProperties()
         {
+            ItemDataMgr.Instance.RefreshLifeCycleDefinition();
             PropertyProvider provider = ExplorerApp.PropertyManager.GetProviderCache(typeof(ItemRevisionExplorerObject));
             if (provider != null)
                 provider.ReloadDefinitions();
@@ -139,6 +140,9 @@ namespace Connectivity.Explorer.Item
         {
             var type = (ItemObjectType)ExplorerApp.Application.ExplorerTypeManager[typeof(ItemRevisionExplorerObject)];
             m_userDefined = type.GetUserDefinedPropertyDefinitionList();
+            // unbound first: Mono's DataGridView paints as it rebinds each column added, and with
+            // the list scrolled sideways it fails while it has fewer columns than it scrolled past
+            m_grid.DataSource = null;
             m_view.Columns.Clear();
             foreach (KeyValuePair<string, Func<ItemRevision, object>> column in s_columns)
             {
@@ -152,6 +156,7 @@ namespace Connectivity.Explorer.Item
 
         private void Reload()
         {
+            List<long> selected = m_view.GetSelectedRows().Select(r => ObjectAt(r).ItemRevision.MasterID).ToList();
             if (!m_columnsBuilt)
                 BuildColumns();
             List<ItemRevisionExplorerObject> items = ItemRevisionExplorerObject.ToExplorer(ItemDataMgr.Instance.GetTipItemRevisions());
@@ -175,7 +180,6 @@ namespace Connectivity.Explorer.Item
                 table.Rows.Add(row);
             }
 
-            List<long> selected = m_view.GetSelectedRows().Select(r => ObjectAt(r).ItemRevision.MasterID).ToList();
             m_grid.DataSource = table;
             m_view.ClearSelection();
             for (int row = 0; m_view.IsValidRowHandle(row); row++)
