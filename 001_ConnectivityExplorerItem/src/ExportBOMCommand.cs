@@ -37,7 +37,7 @@ namespace Connectivity.Explorer.Item
 				// confirmation.
 				saveFileDialog.OverwritePrompt = false;
 
-				Type excelAppType = Type.GetTypeFromProgID(m_strExcelAppName);
+				Type excelAppType = Environment.OSVersion.Platform == PlatformID.Win32NT ? Type.GetTypeFromProgID(m_strExcelAppName) : null;
 				if (excelAppType == null)
 				{
 					saveFileDialog.Filter = m_strCSVFilter;

@@ -303,6 +303,58 @@ namespace Connectivity.Tests
             File.Delete(csv);
         }
 
+        /// <summary>Types the path into the save dialog's file name and chooses Save.</summary>
+        private static Action<Form> Save(string path)
+        {
+            return form =>
+            {
+                // a message box in its place is closed, and the test fails on what it said
+                var dialog = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+                if (dialog == null)
+                {
+                    form.DialogResult = DialogResult.OK;
+                    return;
+                }
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+            };
+        }
+
+        [Fact]
+        public void ExportWritesTheRowsAndQuantitiesOfTheTreeAndTheListAsCsv()
+        {
+            SignedIn();
+            ItemRevision washer = CreateItem("Washer"), bolt = StoreItem("Bolt", null, Child(washer, 3)), frame = StoreItem("Frame", null, Child(bolt, 2));
+            string tree = Path.Combine(Path.GetTempPath(), "frame-" + Guid.NewGuid() + ".csv"), list = Path.ChangeExtension(tree, ".list.csv");
+            List<string> seen = null;
+            InHost(app => seen = InForm(app, frame, false, false, form =>
+            {
+                form.TabControl.SelectedIndex = 1;
+                var export = (Button)typeof(ItemRevBomControl).GetField("m_exportButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.TabControl.BomControl);
+                export.PerformClick();
+                DialogScript.Field<ComboBox>(form.TabControl.BomControl, "m_bomViewCombo").SelectedIndex = 1;
+                export.PerformClick();
+            }, Save(tree), Save(list)));
+
+            // no Excel here: the save dialog offers CSV, and no box interrupts
+            Assert.Equal(new[] { "EditCreateForm", "DialogForm", "DialogForm" }, seen);
+            Assert.Equal(new[]
+            {
+                "Level,Number,Revision,Title,State,Quantity,Units,Detail ID",
+                "0," + frame.ItemNumber + ",A,Frame,Work in Progress,,Each,",
+                "1," + bolt.ItemNumber + ",A,Bolt,Work in Progress,2,Each,1",
+                "2," + washer.ItemNumber + ",A,Washer,Work in Progress,3,Each,1.1"
+            }, File.ReadAllLines(tree));
+            Assert.Equal(new[]
+            {
+                "Number,Revision,Title,State,Quantity,Units",
+                bolt.ItemNumber + ",A,Bolt,Work in Progress,2,Each",
+                washer.ItemNumber + ",A,Washer,Work in Progress,6,Each"
+            }, File.ReadAllLines(list));
+            File.Delete(tree);
+            File.Delete(list);
+        }
+
         [Fact]
         public void SliderShowsTheBomOfAReleasedRevisionAndTheWhereUsedTabTheParents()
         {
