@@ -359,9 +359,10 @@ namespace Connectivity.Tests
         public void SliderShowsTheBomOfAReleasedRevisionAndTheWhereUsedTabTheParents()
         {
             SignedIn();
-            ItemRevision cap = CreateItem("Cap"), cell = CreateItem("Cell");
-            ItemRevision battery = StoreItem("Battery", null, Child(cell, 2));
+            // the children are saved after the battery was made: its revision A holds them from its release on
+            ItemRevision battery = CreateItem("Battery"), cap = CreateItem("Cap"), cell = CreateItem("Cell");
             ItemRevision released = ItemDataMgr.Instance.EditItemRevision(battery);
+            ItemServices.Instance.SetItemBOMAssociations(released, new List<ItemIterationDependency> { new ItemIterationDependency(released.IterationID, cell.IterationID, 2, 1, false, "Each") });
             released.LifecycleID = ItemUI.LifeCycleDef_Released_StateId;
             ItemDataMgr.Instance.UpdateItems(new List<ItemRevision> { released });
             ItemRevision revisionB = ItemDataMgr.Instance.EditItemRevision(ItemServices.Instance.GetTipItemRevision(battery.MasterID));

@@ -252,7 +252,8 @@ namespace Autodesk.Connectivity.WebServices
         /// another item has, a state the item's state does not lead to and an effectivity that
         /// starts before today are refused. A state change whose transition has the next-revision
         /// action (a released item taken back to work in progress, on a fresh server) starts the
-        /// item's next revision.
+        /// item's next revision. A revision released without an effectivity of its own takes
+        /// effect then.
         /// </summary>
         public Item[] UpdateAndCommitItems(Item[] items)
         {
@@ -289,8 +290,10 @@ namespace Autodesk.Connectivity.WebServices
                         record.RevisionId = data.NewId();
                         record.Revision = NextRevision(record.Revision);
                     }
+                    // a revision takes effect when it is released (state 2), unless an effectivity was set for it
+                    bool released = item.LfCycStateId == 2 && record.LifeCycleStateId != 2 && item.EffStart == record.EffectiveStart;
                     record.LifeCycleStateId = item.LfCycStateId;
-                    record.EffectiveStart = item.EffStart;
+                    record.EffectiveStart = released ? DateTime.Now : item.EffStart;
                     record.EffectiveEnd = item.EffEnd;
                     record.CreateDate = DateTime.Now;
                     record.Committed = true;
