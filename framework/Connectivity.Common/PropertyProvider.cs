@@ -64,6 +64,12 @@ namespace Connectivity.Common
             services[key] = service;
         }
 
+        /// <summary>Whether a service of the kind is registered for any key.</summary>
+        public bool Contains<TService>()
+        {
+            return m_services.ContainsKey(typeof(TService));
+        }
+
         /// <summary>The service registered for the key; for a class, the one of its nearest registered base.</summary>
         public TService Get<TService, TKey>(TKey key)
         {

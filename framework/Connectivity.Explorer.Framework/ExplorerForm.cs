@@ -62,8 +62,12 @@ namespace Connectivity.Explorer.Framework
             m_previewPanel.Control.Dock = DockStyle.Bottom;
             m_previewPanel.Control.Height = 150;
             m_split.Panel2.Controls.Add(m_viewHost);
-            m_split.Panel2.Controls.Add(new Splitter { Dock = DockStyle.Right });
-            m_split.Panel2.Controls.Add(m_propertyPane);
+            // the property pane, for an application that registers property-grid providers
+            if (application.Services.Contains<IVerticalGridProvider>())
+            {
+                m_split.Panel2.Controls.Add(new Splitter { Dock = DockStyle.Right });
+                m_split.Panel2.Controls.Add(m_propertyPane);
+            }
             m_split.Panel2.Controls.Add(m_previewPanel.Control);
             m_split.Panel2.Controls.Add(m_titleBar);
 

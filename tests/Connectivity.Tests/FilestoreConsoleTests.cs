@@ -55,6 +55,15 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void TheShellHasNoPropertyPane()
+        {
+            var app = new ConsoleApplication();
+            app.Initialize();
+            using (var form = new ExplorerForm(app))
+                Assert.Null(DialogScript.Field<PropertyPane>(form, "m_propertyPane").Parent);
+        }
+
+        [Fact]
         public void SignInRefusesAWrongPasswordAndAUserWithoutTheAdministratorPermission()
         {
             var ex = Assert.Throws<Exception>(() => SecurityService.SignIn2(Server, "Administrator", "wrong"));
