@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using Connectivity.Common;
+using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Framework;
 using Connectivity.Services.Item;
 
@@ -25,6 +26,7 @@ namespace Connectivity.Explorer.Item
             m_list.Columns.Add(Resource.IDS_FILE_COLUMN_CAPTION, 260);
             m_list.Columns.Add(Resource.AssocFileLinkTypeFieldName, 160);
             m_list.MouseUp += OnListMouseUp;
+            m_list.SelectedIndexChanged += (sender, e) => ExplorerForm.SelectionChanged();
             Controls.Add(m_list);
         }
 
@@ -121,9 +123,10 @@ namespace Connectivity.Explorer.Item
             return this;
         }
 
+        /// <summary>The link selected, which the shell's property pane shows; null (the shell's) when none is.</summary>
         public ExplorerSelectionSet SelectionSet
         {
-            get { return null; }
+            get { return SelectedFileLink != null ? new ExplorerSelectionSet(new FileAssociationExplorerObject(SelectedFileLink)) : null; }
         }
 
         #endregion

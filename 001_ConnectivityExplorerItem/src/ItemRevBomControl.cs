@@ -226,6 +226,9 @@ namespace Connectivity.Explorer.Item
             m_ItemRevBomGridView = (GridView)m_ItemRevBomGridControl.MainView;
             m_itemsTreeListOptions = new BomTreeDriver(m_ItemRevBomTreeList, m_bomUIMgr, "ItemBomTree");
             m_itemsGridOptions = new BomGridDriver(m_ItemRevBomGridControl, m_bomUIMgr, "ItemBomList");
+            // the shell's property pane shows the rows selected, as the commands chosen in the form see them
+            m_ItemRevBomTreeList.SelectionChanged += (sender, e) => ExplorerForm.SelectionChanged();
+            m_ItemRevBomGridView.SelectionChanged += (sender, e) => ExplorerForm.SelectionChanged();
 
             m_slider.SelectedEffRevChanged += OnSelectedEffRevChanged;
             m_addButton.Click += (sender, e) => AddItems();

@@ -161,11 +161,25 @@ namespace Connectivity.Explorer.Framework
             return new ExplorerCommandContext(m_navSelection, inView ? m_activeView.SelectionSet : m_navSelection) { ActiveControl = active };
         }
 
-        /// <summary>Called by a view when its selection changes: the commands and the property pane follow it.</summary>
+        /// <summary>
+        /// Called by a view when its selection changes, and by a control in a window that provides
+        /// the commands' context (the rows or files selected in an item form): the commands and the
+        /// property pane follow the selection the commands work on, or else the view's.
+        /// </summary>
         public void ViewSelectionChanged()
         {
             m_commandManager.UpdateItems();
-            m_propertyPane.ShowObjects(m_activeView != null && m_activeView.SelectionSet != null ? m_activeView.SelectionSet.Objects : new List<IExplorerObject>());
+            ExplorerSelectionSet selection = CreateCommandContext().CurrentSelectionSet;
+            if (selection == m_navSelection)
+                selection = m_activeView != null ? m_activeView.SelectionSet : null;
+            m_propertyPane.ShowObjects(selection != null ? selection.Objects : new List<IExplorerObject>());
+        }
+
+        /// <summary>Tells the shell, if it runs, that a selection changed (see ViewSelectionChanged).</summary>
+        public static void SelectionChanged()
+        {
+            if (ExplorerApp.Application != null && ExplorerApp.Application.ExplorerForm != null)
+                ExplorerApp.Application.ExplorerForm.ViewSelectionChanged();
         }
 
         /// <summary>Shows what a command changed: the view reads its objects again and selects an object added.</summary>

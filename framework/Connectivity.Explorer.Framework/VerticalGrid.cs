@@ -66,8 +66,9 @@ namespace Connectivity.Explorer.Framework
     }
 
     /// <summary>
-    /// The shell's property pane: the properties of the objects selected in the view, through the
-    /// providers registered for their classes. With several objects, a list chooses the group
+    /// The shell's property pane: the properties of the objects selected in the view (or in a window
+    /// that provides the commands' context, such as the item form), through the providers registered
+    /// for their classes; the shell has one where the application registers providers. With several objects, a list chooses the group
     /// shown and a property shows its value where all of them have it; the edit button edits them.
     /// </summary>
     public class PropertyPane : UserControl

@@ -104,6 +104,11 @@ namespace DevExpress.XtraTreeList
                 e.Cancel = args.Cancel;
             };
             m_grid.CurrentCellChanged += (sender, e) => OnCurrentRowChanged();
+            m_grid.SelectionChanged += (sender, e) =>
+            {
+                if (!m_filling && SelectionChanged != null)
+                    SelectionChanged(this, EventArgs.Empty);
+            };
             m_grid.CellMouseClick += OnGridCellMouseClick;
             m_grid.KeyDown += OnGridKeyDown;
             m_grid.MouseDown += (sender, e) => OnMouseDown(e);
@@ -121,6 +126,7 @@ namespace DevExpress.XtraTreeList
 
         public event CellValueChangedEventHandler CellValueChanged;
         public event FocusedNodeChangedEventHandler FocusedNodeChanged;
+        public event EventHandler SelectionChanged;
 
         /// <summary>Raised before the focused cell is edited; cancelling it keeps the cell as it is.</summary>
         public event System.ComponentModel.CancelEventHandler ShowingEditor;

@@ -428,6 +428,28 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void ShellsPropertyPaneShowsTheLinkedFileAndTheBomRowSelectedInTheForm()
+        {
+            SignedIn();
+            long model = AddFile("Axle.ipt");
+            ItemRevision pin = CreateItem("Pin"), axle = StoreItem("Axle", new List<FileAssociation> { Link(model, ItemFileLinkType.Primary) }, Child(pin, 2));
+            var shown = new List<VerticalGridBoundObject>();
+            InHost(app => InForm(app, axle, false, false, form =>
+            {
+                var pane = DialogScript.Field<PropertyPane>(app.ExplorerForm, "m_propertyPane");
+                Assert.NotNull(pane.Parent);
+                DialogScript.Field<ListView>(form.TabControl.GeneralControl.FileLinksControl, "m_list").Focus();
+                SelectLink(form, model);
+                shown.Add(((WildcardListItem)DialogScript.Field<ComboBox>(pane, "m_groups").SelectedItem).BoundObjects.Single());
+                form.TabControl.SelectedIndex = 1;
+                FocusRow(form, pin.ItemNumber, 1);
+                shown.Add(((WildcardListItem)DialogScript.Field<ComboBox>(pane, "m_groups").SelectedItem).BoundObjects.Single());
+            }));
+            Assert.Equal(model, ((Connectivity.Explorer.Document.FileVerticalGridBoundObject)shown[0]).FileVersion.VersionId);
+            Assert.Equal(pin.MasterID, ((ItemVerticalGridBoundObject)shown[1]).ItemRevision.MasterID);
+        }
+
+        [Fact]
         public void AddInTabIsToldOfTheItemShown()
         {
             SignedIn();
