@@ -141,6 +141,20 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void AnOlderVersionsPageAndViewerGiveThatVersion()
+        {
+            string older = AddFile("older.ipt", new byte[] { 1 });
+            File first = Stored("older.ipt");
+            m_server.DocumentService.CheckoutFile(m_folder.Id, first.Id, "pc", "older.ipt", "");
+            m_server.DocumentService.CheckinUploadedFile(first.MasterId, "second", false, null, new ByteArray { Bytes = m_server.FilestoreService.UploadFilePart(null, new byte[] { 2, 2 }) });
+            m_server.DocumentService.UpdateFileLifeCycleState(first.MasterId, "Released", "second only");
+
+            Assert.Contains("State: Work in Progress", Text(Get(older)));
+            string viewer = Get("Forms/FileViewer.aspx?fileid=" + first.Id);
+            Assert.Equal(new byte[] { 1 }, Send("Forms/FileViewer.aspx?fileid=" + first.Id, new FormUrlEncodedContent(Fields(viewer))).Content.ReadAsByteArrayAsync().Result);
+        }
+
+        [Fact]
         public void AVaultShowingReleasedFilesOnlyListsThoseAndRefusesTheOthersDetails()
         {
             AddFile("released.ipt", new byte[5]);

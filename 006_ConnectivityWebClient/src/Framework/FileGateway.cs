@@ -263,7 +263,7 @@ namespace Connectivity.WebClient.Framework
         /// <summary>The latest version of the file of a version.</summary>
         public FileVersion GetLatestFileVersionByIterationId(long versionId)
         {
-            return GetFileByVersionId(versionId).FileVersion;
+            return File.FromWebService(m_connection, Documents.GetFileById(versionId)).FileVersion;
         }
 
         /// <summary>Every version of the file of a version, the first one first.</summary>
@@ -272,9 +272,10 @@ namespace Connectivity.WebClient.Framework
             return GetFileVersions(GetFileByVersionId(versionId));
         }
 
+        /// <summary>The file seen through the version given, so its FileVersion and LifecycleInfo are that version's.</summary>
         public File GetFileByVersionId(long versionId)
         {
-            return File.FromWebService(m_connection, Documents.GetFileById(versionId));
+            return File.OfVersion(Documents.GetFileById(versionId));
         }
 
         /// <summary>Every version of the file, the first one first.</summary>
@@ -414,8 +415,8 @@ namespace Connectivity.WebClient.Framework
         }
 
         /// <summary>
-        /// The warning that the latest version's DWF is older than the version, so it does not
-        /// show it; null when the file has no DWF or an up-to-date one.
+        /// The warning that the DWF of the version the file is seen through is older than that
+        /// version, so it does not show it; null when it has no DWF or an up-to-date one.
         /// </summary>
         public static string GetDWFWarningMessage(Connection connection, File file)
         {
