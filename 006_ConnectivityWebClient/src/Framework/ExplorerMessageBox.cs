@@ -172,10 +172,10 @@ namespace Connectivity.WebClient.Framework
             HttpContext.Current.Response.Redirect("~/FileNotFound.aspx?error=" + HttpUtility.UrlEncode(ExplorerExceptionParser.GetMessage(ex)));
         }
 
-        /// <summary>Goes to the message page with the message and icon given.</summary>
+        /// <summary>Goes to the message page with the message and icon given, encoded twice: the page decodes its value once more.</summary>
         public static void ShowPage(string message, IconType icon)
         {
-            HttpContext.Current.Response.Redirect("~/InfoForm.aspx?msg=" + HttpUtility.UrlEncode(message) + "&icon=" + IconKey(icon));
+            HttpContext.Current.Response.Redirect("~/InfoForm.aspx?msg=" + HttpUtility.UrlEncode(HttpUtility.UrlEncode(message)) + "&icon=" + IconKey(icon));
         }
 
         /// <summary>Shows the message as an alert on the current page, then closes its window if asked.</summary>
