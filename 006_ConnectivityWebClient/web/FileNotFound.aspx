@@ -2,5 +2,5 @@
 <!DOCTYPE html>
 <html>
 <head><title></title><link rel="stylesheet" type="text/css" href="site.css" /></head>
-<body></body>
+<body><p class="login"><%= GetLocalizedString("IDS_FILENOTFOUND_TEXT") %></p></body>
 </html>
