@@ -380,9 +380,11 @@ namespace Connectivity.WebClient.Framework
             return new ArrayList(released.Where(v => !released.Any(o => o.MasterId == v.MasterId && o.VersionNumber > v.VersionNumber)).ToList());
         }
 
-        /// <summary>The MIME type of a file, from its extension.</summary>
+        /// <summary>The MIME type of a file, from its extension; a DWF's is the one the viewer shows inline.</summary>
         public static string GetContentType(string fileName)
         {
+            if (GetFileExtension(fileName) == ".dwf")
+                return "drawing/x-dwf";
             return System.Web.MimeMapping.GetMimeMapping(fileName);
         }
 
