@@ -1,6 +1,7 @@
 #!/bin/bash
-# Builds the web client and serves it on 127.0.0.1: Mono's FastCGI server runs the site from
-# web/ (markup and bin/), nginx in front of it. Ports: WEB_PORT (8090) and FASTCGI_PORT (9090).
+# Builds the web client and serves it on 127.0.0.1 under the virtual directory /WebClient/: Mono's
+# FastCGI server runs the site from web/ (markup and bin/), nginx in front of it.
+# Ports: WEB_PORT (8090) and FASTCGI_PORT (9090).
 # Stop with: kill $(cat /tmp/webclient-8090/fastcgi.pid) $(cat /tmp/webclient-8090/nginx.pid)
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
@@ -34,21 +35,21 @@ http {
   }
   server {
     listen 127.0.0.1:$web_port;
-    location / {
-      root $here/web;
+    location /WebClient/ {
+      alias $here/web/;
       index default.aspx;
       fastcgi_pass webclient;
       fastcgi_next_upstream error invalid_header;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
-      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_param SCRIPT_FILENAME \$request_filename;
     }
   }
 }
 CONF
 
-nohup fastcgi-mono-server4 /applications=/:"$here/web/" /socket=tcp:127.0.0.1:$fcgi_port \
+nohup fastcgi-mono-server4 /applications=/WebClient:"$here/web/" /socket=tcp:127.0.0.1:$fcgi_port \
     > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 nginx -c "$run/nginx.conf"
-echo "http://127.0.0.1:$web_port/"
+echo "http://127.0.0.1:$web_port/WebClient/"

@@ -39,7 +39,7 @@ namespace Connectivity.Tests
             Assert.Matches("id=\"ctl00_idContent_ShowFileCheckBox\"[^>]* checked=", page);
 
             VaultServerFixture.AddUser("WebViewer", "pw", false);
-            Assert.Equal("/default.aspx", LogIn("pw", user: "WebViewer"));
+            Assert.Equal("default.aspx", LogIn("pw", user: "WebViewer"));
             Assert.DoesNotContain(">Configure</a>", Get("fileslist.aspx"));
             foreach (string url in new[] { "Configure.aspx", "CustomizeView.aspx?CurType=FileList", "DisplaySettingsConfig.aspx", "GraphicUpload.aspx" })
             {
@@ -85,7 +85,7 @@ namespace Connectivity.Tests
                 if (type == "text/plain")
                     Assert.Contains("alert(\"Please Supply a Graphic Type\")", response.Content.ReadAsStringAsync().Result);
                 else
-                    Assert.Equal("/Configure.aspx", response.Headers.Location.OriginalString);
+                    Assert.Equal("Configure.aspx", Relative(response.Headers.Location));
                 Assert.Equal(type == "image/gif", gif.SequenceEqual(Send("GetImage.ashx?DefaultImg=WebBanner.png").Content.ReadAsByteArrayAsync().Result));
             }
 

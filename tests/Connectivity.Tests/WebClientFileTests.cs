@@ -141,6 +141,19 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void RefreshOpensThePromptPageInTheSitesDirectory()
+        {
+            AddFile("gear.dwf", new byte[] { 1 });
+            string gear = AddFile("gear.ipt", new byte[2]);
+            m_server.DocumentService.SetFileAssociations(Stored("gear.ipt").Id, null, new[] { Stored("gear.dwf").Id });
+
+            string page = Get(gear);
+            PostBack(gear, page, Actions(page)["Refresh"], out page);
+            string prompt = Regex.Match(page, "window\\.open\\(\"([^\"]+)\"").Groups[1].Value;
+            Assert.Contains("id=\"m_passwordInput\"", Get(new Uri(m_client.BaseAddress, prompt).AbsoluteUri));
+        }
+
+        [Fact]
         public void AVaultShowingReleasedFilesOnlyListsThoseAndRefusesTheOthersDetails()
         {
             AddFile("released.ipt", new byte[5]);

@@ -133,7 +133,7 @@ namespace Connectivity.Tests
             Assert.Contains("Number: " + b.ItemNum + " Revision: B (Work in Progress) A (Released, Effective) Controlled by Change Order: No Title: " + m_tag + "Bracket State: Work in Progress", Text(page));
             Assert.Contains("<option selected=\"selected\" value=\"" + b.Id + "\">B (Work in Progress)</option>", page);
             Assert.Contains("<option value=\"" + a.Id + "\">A (Released, Effective)</option>", page);
-            Assert.Contains("OnRevisionChange(this, &#39;/ItemPreviewPage.aspx?iterationid={revid}&#39;", page);
+            Assert.Contains("OnRevisionChange(this, &#39;" + m_client.BaseAddress.AbsolutePath + "ItemPreviewPage.aspx?iterationid={revid}&#39;", page);
         }
 
         [Fact]
@@ -212,9 +212,9 @@ namespace Connectivity.Tests
             Assert.Contains(">" + m_tag + "sheet.pdf</a>", page);
             string location;
             Get("ViewFileAttachment.aspx?itemIterationId=" + bolt.Id, out location);
-            Assert.Equal("/ItemPreviewPage.aspx?iterationId=" + bolt.Id + "&cp=3", location);
+            Assert.Equal("ItemPreviewPage.aspx?iterationId=" + bolt.Id + "&cp=3", location);
             Get("ViewFileAttachment.aspx?itemIterationId=" + nut.Id, out location);
-            Assert.Equal("/Forms/DwfFileView.aspx?fileid=" + part.Id + "&itemid=" + nut.Id, location);
+            Assert.Equal("Forms/DwfFileView.aspx?fileid=" + part.Id + "&itemid=" + nut.Id, location);
             Assert.Contains("alert(\"The selected file has no attachments\")", Get("ViewFileAttachment.aspx?itemIterationId=" + washer.Id));
 
             // the item's file is viewed as the DWF attached to it

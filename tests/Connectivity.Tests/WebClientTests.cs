@@ -21,6 +21,8 @@ namespace Connectivity.Tests
     {
         /// <summary>The site's port: 18090, or the environment's WEBCLIENT_TEST_PORT (for runs side by side).</summary>
         public static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("WEBCLIENT_TEST_PORT") ?? "18090");
+        /// <summary>The site's address: run-site.sh serves it in the virtual directory /WebClient/.</summary>
+        public static readonly string Address = "http://127.0.0.1:" + Port + "/WebClient/";
         private readonly string m_run = "/tmp/webclient-" + Port;
 
         public WebClientSite()
@@ -42,7 +44,7 @@ namespace Connectivity.Tests
                 {
                     try
                     {
-                        if (client.GetAsync("http://127.0.0.1:" + Port + "/login.aspx").Result.StatusCode != HttpStatusCode.BadGateway)
+                        if (client.GetAsync(Address + "login.aspx").Result.StatusCode != HttpStatusCode.BadGateway)
                             break;
                     }
                     catch (AggregateException)
@@ -70,7 +72,7 @@ namespace Connectivity.Tests
         {
             m_client = new HttpClient(new HttpClientHandler { CookieContainer = m_cookies, AllowAutoRedirect = false })
             {
-                BaseAddress = new Uri("http://127.0.0.1:" + WebClientSite.Port + "/"),
+                BaseAddress = new Uri(WebClientSite.Address),
                 Timeout = TimeSpan.FromMinutes(2)
             };
         }
@@ -83,8 +85,15 @@ namespace Connectivity.Tests
         protected string Get(string url, out string location)
         {
             HttpResponseMessage response = Send(url);
-            location = response.Headers.Location == null ? null : response.Headers.Location.OriginalString;
+            location = response.Headers.Location == null ? null : Relative(response.Headers.Location);
             return response.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>A location the site answers, relative to the site's address.</summary>
+        protected string Relative(Uri location)
+        {
+            string site = m_client.BaseAddress.AbsolutePath;
+            return location.OriginalString.StartsWith(site) ? location.OriginalString.Substring(site.Length) : location.OriginalString;
         }
 
         protected string Get(string url)
@@ -135,7 +144,7 @@ namespace Connectivity.Tests
                 form.Add(new ByteArrayContent(contents), fileField, fileName);
             HttpResponseMessage response = Send(url, form);
             body = response.Content.ReadAsStringAsync().Result;
-            return response.Headers.Location == null ? url : Follow(response.Headers.Location.OriginalString, out body);
+            return response.Headers.Location == null ? url : Follow(Relative(response.Headers.Location), out body);
         }
 
         /// <summary>
@@ -153,7 +162,7 @@ namespace Connectivity.Tests
                 form["ctl00$idContent$" + fields[i]] = fields[i + 1];
             HttpResponseMessage response = Send(url, new FormUrlEncodedContent(form));
             body = response.Content.ReadAsStringAsync().Result;
-            return response.Headers.Location == null ? url : Follow(response.Headers.Location.OriginalString, out body);
+            return response.Headers.Location == null ? url : Follow(Relative(response.Headers.Location), out body);
         }
 
         /// <summary>Fills the login page's form and posts it; the page it redirects to.</summary>
@@ -167,7 +176,7 @@ namespace Connectivity.Tests
             fields["m_vaultTextBox"] = "Vault";
             fields["loginBtn"] = "Login";
             HttpResponseMessage response = Send("login.aspx", new FormUrlEncodedContent(fields));
-            return response.Headers.Location.OriginalString;
+            return Relative(response.Headers.Location);
         }
 
         /// <summary>A page's text as the browser shows it, its white space made single spaces.</summary>
@@ -190,7 +199,7 @@ namespace Connectivity.Tests
         [Fact]
         public void APasswordLoginReachesTheItemListAndTheFilesWithTheFrame()
         {
-            Assert.Equal("/default.aspx", LogIn(""));
+            Assert.Equal("default.aspx", LogIn(""));
 
             string body;
             Assert.Equal("itemslist.aspx", Follow("default.aspx", out body));
@@ -200,7 +209,7 @@ namespace Connectivity.Tests
             Assert.Contains(">Logout</a>", body);
             Assert.Matches("class=\"navbutton navactive\"[^>]*>Files</a>", body);
             Assert.Contains("window.location.href = \"AdvancedSearchForm.aspx?\"", body);
-            Assert.Contains("f.action = \"/fileslist.aspx?preview=true\"", body);
+            Assert.Contains("f.action = \"" + m_client.BaseAddress.AbsolutePath + "fileslist.aspx?preview=true\"", body);
             Assert.Contains("File List is empty", body);
             Cookie files = m_cookies.GetCookies(m_client.BaseAddress)["idFilesBtn"];
             Assert.EndsWith("fileslist.aspx", WebUtility.UrlDecode(files.Value));
@@ -228,7 +237,7 @@ namespace Connectivity.Tests
                 string location;
                 Get("Login.aspx?Ticket=" + WebUtility.UrlEncode(credentials.SecurityHeaderInfo.Ticket) + "&UserName=VAULT%5CAdministrator&Server=localhost&Database=Vault&UserID="
                     + credentials.SecurityHeaderInfo.UserId + "&ReadOnly=false", out location);
-                Assert.Equal("/default.aspx", location);
+                Assert.Equal("default.aspx", location);
 
                 string body;
                 Assert.Equal("itemslist.aspx", Follow("default.aspx", out body));
@@ -251,15 +260,15 @@ namespace Connectivity.Tests
         {
             string location;
             Get("fileslist.aspx", out location);
-            Assert.StartsWith("/login.aspx?ReturnUrl=", location);
+            Assert.StartsWith("login.aspx?ReturnUrl=", location);
 
             LogIn("");
             m_cookies.Add(m_client.BaseAddress, new Cookie("SecurityContext", "forged"));
             Get("fileslist.aspx", out location);
-            Assert.StartsWith("/login.aspx?ReturnUrl=", location);
+            Assert.StartsWith("login.aspx?ReturnUrl=", location);
 
             HttpResponseMessage response = Send("login.aspx", new ByteArrayContent(new byte[52 * 1000 * 1000]));
-            Assert.Equal("/FileNotFound.aspx", response.Headers.Location.OriginalString);
+            Assert.Equal("FileNotFound.aspx", Relative(response.Headers.Location));
         }
 
         [Fact]
@@ -274,11 +283,11 @@ namespace Connectivity.Tests
         {
             string page = Get("InfoForm.aspx?msg=300&icon=ICON_NAME_ERROR");
             Assert.Equal("Cannot log in. Authentication failed", Message(page));
-            Assert.Contains("src=\"/images/error\"", page);
+            Assert.Contains("src=\"" + m_client.BaseAddress.AbsolutePath + "images/error\"", page);
 
             page = Get("InfoForm.aspx?msg=Vault%20offline");
             Assert.Equal("Vault offline", Message(page));
-            Assert.Contains("src=\"/images/info\"", page);
+            Assert.Contains("src=\"" + m_client.BaseAddress.AbsolutePath + "images/info\"", page);
 
             string body;
             Assert.Equal("InfoForm.aspx?msg=boom&icon=ICON_NAME_ERROR", Follow("FileNotFound.aspx?error=boom", out body));
@@ -304,7 +313,7 @@ namespace Connectivity.Tests
             LogIn("");
             string body;
             Assert.StartsWith("InfoForm.aspx?msg=", Follow("NoSuchPage.aspx", out body));
-            Assert.Equal("The file '/NoSuchPage.aspx' does not exist.", Message(body));
+            Assert.Equal("The file '" + m_client.BaseAddress.AbsolutePath + "NoSuchPage.aspx' does not exist.", Message(body));
 
             Assert.StartsWith("InfoForm.aspx?msg=", Follow("BreadCrumbMgr.aspx?gb=-1", out body));
             Assert.Equal("Value cannot be null.\nParameter name: g", Message(body));
