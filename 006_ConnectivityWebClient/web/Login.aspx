@@ -25,10 +25,10 @@
     <uc:Header ID="m_headerControl" runat="server" />
     <asp:ValidationSummary ID="ValidationSummary1" runat="server" />
     <table class="login">
-      <tr><td><asp:Label ID="Label3" runat="server" AssociatedControlID="m_userTextBox" /></td><td><asp:TextBox ID="m_userTextBox" runat="server" /></td></tr>
-      <tr><td><asp:Label ID="Label4" runat="server" AssociatedControlID="m_pwdTextBox" /></td><td><asp:TextBox ID="m_pwdTextBox" runat="server" TextMode="Password" /></td></tr>
+      <tr><td><asp:Label ID="Label2" runat="server" AssociatedControlID="m_userTextBox" /></td><td><asp:TextBox ID="m_userTextBox" runat="server" /></td></tr>
+      <tr><td><asp:Label ID="Label3" runat="server" AssociatedControlID="m_pwdTextBox" /></td><td><asp:TextBox ID="m_pwdTextBox" runat="server" TextMode="Password" /></td></tr>
       <tr><td><asp:Label ID="Label1" runat="server" AssociatedControlID="m_svrTextBox" /></td><td><asp:TextBox ID="m_svrTextBox" runat="server" /></td></tr>
-      <tr><td><asp:Label ID="Label2" runat="server" AssociatedControlID="m_vaultTextBox" /></td><td><asp:TextBox ID="m_vaultTextBox" runat="server" />
+      <tr><td><asp:Label ID="Label4" runat="server" AssociatedControlID="m_vaultTextBox" /></td><td><asp:TextBox ID="m_vaultTextBox" runat="server" />
         <input type="button" value="<%= HttpUtility.HtmlAttributeEncode(GetLocalizedString("IDS_LOGIN_BROWSE_TEXT")) %>" onclick="BrowseVaults()" /></td></tr>
       <tr><td colspan="2"><asp:CheckBox ID="checkboxWinAuth" runat="server" AutoPostBack="true" OnCheckedChanged="checkboxWinAuth_CheckedChanged" /></td></tr>
       <tr><td colspan="2"><asp:CheckBox ID="checkboxReadOnlyAccess" runat="server" /></td></tr>
