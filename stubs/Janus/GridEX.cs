@@ -1,5 +1,6 @@
 // Stand-in for the Janus GridEX web grid: a WebControl that renders its data source as a plain
-// HTML table, with sortable column headers that post back.
+// HTML table, with sortable column headers that post back; its columns and rows are kept in the
+// view state across postbacks.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,6 +8,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -59,6 +61,22 @@ namespace Janus.Web.GridEX
         public void SetStyleAttribute(string name, string value)
         {
             m_attributes[name] = value;
+        }
+
+        /// <summary>The style as the grid's view state keeps it.</summary>
+        internal object[] SaveState()
+        {
+            return new object[] { Appearance, BorderLeftWidth, BorderRightWidth, BorderTopWidth, m_attributes.Keys.ToArray(), m_attributes.Values.ToArray() };
+        }
+
+        internal void LoadState(object[] state)
+        {
+            Appearance = (Appearance)state[0];
+            BorderLeftWidth = (Unit)state[1];
+            BorderRightWidth = (Unit)state[2];
+            BorderTopWidth = (Unit)state[3];
+            for (int i = 0; i < ((string[])state[4]).Length; i++)
+                m_attributes[((string[])state[4])[i]] = ((string[])state[5])[i];
         }
 
         internal string Css()
@@ -127,6 +145,33 @@ namespace Janus.Web.GridEX
         public int Width { get; set; }
         public bool AllowSort { get; set; }
         public SortOrder SortOrder { get; set; }
+
+        /// <summary>The column as the grid's view state keeps it.</summary>
+        internal object[] SaveState()
+        {
+            return new object[] { Key, Caption, DataMember, ColumnType, UrlMember, ToolTipMember, HeaderImage, HeaderToolTip, Width, AllowSort, SortOrder, HeaderStyle.SaveState(), CellStyle.SaveState() };
+        }
+
+        internal static GridEXColumn FromState(object[] state)
+        {
+            var column = new GridEXColumn
+            {
+                Key = (string)state[0],
+                Caption = (string)state[1],
+                DataMember = (string)state[2],
+                ColumnType = (ColumnType)state[3],
+                UrlMember = (string)state[4],
+                ToolTipMember = (string)state[5],
+                HeaderImage = (string)state[6],
+                HeaderToolTip = (string)state[7],
+                Width = (int)state[8],
+                AllowSort = (bool)state[9],
+                SortOrder = (SortOrder)state[10]
+            };
+            column.HeaderStyle.LoadState((object[])state[11]);
+            column.CellStyle.LoadState((object[])state[12]);
+            return column;
+        }
     }
 
     public class GridEXColumnCollection : IEnumerable<GridEXColumn>
@@ -275,6 +320,9 @@ namespace Janus.Web.GridEX
         /// <summary>The sort keys the rows were put in order by.</summary>
         private string m_sortedBy;
 
+        /// <summary>The table the rows were bound to, kept in the view state with the columns.</summary>
+        private DataTable m_table;
+
         public GridEX()
             : base(HtmlTextWriterTag.Table)
         {
@@ -339,9 +387,14 @@ namespace Janus.Web.GridEX
         public override void DataBind()
         {
             base.DataBind();
-            m_rows.Clear();
             var set = DataSource as DataSet;
-            var table = set != null && set.Tables.Count > 0 ? set.Tables[0] : DataSource as DataTable;
+            Bind(set != null && set.Tables.Count > 0 ? set.Tables[0] : DataSource as DataTable);
+        }
+
+        private void Bind(DataTable table)
+        {
+            m_rows.Clear();
+            m_table = table;
             if (table == null)
                 return;
             List<DataRow> ordered = Order(table.Rows.Cast<DataRow>(), r => r).ToList();
@@ -371,12 +424,19 @@ namespace Janus.Web.GridEX
             foreach (GridEXSortKey key in Enumerable.Reverse(RootTable.SortKeys))
             {
                 string member = key.Column.DataMember;
-                Func<T, IComparable> value = r => data(r).Table.Columns.Contains(member) ? data(r)[member] as IComparable : null;
+                Func<T, IComparable> value = r => Shown(data(r).Table.Columns.Contains(member) ? data(r)[member] : null);
                 rows = key.SortOrder == SortOrder.Descending
                     ? rows.OrderByDescending(value, Comparer<IComparable>.Create(Compare))
                     : rows.OrderBy(value, Comparer<IComparable>.Create(Compare));
             }
             return rows;
+        }
+
+        /// <summary>A cell's value as it is sorted: a text (HTML) by what it shows, without its tags.</summary>
+        private static IComparable Shown(object value)
+        {
+            var text = value as string;
+            return text != null ? HttpUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", string.Empty)) : value as IComparable;
         }
 
         private string SortedBy()
@@ -420,14 +480,74 @@ namespace Janus.Web.GridEX
             }
         }
 
-        /// <summary>A click on a column's header: "sort:key".</summary>
+        /// <summary>
+        /// The grid's columns, rows and look, kept across postbacks in the page's view state as
+        /// plain values (the table as its columns' names and types and its rows' values).
+        /// </summary>
+        protected override object SaveViewState()
+        {
+            return new object[]
+            {
+                base.SaveViewState(), Hierarchical, RootTable.KeyMember, RootTable.ParentMember,
+                RootTable.Columns.Select(c => (object)c.SaveState()).ToArray(),
+                RootTable.SortKeys.Select(k => (object)new Pair(k.Column.Key, k.SortOrder)).ToArray(),
+                m_table == null ? null : m_table.Columns.Cast<DataColumn>().Select(c => (object)new Pair(c.ColumnName, c.DataType)).ToArray(),
+                m_table == null ? null : m_table.Rows.Cast<DataRow>().Select(r => (object)r.ItemArray.Select(v => v is DBNull ? null : v).ToArray()).ToArray(),
+                m_texts.Select(t => (object)new Pair(t.Key, t.Value)).ToArray(),
+                RowFormatStyle.ForeColor, RowFormatStyle.BackColor, AlternatingRowFormatStyle.ForeColor, AlternatingRowFormatStyle.BackColor, ClientEvents.GridEXLoad
+            };
+        }
+
+        protected override void LoadViewState(object savedState)
+        {
+            var state = (object[])savedState;
+            base.LoadViewState(state[0]);
+            Hierarchical = (bool)state[1];
+            RootTable = new GridEXTable { KeyMember = (string)state[2], ParentMember = (string)state[3] };
+            foreach (object[] column in (object[])state[4])
+                RootTable.Columns.Add(GridEXColumn.FromState(column));
+            foreach (Pair key in (object[])state[5])
+                RootTable.SortKeys.Add(new GridEXSortKey(RootTable.Columns[(string)key.First], (SortOrder)key.Second));
+            DataTable table = null;
+            if (state[6] != null)
+            {
+                table = new DataTable();
+                foreach (Pair column in (object[])state[6])
+                    table.Columns.Add((string)column.First, (Type)column.Second);
+                foreach (object[] row in (object[])state[7])
+                    table.Rows.Add(row);
+            }
+            foreach (Pair text in (object[])state[8])
+                m_texts[(GridEXBuiltInText)text.First] = (string)text.Second;
+            RowFormatStyle.ForeColor = (Color)state[9];
+            RowFormatStyle.BackColor = (Color)state[10];
+            AlternatingRowFormatStyle.ForeColor = (Color)state[11];
+            AlternatingRowFormatStyle.BackColor = (Color)state[12];
+            ClientEvents.GridEXLoad = (string)state[13];
+            Bind(table);
+        }
+
+        /// <summary>
+        /// A click on a column's header: "sort:key". With AutomaticSort the grid then sorts its rows
+        /// by the column, ascending, or descending when they already were.
+        /// </summary>
         public void RaisePostBackEvent(string eventArgument)
         {
             if (eventArgument == null || !eventArgument.StartsWith("sort:", StringComparison.Ordinal))
                 return;
             GridEXColumn column = RootTable.Columns[eventArgument.Substring(5)];
-            if (column != null && ColumnHeaderClick != null)
+            if (column == null)
+                return;
+            if (ColumnHeaderClick != null)
                 ColumnHeaderClick(this, new ColumnActionEventArgs(column));
+            if (!AutomaticSort)
+                return;
+            SortOrder order = column.SortOrder == SortOrder.Ascending ? SortOrder.Descending : SortOrder.Ascending;
+            foreach (GridEXColumn other in RootTable.Columns)
+                other.SortOrder = SortOrder.None;
+            column.SortOrder = order;
+            RootTable.SortKeys.Clear();
+            RootTable.SortKeys.Add(new GridEXSortKey(column, order));
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)

@@ -163,6 +163,27 @@ namespace Connectivity.Tests
             }
         }
 
+        [Fact]
+        public void AHeaderClickSortsTheAttachmentsByTheColumnAndASecondClickReversesThem()
+        {
+            AddFile("b.ipt", new byte[1]);
+            AddFile("a.ipt", new byte[1]);
+            string attachments = AddFile("box.iam", new byte[1]) + "&cp=4";
+            m_server.DocumentService.SetFileAssociations(Stored("box.iam").Id, null, new[] { Stored("b.ipt").Id, Stored("a.ipt").Id });
+            string page = Get(attachments);
+            Match header = Regex.Match(page, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;(sort:[^&]*)&#39;\\)\">File Name<");
+            var orders = new string[2];
+            for (int click = 0; click < 2; click++)
+            {
+                var fields = Fields(page);
+                fields["__EVENTTARGET"] = header.Groups[1].Value;
+                fields["__EVENTARGUMENT"] = header.Groups[2].Value;
+                page = Send(attachments, new FormUrlEncodedContent(fields)).Content.ReadAsStringAsync().Result;
+                orders[click] = string.Join(" ", Regex.Matches(page, ">(\\w\\.ipt)</a>").Cast<Match>().Select(m => m.Groups[1].Value));
+            }
+            Assert.Equal(new[] { "a.ipt b.ipt", "b.ipt a.ipt" }, orders);
+        }
+
         /// <summary>Shows the vault's released files only, or all, as an administrator sets it on the display settings page.</summary>
         private void ShowReleasedFilesOnly(bool releasedOnly)
         {

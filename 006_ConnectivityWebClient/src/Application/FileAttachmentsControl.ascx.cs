@@ -224,8 +224,8 @@ namespace Connectivity.WebClient.Application
             SortOrder so = (e.Column.SortOrder == SortOrder.None ||
                 e.Column.SortOrder == SortOrder.Descending) ?
                 SortOrder.Ascending : SortOrder.Descending;
-            // Only the cookie is written here. The new order takes effect when DoColumnSort runs
-            // on a later first load.
+            // Only the cookie is written here: the grid sorts itself, and DoColumnSort applies the
+            // order on a later first load.
             util.SetCookie(COOKIE_SORT, e.Column.Key + "|" + so.ToString());
         }
 
