@@ -113,23 +113,10 @@ namespace Connectivity.WebClient.Framework
 
         private void LoadDefinitions()
         {
-            m_definitions = new PropertyDefinitionList();
             var ids = new Dictionary<string, long>();
-            foreach (WS.PropDef def in m_connection.WebServiceManager.PropertyService.GetPropertyDefinitionsByEntityClassId(FileClass))
-            {
-                ids[def.SysName] = def.Id;
-                m_definitions[def.Id] = new WebPropertyDefinition
-                {
-                    Id = def.Id,
-                    Name = def.SysName,
-                    Key = def.SysName,
-                    DisplayName = def.DispName,
-                    DataType = DataTypeOf(def.Typ),
-                    FormatString = def.Typ == WS.DataType.DateTime ? "g" : string.Empty,
-                    Internal = s_internal.Contains(def.SysName),
-                    Searchable = def.Typ != WS.DataType.Image
-                };
-            }
+            m_definitions = Definitions(m_connection, FileClass, ids);
+            foreach (WebPropertyDefinition definition in m_definitions.Values)
+                definition.Internal = s_internal.Contains(definition.Name);
             Func<string, long> id = name => ids.ContainsKey(name) ? ids[name] : 0;
             FileName = id("ClientFileName"); Version = id("VersionNumber"); RevisionNumberVersion = id("Revision");
             LifeCycleState = id("State"); LifeCycleStateVer = id("State(Ver)"); CreatedByUserName = id("CreateUserName");
@@ -144,7 +131,23 @@ namespace Connectivity.WebClient.Framework
             VisualizationCompliance = id("VisualizationCompliance");
         }
 
-        internal static EDataType DataTypeOf(WS.DataType type)
+        /// <summary>The server's property definitions of an entity class; their ids by system name go to ids.</summary>
+        internal static PropertyDefinitionList Definitions(Connection connection, string entityClass, Dictionary<string, long> ids)
+        {
+            var definitions = new PropertyDefinitionList();
+            foreach (WS.PropDef def in connection.WebServiceManager.PropertyService.GetPropertyDefinitionsByEntityClassId(entityClass))
+            {
+                ids[def.SysName] = def.Id;
+                definitions[def.Id] = new WebPropertyDefinition
+                {
+                    Id = def.Id, Name = def.SysName, Key = def.SysName, DisplayName = def.DispName, DataType = DataTypeOf(def.Typ),
+                    FormatString = def.Typ == WS.DataType.DateTime ? "g" : string.Empty, Searchable = def.Typ != WS.DataType.Image
+                };
+            }
+            return definitions;
+        }
+
+        private static EDataType DataTypeOf(WS.DataType type)
         {
             switch (type)
             {

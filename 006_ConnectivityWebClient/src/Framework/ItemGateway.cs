@@ -53,10 +53,10 @@ namespace Connectivity.WebClient.Framework
         private void LoadDefinitions()
         {
             var ids = new Dictionary<string, long>();
-            m_definitions = Definitions(ItemClass, ids);
+            m_definitions = FileGateway.Definitions(m_connection, ItemClass, ids);
             m_definitions[EffectivityId] = new WebPropertyDefinition { Id = EffectivityId, Name = "ItemEffectivity", Key = "ItemEffectivity", DisplayName = "Effectivity", DataType = EDataType.Text, Internal = true };
             m_bomDefinitions = new PropertyDefinitionList();
-            foreach (var definition in m_definitions.Concat(Definitions(RefDesClass, ids)))
+            foreach (var definition in m_definitions.Concat(FileGateway.Definitions(m_connection, RefDesClass, ids)))
                 m_bomDefinitions[definition.Key] = definition.Value;
             foreach (var column in s_bomRowColumns)
                 m_bomDefinitions[column.Item1] = new WebPropertyDefinition { Id = column.Item1, Name = column.Item2, Key = column.Item2, DisplayName = column.Item2, DataType = EDataType.Text, Internal = true };
@@ -68,22 +68,6 @@ namespace Connectivity.WebClient.Framework
             ItemThumbnail = id("Thumbnail"); NumManualAttachments = id("NumManualAttachments"); PropertyCompliance = id("Compliance");
             PropertyComplianceVer = id("Compliance(Ver)");
             ITEM_TAG_PROPERTY = id("Tag"); ITEM_LOCATION_PROPERTY = id("Location"); ITEM_INSTALLATION_PROPERTY = id("Installation");
-        }
-
-        /// <summary>The server's property definitions of an entity class; their ids by system name go to ids.</summary>
-        private PropertyDefinitionList Definitions(string entityClass, Dictionary<string, long> ids)
-        {
-            var definitions = new PropertyDefinitionList();
-            foreach (WS.PropDef def in m_connection.WebServiceManager.PropertyService.GetPropertyDefinitionsByEntityClassId(entityClass))
-            {
-                ids[def.SysName] = def.Id;
-                definitions[def.Id] = new WebPropertyDefinition
-                {
-                    Id = def.Id, Name = def.SysName, Key = def.SysName, DisplayName = def.DispName, DataType = FileGateway.DataTypeOf(def.Typ),
-                    FormatString = def.Typ == WS.DataType.DateTime ? "g" : string.Empty, Searchable = def.Typ != WS.DataType.Image
-                };
-            }
-            return definitions;
         }
 
         public PropertyDefinitionList GetAllItemPropertyDefinitions()
