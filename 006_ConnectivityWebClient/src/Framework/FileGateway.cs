@@ -256,11 +256,7 @@ namespace Connectivity.WebClient.Framework
         /// <summary>The attachments and first-level dependencies of a version; attachments are the ones added by hand.</summary>
         public ArrayList GetFileAttachmentsByIterationId(long versionId)
         {
-            File file = GetFileByVersionId(versionId);
-            var request = new GetDependencyAssociations(m_connection, new[] { file.VersionOf(Documents.GetFileById(versionId)) },
-                FileVersion.DependencyRelationEnum.FirstLevel, false, false, File.Attributes.None, true);
-            Connectivity.Common.RequestRuntimeManager.Instance.RequestExecutor.Execute(request);
-            return new ArrayList(request.Result[0]);
+            return new ArrayList(GetDependencies(versionId, FileVersion.DependencyRelationEnum.FirstLevel, true)[0]);
         }
 
         /// <summary>The latest version of the file of a version.</summary>
@@ -290,9 +286,13 @@ namespace Connectivity.WebClient.Framework
         /// <summary>The dependencies of a version, in one list.</summary>
         public List<List<FileVersion.Dependency>> GetFileDependencyAssociations(long versionId, FileVersion.DependencyRelationEnum relation)
         {
-            File file = GetFileByVersionId(versionId);
-            FileVersion version = file.VersionOf(Documents.GetFileById(versionId));
-            var request = new GetDependencyAssociations(m_connection, new[] { version }, relation, false, false, File.Attributes.None, false);
+            return GetDependencies(versionId, relation, false);
+        }
+
+        /// <summary>The dependencies of a version, with its attachments when asked for.</summary>
+        private List<List<FileVersion.Dependency>> GetDependencies(long versionId, FileVersion.DependencyRelationEnum relation, bool includeAttachments)
+        {
+            var request = new GetDependencyAssociations(m_connection, new[] { GetFileByVersionId(versionId).FileVersion }, relation, false, false, File.Attributes.None, includeAttachments);
             Connectivity.Common.RequestRuntimeManager.Instance.RequestExecutor.Execute(request);
             return request.Result;
         }
