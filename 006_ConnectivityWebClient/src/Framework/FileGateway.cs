@@ -69,6 +69,15 @@ namespace Connectivity.WebClient.Framework
         public long ObjectId { get; private set; }
         public long PropertyDefinitionId { get; private set; }
         public object Value { get; set; }
+
+        /// <summary>The values by object: each object given, with its values (none when the values have none of it).</summary>
+        public static Dictionary<long, List<WebPropertyItem>> ByObject(List<long> objectIds, List<WebPropertyItem> items)
+        {
+            var values = objectIds.Distinct().ToDictionary(id => id, id => new List<WebPropertyItem>());
+            foreach (WebPropertyItem item in items)
+                values[item.ObjectId].Add(item);
+            return values;
+        }
     }
 
     /// <summary>Property definitions by id.</summary>
@@ -334,10 +343,7 @@ namespace Connectivity.WebClient.Framework
         /// <summary>The same values, by file version.</summary>
         public Dictionary<long, List<WebPropertyItem>> GetPropertyItemsDictionary(List<long> versionIds, List<long> propertyDefinitionIds)
         {
-            var values = versionIds.Distinct().ToDictionary(id => id, id => new List<WebPropertyItem>());
-            foreach (WebPropertyItem item in GetPropertyItems(versionIds, propertyDefinitionIds))
-                values[item.ObjectId].Add(item);
-            return values;
+            return WebPropertyItem.ByObject(versionIds, GetPropertyItems(versionIds, propertyDefinitionIds));
         }
     }
 

@@ -249,10 +249,7 @@ namespace Connectivity.WebClient.Framework
         /// <summary>The same values, by item iteration.</summary>
         public Dictionary<long, List<WebPropertyItem>> GetPropertyItemsDictionary(List<long> iterationIds, List<long> propertyDefinitionIds)
         {
-            var values = iterationIds.Distinct().ToDictionary(id => id, id => new List<WebPropertyItem>());
-            foreach (WebPropertyItem item in GetPropertyItems(iterationIds, propertyDefinitionIds))
-                values[item.ObjectId].Add(item);
-            return values;
+            return WebPropertyItem.ByObject(iterationIds, GetPropertyItems(iterationIds, propertyDefinitionIds));
         }
 
         /// <summary>The values of the reference designator properties given of the designators given, by designator.</summary>
