@@ -42,10 +42,8 @@ namespace Connectivity.Explorer.Item
         public void SetFileLinks(ItemRevision itemRevision)
         {
             m_itemRevision = itemRevision;
-            var links = new List<FileAssociation>(itemRevision.GetFileAssociations(FileAssociation.AssociationType.DESIGN));
-            links.AddRange(itemRevision.GetFileAssociations(FileAssociation.AssociationType.Attachment));
             m_list.Items.Clear();
-            foreach (FileAssociation link in links)
+            foreach (FileAssociation link in Links())
                 m_list.Items.Add(new ListViewItem(new[] { link.FileName, LinkTypeText(link.FileLinkType) }) { Tag = link });
         }
 
