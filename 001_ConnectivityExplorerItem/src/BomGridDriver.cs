@@ -68,7 +68,7 @@ namespace Connectivity.Explorer.Item
                 DataRow dataRow = table.NewRow();
                 dataRow[ObjectColumn] = row;
                 foreach (GridColumn column in m_view.Columns)
-                    dataRow[column.FieldName] = Display(m_bomUIMgr.GetValue(row, column.FieldName)) ?? DBNull.Value;
+                    dataRow[column.FieldName] = m_bomUIMgr.GetDisplayValue(row, column.FieldName) ?? DBNull.Value;
                 table.Rows.Add(dataRow);
             }
             m_gridControl.DataSource = table;
@@ -77,11 +77,6 @@ namespace Connectivity.Explorer.Item
             for (int row = 0; m_view.IsValidRowHandle(row); row++)
                 if (selected.Contains(((ItemUIObject)GetRowExplorerObject(row)).ItemRevision.ItemRevision.MasterID))
                     m_view.SelectRow(row);
-        }
-
-        private static object Display(object value)
-        {
-            return value is DateTime ? ((DateTime)value).ToString("d", CultureInfo.CurrentCulture) : value;
         }
 
         /// <summary>The object of the row; null for a handle that is not a row.</summary>

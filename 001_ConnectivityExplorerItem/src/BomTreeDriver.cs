@@ -81,16 +81,11 @@ namespace Connectivity.Explorer.Item
 
         private void AddNode(ItemUIObject row, TreeListNode parent)
         {
-            TreeListNode node = m_treeList.AppendNode(m_treeList.Columns.Select(c => Display(m_bomUIMgr.GetValue(row, c.FieldName))).ToArray(), parent);
+            TreeListNode node = m_treeList.AppendNode(m_treeList.Columns.Select(c => m_bomUIMgr.GetDisplayValue(row, c.FieldName)).ToArray(), parent);
             node.Tag = row;
             if (!FirstLevelOnly || parent == null)
                 foreach (ItemUIObject child in m_bomUIMgr.GetChildren(row))
                     AddNode(child, node);
-        }
-
-        private static object Display(object value)
-        {
-            return value is DateTime ? ((DateTime)value).ToString("d", CultureInfo.CurrentCulture) : value;
         }
 
         /// <summary>Whether the cell may be edited: a quantity directly under the root, or the root's title, of a BOM that can be changed.</summary>
@@ -120,7 +115,7 @@ namespace Connectivity.Explorer.Item
         private void Show(TreeListNode node)
         {
             foreach (TreeListColumn column in m_treeList.Columns)
-                node.SetValue(column, Display(m_bomUIMgr.GetValue((ItemUIObject)node.Tag, column.FieldName)));
+                node.SetValue(column, m_bomUIMgr.GetDisplayValue((ItemUIObject)node.Tag, column.FieldName));
         }
 
         private static IEnumerable<TreeListNode> Nodes(TreeListNodes nodes)

@@ -423,6 +423,13 @@ namespace Connectivity.Explorer.Item
             return property != null ? ItemUI.GetDisplayValue(property.PropertyItem.Value, definition.DataType) : null;
         }
 
+        /// <summary>The value of a row for a column as its cell shows it: a date as its short date.</summary>
+        public object GetDisplayValue(ItemUIObject row, string propertyKey)
+        {
+            object value = GetValue(row, propertyKey);
+            return value is DateTime ? ((DateTime)value).ToString("d", CultureInfo.CurrentCulture) : value;
+        }
+
         /// <summary>The row's place in the BOM: the BOM orders from the root down, such as 2.1.</summary>
         private string DetailId(ItemUIObject row)
         {
