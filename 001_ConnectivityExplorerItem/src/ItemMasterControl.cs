@@ -201,8 +201,8 @@ namespace Connectivity.Explorer.Item
             {
                 form = new EditCreateForm();
                 form.ExplorerDataModel = ItemDataMgr.Instance;
-                form.SetItemRevision(ObjectAt(rows[0]));
                 form.SetMode(ComponentMode.READ_MODE);
+                form.SetItemRevision(ObjectAt(rows[0]));
                 DialogResult result = form.ShowDialog(FindForm());
                 if (form.Mode == ComponentMode.EDIT_MODE)
                 {
