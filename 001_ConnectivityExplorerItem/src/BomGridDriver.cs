@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
-using Connectivity.Common;
 using Connectivity.Explorer.Framework;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -128,11 +127,7 @@ namespace Connectivity.Explorer.Item
                 m_view.SelectRow(hit.RowHandle);
             }
             m_gridControl.Controls[0].Focus();
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(ItemUIObject)))
-            {
-                menu.Menu.Show(m_gridControl, e.Location);
-                break;
-            }
+            ItemModule.ShowContextMenu(typeof(ItemUIObject), m_gridControl, e.Location);
         }
     }
 }

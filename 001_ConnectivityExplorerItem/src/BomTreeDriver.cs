@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
-using Connectivity.Common;
 using Connectivity.Explorer.Framework;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Columns;
@@ -190,11 +189,7 @@ namespace Connectivity.Explorer.Item
                 return;
             treeList.FocusedNode = node;
             treeList.Focus();
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(ItemUIObject)))
-            {
-                menu.Menu.Show(treeList, e.Location);
-                break;
-            }
+            ItemModule.ShowContextMenu(typeof(ItemUIObject), treeList, e.Location);
         }
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using Connectivity.Common;
 using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Framework;
 using Connectivity.Services.Item;
@@ -106,11 +105,7 @@ namespace Connectivity.Explorer.Item
                 return;
             item.Selected = true;
             m_list.Focus();
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(FileAssociation)))
-            {
-                menu.Menu.Show(m_list, e.Location);
-                break;
-            }
+            ItemModule.ShowContextMenu(typeof(FileAssociation), m_list, e.Location);
         }
 
         #region ICommandContextProvider Members

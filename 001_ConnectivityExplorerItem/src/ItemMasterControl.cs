@@ -242,11 +242,7 @@ namespace Connectivity.Explorer.Item
             }
             // the selection is the shell's while the list has the focus
             m_grid.Focus();
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(ItemRevisionExplorerObject)))
-            {
-                menu.Menu.Show(m_grid, e.Location);
-                break;
-            }
+            ItemModule.ShowContextMenu(typeof(ItemRevisionExplorerObject), m_grid, e.Location);
         }
     }
 }
