@@ -65,7 +65,7 @@ namespace Connectivity.Explorer.Item
         }
 
         /// <summary>Opens the context menu bound to the kind of object (the first, if it has more) at the point of the control.</summary>
-        internal static void ShowContextMenu(Type objectType, Control control, Point location)
+        public static void ShowContextMenu(Type objectType, Control control, Point location)
         {
             foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(objectType))
             {

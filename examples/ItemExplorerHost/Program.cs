@@ -301,11 +301,7 @@ namespace ItemExplorerHost
                     return;
                 // the selection is the shell's while the list has the focus
                 m_list.Focus();
-                foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(FileExplorerObject)))
-                {
-                    menu.Menu.Show(m_list, e.Location);
-                    break;
-                }
+                ItemModule.ShowContextMenu(typeof(FileExplorerObject), m_list, e.Location);
             };
             Controls.Add(m_list);
         }
