@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
-using Connectivity.Common;
 using Connectivity.Explorer.Framework;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -68,7 +67,7 @@ namespace Connectivity.Explorer.Item
                 DataRow dataRow = table.NewRow();
                 dataRow[ObjectColumn] = row;
                 foreach (GridColumn column in m_view.Columns)
-                    dataRow[column.FieldName] = Display(m_bomUIMgr.GetValue(row, column.FieldName)) ?? DBNull.Value;
+                    dataRow[column.FieldName] = m_bomUIMgr.GetDisplayValue(row, column.FieldName) ?? DBNull.Value;
                 table.Rows.Add(dataRow);
             }
             m_gridControl.DataSource = table;
@@ -77,11 +76,6 @@ namespace Connectivity.Explorer.Item
             for (int row = 0; m_view.IsValidRowHandle(row); row++)
                 if (selected.Contains(((ItemUIObject)GetRowExplorerObject(row)).ItemRevision.ItemRevision.MasterID))
                     m_view.SelectRow(row);
-        }
-
-        private static object Display(object value)
-        {
-            return value is DateTime ? ((DateTime)value).ToString("d", CultureInfo.CurrentCulture) : value;
         }
 
         /// <summary>The object of the row; null for a handle that is not a row.</summary>
@@ -133,11 +127,7 @@ namespace Connectivity.Explorer.Item
                 m_view.SelectRow(hit.RowHandle);
             }
             m_gridControl.Controls[0].Focus();
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(ItemUIObject)))
-            {
-                menu.Menu.Show(m_gridControl, e.Location);
-                break;
-            }
+            ItemModule.ShowContextMenu(typeof(ItemUIObject), m_gridControl, e.Location);
         }
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using Connectivity.Common;
 using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Framework;
 using Connectivity.Services.Item;
@@ -42,10 +41,8 @@ namespace Connectivity.Explorer.Item
         public void SetFileLinks(ItemRevision itemRevision)
         {
             m_itemRevision = itemRevision;
-            var links = new List<FileAssociation>(itemRevision.GetFileAssociations(FileAssociation.AssociationType.DESIGN));
-            links.AddRange(itemRevision.GetFileAssociations(FileAssociation.AssociationType.Attachment));
             m_list.Items.Clear();
-            foreach (FileAssociation link in links)
+            foreach (FileAssociation link in Links())
                 m_list.Items.Add(new ListViewItem(new[] { link.FileName, LinkTypeText(link.FileLinkType) }) { Tag = link });
         }
 
@@ -108,11 +105,7 @@ namespace Connectivity.Explorer.Item
                 return;
             item.Selected = true;
             m_list.Focus();
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(typeof(FileAssociation)))
-            {
-                menu.Menu.Show(m_list, e.Location);
-                break;
-            }
+            ItemModule.ShowContextMenu(typeof(FileAssociation), m_list, e.Location);
         }
 
         #region ICommandContextProvider Members
