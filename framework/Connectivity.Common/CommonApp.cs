@@ -80,12 +80,7 @@ namespace Connectivity.Common
 
             try
             {
-                // Mono does not hand documents and addresses to the desktop's opener: off Windows
-                // that is xdg-open.
-                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                    Process.Start(target);
-                else
-                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
+                OpenWithDesktop(target);
             }
             catch (Win32Exception)
             {
@@ -95,6 +90,20 @@ namespace Connectivity.Common
             {
                 MessageBox.Show(MainForm, ex.Message, productName);
             }
+        }
+
+        /// <summary>
+        /// Opens a document or web address with the desktop's program for it; a Win32Exception
+        /// tells that no program opens it.
+        /// </summary>
+        public static void OpenWithDesktop(string target)
+        {
+            // Mono does not hand documents and addresses to the desktop's opener: off Windows
+            // that is xdg-open.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                Process.Start(target);
+            else
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using File = Connectivity.Services.Document.File;
 using System.Linq;
@@ -157,10 +156,7 @@ namespace Connectivity.Explorer.Document
         {
             try
             {
-                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                    Process.Start(path);
-                else
-                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
+                CommonApp.OpenWithDesktop(path);
             }
             catch (Win32Exception)
             {
