@@ -173,7 +173,7 @@ namespace Connectivity.Explorer.Document
         {
             var connection = ConnectionManager.Instance.Connection;
             WS.FileAssoc dwf = connection.WebServiceManager.DocumentService.GetFileAssociationsByIds(new[] { fileVersion.VersionId }, false, false)
-                .FirstOrDefault(a => a.Typ == "Attachment" && (a.CldFile.Name.EndsWith(".dwf", StringComparison.OrdinalIgnoreCase) || a.CldFile.Name.EndsWith(".dwfx", StringComparison.OrdinalIgnoreCase)));
+                .FirstOrDefault(a => a.Typ == "Attachment" && Utilities.CheckForVisualizationFileExtension(a.CldFile.Name));
             return dwf == null ? null : File.FromWebService(connection, dwf.CldFile).VersionOf(dwf.CldFile);
         }
 
