@@ -98,7 +98,7 @@ namespace Connectivity.ClientShared.VaultManager
             }
         }
 
-        private static IWin32Window Owner
+        internal static IWin32Window Owner
         {
             get
             {

@@ -28,7 +28,7 @@ namespace Connectivity.Common
         public static DialogResult Show(Exception ex)
         {
             ManagerMessageBox.WriteLine(ex.ToString());
-            return MessageBox.Show(Owner, ManagerMessageBox.ParseErrorMessage(ex), Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return MessageBox.Show(ManagerMessageBox.Owner, ManagerMessageBox.ParseErrorMessage(ex), Title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         public static DialogResult Show(string message, string title)
@@ -43,7 +43,7 @@ namespace Connectivity.Common
 
         public static DialogResult Show(string message, string title, ButtonType buttons, MessageBoxIcon icon)
         {
-            return MessageBox.Show(Owner, message, string.IsNullOrEmpty(title) ? Title : title, Buttons(buttons), icon);
+            return MessageBox.Show(ManagerMessageBox.Owner, message, string.IsNullOrEmpty(title) ? Title : title, Buttons(buttons), icon);
         }
 
         internal static MessageBoxButtons Buttons(ButtonType buttons)
@@ -59,15 +59,6 @@ namespace Connectivity.Common
         private static string Title
         {
             get { return CommonApp.Instance != null && CommonApp.Instance.MainForm != null ? CommonApp.Instance.MainForm.Text : string.Empty; }
-        }
-
-        private static IWin32Window Owner
-        {
-            get
-            {
-                Form main = CommonApp.Instance != null ? CommonApp.Instance.MainForm : null;
-                return main != null && main.Visible ? main : null;
-            }
         }
     }
 
