@@ -371,7 +371,7 @@ namespace Connectivity.Explorer.Item
             if (focused != null)
                 m_rememberedMasterId = focused.ItemRevision.ItemRevision.MasterID;
             // the commands are asked while the form is the window the user works in
-            Form active = Form.ActiveForm ?? System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+            Form active = ExplorerForm.ActiveWindow;
             if (ExplorerApp.Application == null || active == null || active != FindForm())
                 return;
             ExplorerCommand.CommandState state = null;

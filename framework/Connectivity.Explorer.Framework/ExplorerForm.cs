@@ -141,6 +141,15 @@ namespace Connectivity.Explorer.Framework
         }
 
         /// <summary>
+        /// The window the user works in: the active one or, where the system does not tell which
+        /// window is active, the modal dialog open last; null when there is none.
+        /// </summary>
+        public static Form ActiveWindow
+        {
+            get { return Form.ActiveForm ?? System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal); }
+        }
+
+        /// <summary>
         /// The current selection is the view's while it has the focus, and the tree's otherwise;
         /// the active control is the focused control of the active window (this one or a dialog;
         /// where the system does not tell which window is active, the modal dialog open last). A
@@ -149,7 +158,7 @@ namespace Connectivity.Explorer.Framework
         internal ExplorerCommandContext CreateCommandContext()
         {
             bool inView = m_activeView != null && m_activeView.Control.ContainsFocus;
-            Control active = Form.ActiveForm ?? System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal) ?? (Control)this;
+            Control active = ActiveWindow ?? (Control)this;
             for (var container = active as ContainerControl; container != null && container.ActiveControl != null; container = container.ActiveControl as ContainerControl)
                 active = container.ActiveControl;
             for (Control around = active; around != null; around = around.Parent)
