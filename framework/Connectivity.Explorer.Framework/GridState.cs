@@ -44,10 +44,14 @@ namespace Connectivity.Explorer.Framework.GridState
         private readonly string m_contextName;
         private bool m_applying;
 
-        protected DevExpressCustomizer(string contextName)
+        /// <summary>The state is kept when a column of the grid the control hosts changes its width or place.</summary>
+        protected DevExpressCustomizer(Control control, string contextName)
         {
             m_contextName = contextName;
             DefaultColumns = new List<string>();
+            var grid = (DataGridView)control.Controls[0];
+            grid.ColumnWidthChanged += (sender, e) => Save();
+            grid.ColumnDisplayIndexChanged += (sender, e) => Save();
         }
 
         public PropertyProvider PropertyProvider
@@ -143,12 +147,9 @@ namespace Connectivity.Explorer.Framework.GridState
         private readonly GridControl m_gridControl;
 
         public GridDevExpressCustomizer(GridControl gridControl, string contextName)
-            : base(contextName)
+            : base(gridControl, contextName)
         {
             m_gridControl = gridControl;
-            var grid = (DataGridView)gridControl.Controls[0];
-            grid.ColumnWidthChanged += (sender, e) => Save();
-            grid.ColumnDisplayIndexChanged += (sender, e) => Save();
         }
 
         private GridView View
@@ -180,12 +181,9 @@ namespace Connectivity.Explorer.Framework.GridState
         private readonly TreeList m_treeList;
 
         public TreeDevExpressCustomizer(TreeList treeList, string contextName)
-            : base(contextName)
+            : base(treeList, contextName)
         {
             m_treeList = treeList;
-            var grid = (DataGridView)treeList.Controls[0];
-            grid.ColumnWidthChanged += (sender, e) => Save();
-            grid.ColumnDisplayIndexChanged += (sender, e) => Save();
         }
 
         protected override void ClearColumns()
