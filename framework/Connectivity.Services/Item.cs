@@ -256,13 +256,8 @@ namespace Connectivity.Services.Item
 
         internal BOMLinkAndRevisions(WS.ItemBOM bom)
         {
-            m_revisions = ToRevisions(bom.ItemRevArray);
+            m_revisions = ItemServices.ToRevisions(bom.ItemRevArray);
             m_links = (bom.ItemAssocArray ?? new WS.ItemAssoc[0]).Select(l => new ItemIterationDependency(l)).ToList();
-        }
-
-        private static List<ItemRevision> ToRevisions(WS.Item[] items)
-        {
-            return (items ?? new WS.Item[0]).Select(i => new ItemRevision(i)).ToList();
         }
 
         /// <summary>Adds the links under the iteration, all the way down, to the list; a link reached twice is added once.</summary>
@@ -403,7 +398,7 @@ namespace Connectivity.Services.Item
             get { return ConnectionManager.Instance.Connection.WebServiceManager.ItemService; }
         }
 
-        private static List<ItemRevision> ToRevisions(IEnumerable<WS.Item> items)
+        internal static List<ItemRevision> ToRevisions(IEnumerable<WS.Item> items)
         {
             return (items ?? new WS.Item[0]).Select(i => new ItemRevision(i)).ToList();
         }
