@@ -13,10 +13,7 @@ namespace Connectivity.Request.Document.Currency
 {
 
     /// <summary>Whether a version's property values follow the property policies.</summary>
-    /// <summary>
-    /// A version's compliance with the property policies. The clients spell some states in
-    /// several ways; each spelling is the same value.
-    /// </summary>
+    /// <remarks>The clients spell some states in several ways; each spelling is the same value.</remarks>
     public enum ComplianceEnum
     {
         None = 0,
