@@ -448,11 +448,8 @@ namespace Connectivity.Services.Item
         public List<ItemRevision> GetRestorableItemRevisions(long itemMasterId)
         {
             ItemRevision tip = GetTipItemRevision(itemMasterId);
-            return GetItemRevisionHistory(tip).Where(r => r.RevisionID != tip.RevisionID && r.LifecycleID == ReleasedStateId).ToList();
+            return GetItemRevisionHistory(tip).Where(r => r.RevisionID != tip.RevisionID && r.LifecycleID == (long)LifeCycleState.LFS_RELEASED).ToList();
         }
-
-        /// <summary>The id of the released state of the items' lifecycle.</summary>
-        private const long ReleasedStateId = 2;
 
         /// <summary>
         /// Restores an uncommitted iteration to an earlier one (its values too, unless

@@ -88,7 +88,7 @@ namespace Connectivity.Services.Item
         public EffectiveRevisionCollection GetBOMEffectiveRevisions(long itemMasterId)
         {
             ItemRevision tip = GetTipItemRevision(itemMasterId);
-            return new EffectiveRevisionCollection(GetItemRevisionHistory(tip).Where(r => r.LifecycleID == ReleasedStateId)
+            return new EffectiveRevisionCollection(GetItemRevisionHistory(tip).Where(r => r.LifecycleID == (long)LifeCycleState.LFS_RELEASED)
                 .Select(r => new BOMEffectiveRevision(r.IterationID, r.Revision, r.EffectStartDate)).ToList());
         }
     }
