@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using File = Connectivity.Services.Document.File;
 using System.Linq;
@@ -157,10 +156,7 @@ namespace Connectivity.Explorer.Document
         {
             try
             {
-                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                    Process.Start(path);
-                else
-                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
+                CommonApp.OpenWithDesktop(path);
             }
             catch (Win32Exception)
             {
@@ -177,7 +173,7 @@ namespace Connectivity.Explorer.Document
         {
             var connection = ConnectionManager.Instance.Connection;
             WS.FileAssoc dwf = connection.WebServiceManager.DocumentService.GetFileAssociationsByIds(new[] { fileVersion.VersionId }, false, false)
-                .FirstOrDefault(a => a.Typ == "Attachment" && (a.CldFile.Name.EndsWith(".dwf", StringComparison.OrdinalIgnoreCase) || a.CldFile.Name.EndsWith(".dwfx", StringComparison.OrdinalIgnoreCase)));
+                .FirstOrDefault(a => a.Typ == "Attachment" && Utilities.CheckForVisualizationFileExtension(a.CldFile.Name));
             return dwf == null ? null : File.FromWebService(connection, dwf.CldFile).VersionOf(dwf.CldFile);
         }
 
