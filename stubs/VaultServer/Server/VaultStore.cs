@@ -344,5 +344,13 @@ namespace VaultServer
             data.Sessions.Add(session);
             return session;
         }
+
+        /// <summary>Refuses with the message given a session whose user is not an administrator.</summary>
+        public static void CheckAdministrator(VaultData data, SessionRecord session, string message)
+        {
+            UserRecord user = data.User(session.UserId);
+            if (user == null || !user.Permissions.Contains(AdministrationPermission))
+                throw ServerFault.Create(ServerFault.NotPermitted, message);
+        }
     }
 }

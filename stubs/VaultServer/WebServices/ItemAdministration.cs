@@ -236,9 +236,7 @@ namespace Autodesk.Connectivity.WebServices
         {
             return (RevScheme)Invoke("AddRevisionScheme", new object[] { name, values, delimiter }, () => Call((data, session) =>
             {
-                UserRecord user = data.User(session.UserId);
-                if (user == null || !user.Permissions.Contains(VaultStore.AdministrationPermission))
-                    throw ServerFault.Create(ServerFault.NotPermitted, "Only an administrator can add a revision scheme.");
+                VaultStore.CheckAdministrator(data, session, "Only an administrator can add a revision scheme.");
                 if (data.RevisionSchemes.Any(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase)))
                     throw ServerFault.Create(ServerFault.FileExists, "There is a revision scheme named " + name + ".");
                 if (values.Length == 0 || values.Distinct().Count() != values.Length || values.Any(v => v.Contains(delimiter)))
@@ -264,9 +262,7 @@ namespace Autodesk.Connectivity.WebServices
         {
             Invoke("SetMSMQConfiguration", new object[] { settings }, () => Call((data, session) =>
             {
-                UserRecord user = data.User(session.UserId);
-                if (user == null || !user.Permissions.Contains(VaultStore.AdministrationPermission))
-                    throw ServerFault.Create(ServerFault.NotPermitted, "Only an administrator can change the ERP link.");
+                VaultStore.CheckAdministrator(data, session, "Only an administrator can change the ERP link.");
                 data.MsmqSettings = new MsmqSettingsRecord { MachineName = settings.MachineName, InboundQueue = settings.InboundQueue, OutboundQueue = settings.OutboundQueue };
                 return new object[] { null };
             }));

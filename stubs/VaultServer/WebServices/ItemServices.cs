@@ -531,9 +531,7 @@ namespace Autodesk.Connectivity.WebServices
 
         private static void CheckAdministrator(VaultData data, SessionRecord session)
         {
-            UserRecord user = data.User(session.UserId);
-            if (user == null || !user.Permissions.Contains(VaultStore.AdministrationPermission))
-                throw ServerFault.Create(ServerFault.NotPermitted, "Only an administrator can change this setting.");
+            VaultStore.CheckAdministrator(data, session, "Only an administrator can change this setting.");
         }
 
         internal static Item ToItem(VaultData data, ItemRecord item)

@@ -19,9 +19,7 @@ namespace Autodesk.Connectivity.WebServices
         {
             Invoke("CheckImportPermissions", new object[0], () => Call((data, session) =>
             {
-                UserRecord user = data.User(session.UserId);
-                if (user == null || !user.Permissions.Contains(VaultStore.AdministrationPermission))
-                    throw ServerFault.Create(ServerFault.NotPermitted, "Only an administrator can import items.");
+                VaultStore.CheckAdministrator(data, session, "Only an administrator can import items.");
                 return new object[] { null };
             }));
         }
