@@ -237,8 +237,9 @@ namespace Autodesk.Connectivity.WebServices
                 }).ToList();
                 // nor in the bill of materials of an item below it
                 var below = new HashSet<long>();
+                List<ItemRecord> tips = ItemStore.Tips(data, session).ToList();
                 for (var next = item.BomLinks.Select(l => l.ChildMasterId).ToList(); next.Count > 0; )
-                    next = next.Where(below.Add).SelectMany(m => ItemStore.Tips(data, session).Where(t => t.MasterId == m).SelectMany(t => t.BomLinks).Select(l => l.ChildMasterId)).ToList();
+                    next = next.Where(below.Add).SelectMany(m => tips.Where(t => t.MasterId == m).SelectMany(t => t.BomLinks).Select(l => l.ChildMasterId)).ToList();
                 if (below.Contains(item.MasterId))
                     throw ServerFault.Create(ServerFault.RestrictionsOccurred, "An item cannot be in its own bill of materials.",
                         new object[] { ServerFault.Restriction.ItemCircularDependency, item.ItemNumber });
