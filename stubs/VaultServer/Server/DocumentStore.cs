@@ -112,8 +112,7 @@ namespace VaultServer
             if (data.PropertyDefinitions.Count > 0 && data.Categories.Count > 0 && data.LifeCycleStates.Count > 0)
                 return false;
             if (data.PropertyDefinitions.Count == 0)
-                foreach (string[] p in s_fileProperties)
-                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = FileClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = true });
+                AddDefinitions(data, FileClass, s_fileProperties, true);
             if (data.Categories.Count == 0)
                 data.Categories.Add(new CategoryRecord { Id = data.NewId(), EntityClass = FileClass, Name = "Base", IsDefault = true });
             if (data.LifeCycleStates.Count == 0)
@@ -123,6 +122,13 @@ namespace VaultServer
                 data.LifeCycleStates.Add(new LifeCycleStateRecord { Id = data.NewId(), Name = "Obsolete" });
             }
             return true;
+        }
+
+        /// <summary>Adds property definitions of an entity class: (system name, display name, type) each.</summary>
+        public static void AddDefinitions(VaultData data, string entityClass, string[][] properties, bool isSystem)
+        {
+            foreach (string[] p in properties)
+                data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = entityClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = isSystem });
         }
 
         public static VaultRecord VaultOf(VaultData data, SessionRecord session)

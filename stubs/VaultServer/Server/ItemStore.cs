@@ -151,16 +151,13 @@ namespace VaultServer
             bool changed = false;
             if (!data.PropertyDefinitions.Any(p => p.EntityClass == ItemClass))
             {
-                foreach (string[] p in s_itemProperties)
-                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = ItemClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = true });
-                foreach (string[] p in s_itemUserProperties)
-                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = ItemClass, SysName = p[0], DispName = p[1], DataType = p[2] });
+                DocumentStore.AddDefinitions(data, ItemClass, s_itemProperties, true);
+                DocumentStore.AddDefinitions(data, ItemClass, s_itemUserProperties, false);
                 changed = true;
             }
             if (!data.PropertyDefinitions.Any(p => p.EntityClass == RefDesClass))
             {
-                foreach (string[] p in s_refDesProperties)
-                    data.PropertyDefinitions.Add(new PropertyDefRecord { Id = data.NewId(), EntityClass = RefDesClass, SysName = p[0], DispName = p[1], DataType = p[2], IsSystem = true });
+                DocumentStore.AddDefinitions(data, RefDesClass, s_refDesProperties, true);
                 changed = true;
             }
             if (!data.Categories.Any(c => c.EntityClass == ItemClass))
