@@ -144,6 +144,14 @@ namespace VaultServer
             return Path.Combine(vault.FileStorePath, version.MasterId.ToString(), version.Id + ".bin");
         }
 
+        /// <summary>Moves an uploaded file into the file store as the version's contents.</summary>
+        public static void StoreContent(VaultRecord vault, FileVersionRecord version, string upload)
+        {
+            string content = ContentPath(vault, version);
+            Directory.CreateDirectory(Path.GetDirectoryName(content));
+            File.Move(upload, content);
+        }
+
         public static FileVersionRecord Latest(VaultData data, long masterId)
         {
             return data.FileVersions.Where(v => v.MasterId == masterId).OrderByDescending(v => v.VersionNumber).FirstOrDefault();

@@ -156,9 +156,7 @@ namespace Autodesk.Connectivity.WebServices
                     Id = data.NewId(), MasterId = master.Id, VersionNumber = 1, Name = fileName, Comment = comment, CreateUserId = session.UserId,
                     CheckInDate = DateTime.Now, LifeCycleStateId = data.LifeCycleStates[0].Id, Revision = "A", Size = new FileInfo(upload).Length
                 };
-                string content = DocumentStore.ContentPath(vault, version);
-                Directory.CreateDirectory(Path.GetDirectoryName(content));
-                System.IO.File.Move(upload, content);
+                DocumentStore.StoreContent(vault, version, upload);
                 data.FileMasters.Add(master);
                 data.FileVersions.Add(version);
                 return new object[] { ToFile(data, version) };
@@ -242,9 +240,7 @@ namespace Autodesk.Connectivity.WebServices
                     Dependencies = (dependencyFileIds ?? new long[0]).Select(id => VersionOf(data, session, id).Id).ToList(),
                     Attachments = new List<long>(previous.Attachments)
                 };
-                string content = DocumentStore.ContentPath(vault, version);
-                Directory.CreateDirectory(Path.GetDirectoryName(content));
-                System.IO.File.Move(upload, content);
+                DocumentStore.StoreContent(vault, version, upload);
                 data.FileVersions.Add(version);
                 if (!keepCheckedOut)
                 {
