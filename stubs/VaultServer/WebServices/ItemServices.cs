@@ -477,7 +477,7 @@ namespace Autodesk.Connectivity.WebServices
                         ItemRecord child = ItemStore.AsOf(data, session, link.ChildMasterId, date);
                         if (child == null)
                             continue;
-                        links.Add(new ItemAssoc { Id = link.Id, ParItemId = parent.Id, CldItemId = child.Id, Quant = link.Quantity, BOMOrder = link.BomOrder, IsStatic = link.IsStatic, Units = link.Units });
+                        links.Add(ToAssoc(link, parent, child));
                         if (!items.ContainsKey(child.Id))
                         {
                             items[child.Id] = child;
@@ -533,6 +533,12 @@ namespace Autodesk.Connectivity.WebServices
         private static void CheckAdministrator(VaultData data, SessionRecord session)
         {
             VaultStore.CheckAdministrator(data, session, "Only an administrator can change this setting.");
+        }
+
+        /// <summary>The entity of a BOM link from the parent iteration to the child's iteration.</summary>
+        private static ItemAssoc ToAssoc(BomLinkRecord link, ItemRecord parent, ItemRecord child)
+        {
+            return new ItemAssoc { Id = link.Id, ParItemId = parent.Id, CldItemId = child.Id, Quant = link.Quantity, BOMOrder = link.BomOrder, IsStatic = link.IsStatic, Units = link.Units };
         }
 
         internal static Item ToItem(VaultData data, ItemRecord item)

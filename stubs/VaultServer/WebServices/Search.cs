@@ -279,7 +279,7 @@ namespace Autodesk.Connectivity.WebServices
                     foreach (ItemRecord parent in tips.Where(p => p.MasterId != child.MasterId))
                     {
                         foreach (BomLinkRecord link in parent.BomLinks.Where(l => l.ChildMasterId == child.MasterId))
-                            links.Add(new ItemAssoc { Id = link.Id, ParItemId = parent.Id, CldItemId = child.Id, Quant = link.Quantity, BOMOrder = link.BomOrder, IsStatic = link.IsStatic, Units = link.Units });
+                            links.Add(ToAssoc(link, parent, child));
                         if (parent.BomLinks.Any(l => l.ChildMasterId == child.MasterId) && !items.ContainsKey(parent.Id))
                         {
                             items[parent.Id] = parent;
