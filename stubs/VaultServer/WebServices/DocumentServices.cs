@@ -368,7 +368,7 @@ namespace Autodesk.Connectivity.WebServices
         {
             return (PropConstr[])Invoke("GetPropertyConstraintsByEntityClassId", new object[] { entityClassId }, () => Call((data, session) =>
                 new object[] { data.PropConstraints.Where(c => data.PropertyDefinitions.Any(p => p.Id == c.PropDefId && p.EntityClass == entityClassId))
-                    .Select(c => new PropConstr { Id = c.Id, PropDefId = c.PropDefId, CatId = c.CategoryId, Typ = c.Type, Val = c.Value }).ToArray() }))[0];
+                    .Select(ToConstr).ToArray() }))[0];
         }
 
         /// <summary>The constraints of the property, for the category given, that the value breaks.</summary>
@@ -376,7 +376,12 @@ namespace Autodesk.Connectivity.WebServices
         {
             return (PropConstr[])Invoke("TestPropertyConstraints", new object[] { propDefId, categoryId, value }, () => Call((data, session) =>
                 new object[] { data.PropConstraints.Where(c => c.PropDefId == propDefId && (c.CategoryId == 0 || c.CategoryId == categoryId) && !Satisfies(c, value))
-                    .Select(c => new PropConstr { Id = c.Id, PropDefId = c.PropDefId, CatId = c.CategoryId, Typ = c.Type, Val = c.Value }).ToArray() }))[0];
+                    .Select(ToConstr).ToArray() }))[0];
+        }
+
+        private static PropConstr ToConstr(PropConstraintRecord constraint)
+        {
+            return new PropConstr { Id = constraint.Id, PropDefId = constraint.PropDefId, CatId = constraint.CategoryId, Typ = constraint.Type, Val = constraint.Value };
         }
 
         /// <summary>Whether a value keeps a constraint; an empty value keeps every constraint but ValueRequired.</summary>
