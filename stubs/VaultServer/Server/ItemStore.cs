@@ -268,12 +268,18 @@ namespace VaultServer
                     return creator != null ? creator.Name : null;
                 case "LastModifiedDate": return item.CreateDate;
                 case "EffectiveStart": return item.EffectiveStart;
-                case "ControlledByChangeOrder": return data.ChangeOrders.Any(c => c.IsOpen && c.ItemMasterIds.Contains(item.MasterId));
+                case "ControlledByChangeOrder": return ControlledByChangeOrder(data, item);
                 case null:
                     PropValueRecord value = item.Properties.FirstOrDefault(p => p.DefId == def.Id);
                     return value == null ? null : Parse(value.Value, def.DataType);
                 default: return null;
             }
+        }
+
+        /// <summary>Whether an open change order lists the item.</summary>
+        public static bool ControlledByChangeOrder(VaultData data, ItemRecord item)
+        {
+            return data.ChangeOrders.Any(c => c.IsOpen && c.ItemMasterIds.Contains(item.MasterId));
         }
 
         public static object Parse(string text, string dataType)

@@ -557,7 +557,7 @@ namespace Autodesk.Connectivity.WebServices
                 CatName = category != null ? category.Name : string.Empty, LfCycStateId = item.LifeCycleStateId, CreateUserId = item.CreateUserId,
                 LastModDate = item.CreateDate, EffStart = item.EffectiveStart, EffEnd = item.EffectiveEnd, Committed = item.Committed,
                 Locked = data.Items.Any(i => i.MasterId == item.MasterId && !i.Committed),
-                ControlledByChangeOrder = data.ChangeOrders.Any(c => c.IsOpen && c.ItemMasterIds.Contains(item.MasterId)),
+                ControlledByChangeOrder = ItemStore.ControlledByChangeOrder(data, item),
                 FileAssocs = item.FileLinks.Select(l =>
                 {
                     FileVersionRecord version = data.FileVersions.FirstOrDefault(v => v.Id == l.FileVersionId);
