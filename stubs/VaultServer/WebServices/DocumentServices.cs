@@ -415,7 +415,7 @@ namespace Autodesk.Connectivity.WebServices
             }
         }
 
-        private static object Value(VaultData data, FileVersionRecord version, string sysName)
+        internal static object Value(VaultData data, FileVersionRecord version, string sysName)
         {
             FileMasterRecord master = data.FileMasters.First(m => m.Id == version.MasterId);
             FileVersionRecord latest = DocumentStore.Latest(data, master.Id);

@@ -213,21 +213,13 @@ namespace Autodesk.Connectivity.WebServices
                 List<PropertyDefRecord> definitions = data.PropertyDefinitions.Where(p => p.EntityClass == DocumentStore.FileClass).ToList();
                 IEnumerable<FileVersionRecord> versions = data.FileMasters.Where(m => folders.Contains(m.FolderId) && !m.Hidden)
                     .SelectMany(m => latestOnly ? new[] { DocumentStore.Latest(data, m.Id) } : (IEnumerable<FileVersionRecord>)data.FileVersions.Where(v => v.MasterId == m.Id).OrderBy(v => v.VersionNumber));
-                Func<FileVersionRecord, PropertyDefRecord, object> value = (v, d) => PropertyService.FileValue(data, v, d.SysName);
+                Func<FileVersionRecord, PropertyDefRecord, object> value = (v, d) => PropertyService.Value(data, v, d.SysName);
                 VaultRecord vault = DocumentStore.VaultOf(data, session);
                 Func<FileVersionRecord, SrchCond, bool> meets = (v, c) => Search.Meets(c, definitions, d => value(v, d))
                     || (c.PropTyp == "AllPropertiesAndContent" && Search.Matches(System.IO.File.ReadAllText(DocumentStore.ContentPath(vault, v)), c.SrchOper, c.SrchTxt));
                 List<FileVersionRecord> found = versions.Where(v => (conditions ?? new SrchCond[0]).All(c => meets(v, c))).ToList();
                 return new object[] { Search.Sort(found, sorts, definitions, value).Select(v => ToFile(data, v)).ToArray() };
             }))[0];
-        }
-    }
-
-    public partial class PropertyService
-    {
-        internal static object FileValue(VaultData data, FileVersionRecord version, string sysName)
-        {
-            return Value(data, version, sysName);
         }
     }
 
