@@ -156,9 +156,7 @@ namespace Autodesk.Connectivity.WebServices
                     Id = data.NewId(), MasterId = master.Id, VersionNumber = 1, Name = fileName, Comment = comment, CreateUserId = session.UserId,
                     CheckInDate = DateTime.Now, LifeCycleStateId = data.LifeCycleStates[0].Id, Revision = "A", Size = new FileInfo(upload).Length
                 };
-                string content = DocumentStore.ContentPath(vault, version);
-                Directory.CreateDirectory(Path.GetDirectoryName(content));
-                System.IO.File.Move(upload, content);
+                DocumentStore.StoreContent(vault, version, upload);
                 data.FileMasters.Add(master);
                 data.FileVersions.Add(version);
                 return new object[] { ToFile(data, version) };
@@ -242,9 +240,7 @@ namespace Autodesk.Connectivity.WebServices
                     Dependencies = (dependencyFileIds ?? new long[0]).Select(id => VersionOf(data, session, id).Id).ToList(),
                     Attachments = new List<long>(previous.Attachments)
                 };
-                string content = DocumentStore.ContentPath(vault, version);
-                Directory.CreateDirectory(Path.GetDirectoryName(content));
-                System.IO.File.Move(upload, content);
+                DocumentStore.StoreContent(vault, version, upload);
                 data.FileVersions.Add(version);
                 if (!keepCheckedOut)
                 {
@@ -372,7 +368,7 @@ namespace Autodesk.Connectivity.WebServices
         {
             return (PropConstr[])Invoke("GetPropertyConstraintsByEntityClassId", new object[] { entityClassId }, () => Call((data, session) =>
                 new object[] { data.PropConstraints.Where(c => data.PropertyDefinitions.Any(p => p.Id == c.PropDefId && p.EntityClass == entityClassId))
-                    .Select(c => new PropConstr { Id = c.Id, PropDefId = c.PropDefId, CatId = c.CategoryId, Typ = c.Type, Val = c.Value }).ToArray() }))[0];
+                    .Select(ToConstr).ToArray() }))[0];
         }
 
         /// <summary>The constraints of the property, for the category given, that the value breaks.</summary>
@@ -380,7 +376,12 @@ namespace Autodesk.Connectivity.WebServices
         {
             return (PropConstr[])Invoke("TestPropertyConstraints", new object[] { propDefId, categoryId, value }, () => Call((data, session) =>
                 new object[] { data.PropConstraints.Where(c => c.PropDefId == propDefId && (c.CategoryId == 0 || c.CategoryId == categoryId) && !Satisfies(c, value))
-                    .Select(c => new PropConstr { Id = c.Id, PropDefId = c.PropDefId, CatId = c.CategoryId, Typ = c.Type, Val = c.Value }).ToArray() }))[0];
+                    .Select(ToConstr).ToArray() }))[0];
+        }
+
+        private static PropConstr ToConstr(PropConstraintRecord constraint)
+        {
+            return new PropConstr { Id = constraint.Id, PropDefId = constraint.PropDefId, CatId = constraint.CategoryId, Typ = constraint.Type, Val = constraint.Value };
         }
 
         /// <summary>Whether a value keeps a constraint; an empty value keeps every constraint but ValueRequired.</summary>
@@ -414,7 +415,7 @@ namespace Autodesk.Connectivity.WebServices
             }
         }
 
-        private static object Value(VaultData data, FileVersionRecord version, string sysName)
+        internal static object Value(VaultData data, FileVersionRecord version, string sysName)
         {
             FileMasterRecord master = data.FileMasters.First(m => m.Id == version.MasterId);
             FileVersionRecord latest = DocumentStore.Latest(data, master.Id);

@@ -237,8 +237,9 @@ namespace Autodesk.Connectivity.WebServices
                 }).ToList();
                 // nor in the bill of materials of an item below it
                 var below = new HashSet<long>();
+                List<ItemRecord> tips = ItemStore.Tips(data, session).ToList();
                 for (var next = item.BomLinks.Select(l => l.ChildMasterId).ToList(); next.Count > 0; )
-                    next = next.Where(below.Add).SelectMany(m => ItemStore.Tips(data, session).Where(t => t.MasterId == m).SelectMany(t => t.BomLinks).Select(l => l.ChildMasterId)).ToList();
+                    next = next.Where(below.Add).SelectMany(m => tips.Where(t => t.MasterId == m).SelectMany(t => t.BomLinks).Select(l => l.ChildMasterId)).ToList();
                 if (below.Contains(item.MasterId))
                     throw ServerFault.Create(ServerFault.RestrictionsOccurred, "An item cannot be in its own bill of materials.",
                         new object[] { ServerFault.Restriction.ItemCircularDependency, item.ItemNumber });
@@ -476,7 +477,7 @@ namespace Autodesk.Connectivity.WebServices
                         ItemRecord child = ItemStore.AsOf(data, session, link.ChildMasterId, date);
                         if (child == null)
                             continue;
-                        links.Add(new ItemAssoc { Id = link.Id, ParItemId = parent.Id, CldItemId = child.Id, Quant = link.Quantity, BOMOrder = link.BomOrder, IsStatic = link.IsStatic, Units = link.Units });
+                        links.Add(ToAssoc(link, parent, child));
                         if (!items.ContainsKey(child.Id))
                         {
                             items[child.Id] = child;
@@ -531,9 +532,13 @@ namespace Autodesk.Connectivity.WebServices
 
         private static void CheckAdministrator(VaultData data, SessionRecord session)
         {
-            UserRecord user = data.User(session.UserId);
-            if (user == null || !user.Permissions.Contains(VaultStore.AdministrationPermission))
-                throw ServerFault.Create(ServerFault.NotPermitted, "Only an administrator can change this setting.");
+            VaultStore.CheckAdministrator(data, session, "Only an administrator can change this setting.");
+        }
+
+        /// <summary>The entity of a BOM link from the parent iteration to the child's iteration.</summary>
+        private static ItemAssoc ToAssoc(BomLinkRecord link, ItemRecord parent, ItemRecord child)
+        {
+            return new ItemAssoc { Id = link.Id, ParItemId = parent.Id, CldItemId = child.Id, Quant = link.Quantity, BOMOrder = link.BomOrder, IsStatic = link.IsStatic, Units = link.Units };
         }
 
         internal static Item ToItem(VaultData data, ItemRecord item)
@@ -552,7 +557,7 @@ namespace Autodesk.Connectivity.WebServices
                 CatName = category != null ? category.Name : string.Empty, LfCycStateId = item.LifeCycleStateId, CreateUserId = item.CreateUserId,
                 LastModDate = item.CreateDate, EffStart = item.EffectiveStart, EffEnd = item.EffectiveEnd, Committed = item.Committed,
                 Locked = data.Items.Any(i => i.MasterId == item.MasterId && !i.Committed),
-                ControlledByChangeOrder = data.ChangeOrders.Any(c => c.IsOpen && c.ItemMasterIds.Contains(item.MasterId)),
+                ControlledByChangeOrder = ItemStore.ControlledByChangeOrder(data, item),
                 FileAssocs = item.FileLinks.Select(l =>
                 {
                     FileVersionRecord version = data.FileVersions.FirstOrDefault(v => v.Id == l.FileVersionId);

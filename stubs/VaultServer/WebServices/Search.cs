@@ -213,21 +213,13 @@ namespace Autodesk.Connectivity.WebServices
                 List<PropertyDefRecord> definitions = data.PropertyDefinitions.Where(p => p.EntityClass == DocumentStore.FileClass).ToList();
                 IEnumerable<FileVersionRecord> versions = data.FileMasters.Where(m => folders.Contains(m.FolderId) && !m.Hidden)
                     .SelectMany(m => latestOnly ? new[] { DocumentStore.Latest(data, m.Id) } : (IEnumerable<FileVersionRecord>)data.FileVersions.Where(v => v.MasterId == m.Id).OrderBy(v => v.VersionNumber));
-                Func<FileVersionRecord, PropertyDefRecord, object> value = (v, d) => PropertyService.FileValue(data, v, d.SysName);
+                Func<FileVersionRecord, PropertyDefRecord, object> value = (v, d) => PropertyService.Value(data, v, d.SysName);
                 VaultRecord vault = DocumentStore.VaultOf(data, session);
                 Func<FileVersionRecord, SrchCond, bool> meets = (v, c) => Search.Meets(c, definitions, d => value(v, d))
                     || (c.PropTyp == "AllPropertiesAndContent" && Search.Matches(System.IO.File.ReadAllText(DocumentStore.ContentPath(vault, v)), c.SrchOper, c.SrchTxt));
                 List<FileVersionRecord> found = versions.Where(v => (conditions ?? new SrchCond[0]).All(c => meets(v, c))).ToList();
                 return new object[] { Search.Sort(found, sorts, definitions, value).Select(v => ToFile(data, v)).ToArray() };
             }))[0];
-        }
-    }
-
-    public partial class PropertyService
-    {
-        internal static object FileValue(VaultData data, FileVersionRecord version, string sysName)
-        {
-            return Value(data, version, sysName);
         }
     }
 
@@ -279,7 +271,7 @@ namespace Autodesk.Connectivity.WebServices
                     foreach (ItemRecord parent in tips.Where(p => p.MasterId != child.MasterId))
                     {
                         foreach (BomLinkRecord link in parent.BomLinks.Where(l => l.ChildMasterId == child.MasterId))
-                            links.Add(new ItemAssoc { Id = link.Id, ParItemId = parent.Id, CldItemId = child.Id, Quant = link.Quantity, BOMOrder = link.BomOrder, IsStatic = link.IsStatic, Units = link.Units });
+                            links.Add(ToAssoc(link, parent, child));
                         if (parent.BomLinks.Any(l => l.ChildMasterId == child.MasterId) && !items.ContainsKey(parent.Id))
                         {
                             items[parent.Id] = parent;
