@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
+using Connectivity.Common;
 using Connectivity.Explorer.Framework;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -127,7 +128,7 @@ namespace Connectivity.Explorer.Item
                 m_view.SelectRow(hit.RowHandle);
             }
             m_gridControl.Controls[0].Focus();
-            ItemModule.ShowContextMenu(typeof(ItemUIObject), m_gridControl, e.Location);
+            CommonApp.Instance.ContextManager.ShowContextMenu(typeof(ItemUIObject), m_gridControl, e.Location);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
+using Connectivity.Common;
 using Connectivity.Explorer.Framework;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Columns;
@@ -189,7 +190,7 @@ namespace Connectivity.Explorer.Item
                 return;
             treeList.FocusedNode = node;
             treeList.Focus();
-            ItemModule.ShowContextMenu(typeof(ItemUIObject), treeList, e.Location);
+            CommonApp.Instance.ContextManager.ShowContextMenu(typeof(ItemUIObject), treeList, e.Location);
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
+using Connectivity.Common;
 using Connectivity.Explorer.Document;
 using Connectivity.Explorer.Framework;
 using Connectivity.Services.Item;
@@ -105,7 +106,7 @@ namespace Connectivity.Explorer.Item
                 return;
             item.Selected = true;
             m_list.Focus();
-            ItemModule.ShowContextMenu(typeof(FileAssociation), m_list, e.Location);
+            CommonApp.Instance.ContextManager.ShowContextMenu(typeof(FileAssociation), m_list, e.Location);
         }
 
         #region ICommandContextProvider Members

@@ -242,7 +242,7 @@ namespace Connectivity.Explorer.Item
             }
             // the selection is the shell's while the list has the focus
             m_grid.Focus();
-            ItemModule.ShowContextMenu(typeof(ItemRevisionExplorerObject), m_grid, e.Location);
+            CommonApp.Instance.ContextManager.ShowContextMenu(typeof(ItemRevisionExplorerObject), m_grid, e.Location);
         }
     }
 }

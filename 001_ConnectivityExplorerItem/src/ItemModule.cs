@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Windows.Forms;
 
 using Connectivity.Application.VaultBase;
 using Connectivity.Common;
@@ -62,16 +60,6 @@ namespace Connectivity.Explorer.Item
                 new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "BOM.ContextMenu") });
             CommonApp.Instance.ContextManager.CreateDefaultConfiguration(typeof(FileAssociation),
                 new[] { CommandManager.CreateContextMenu(application.ExplorerForm, application.CommandConfiguration, "ItemFileLink.ContextMenu") });
-        }
-
-        /// <summary>Opens the context menu bound to the kind of object (the first, if it has more) at the point of the control.</summary>
-        public static void ShowContextMenu(Type objectType, Control control, Point location)
-        {
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(objectType))
-            {
-                menu.Menu.Show(control, location);
-                return;
-            }
         }
     }
 }

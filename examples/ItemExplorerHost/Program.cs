@@ -301,7 +301,7 @@ namespace ItemExplorerHost
                     return;
                 // the selection is the shell's while the list has the focus
                 m_list.Focus();
-                ItemModule.ShowContextMenu(typeof(FileExplorerObject), m_list, e.Location);
+                CommonApp.Instance.ContextManager.ShowContextMenu(typeof(FileExplorerObject), m_list, e.Location);
             };
             Controls.Add(m_list);
         }

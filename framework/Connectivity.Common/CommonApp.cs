@@ -130,5 +130,15 @@ namespace Connectivity.Common
             }
             return new ExplorerContextMenu[0];
         }
+
+        /// <summary>Opens the context menu bound to the kind of object (the first, if it has more) at the point of the control.</summary>
+        public void ShowContextMenu(Type objectType, Control control, Point location)
+        {
+            foreach (ExplorerContextMenu menu in GetContextMenus(objectType))
+            {
+                menu.Menu.Show(control, location);
+                return;
+            }
+        }
     }
 }

@@ -338,11 +338,7 @@ namespace Connectivity.Explorer.Framework
             if (e.Button != MouseButtons.Right || e.Node.Tag == null)
                 return;
             m_tree.SelectedNode = e.Node;
-            foreach (ExplorerContextMenu menu in CommonApp.Instance.ContextManager.GetContextMenus(e.Node.Tag.GetType()))
-            {
-                menu.Menu.Show(m_tree, e.Location);
-                break;
-            }
+            CommonApp.Instance.ContextManager.ShowContextMenu(e.Node.Tag.GetType(), m_tree, e.Location);
         }
 
         private static List<string> PathOf(TreeNode node)
