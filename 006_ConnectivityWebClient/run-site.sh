@@ -35,6 +35,11 @@ http {
   }
   server {
     listen 127.0.0.1:$web_port;
+    # The code writes these pages' names in lower case too; the files have one spelling only, as
+    # Mono compiles a folder's pages together and two files would give one class name twice.
+    rewrite ^/WebClient/login\.aspx\$ /WebClient/Login.aspx last;
+    rewrite ^/WebClient/fileslist\.aspx\$ /WebClient/FilesList.aspx last;
+    rewrite ^/WebClient/itemslist\.aspx\$ /WebClient/ItemsList.aspx last;
     location /WebClient/ {
       alias $here/web/;
       index default.aspx;

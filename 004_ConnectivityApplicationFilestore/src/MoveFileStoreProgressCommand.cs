@@ -58,6 +58,9 @@ namespace Connectivity.Application.FilestoreConsole
                 PBarUpdateDelegate(new ProgressStateWithMsg(i + 1, files.Length, message));
             }
 
+            // The server writes the stores as the impersonation account, if one is set.
+            SecurityUtil.GivePermissionsToImpersonator(ConfigService.GetImpersonatingUser(),
+                new IResourceStore[0], new[] { m_newFilestore });
             SiteService.EnableVault(m_store.VaultGuid, m_newFilestore, SiteValidation.ValidatePath, null);
 
             // Only the emptied folders are left of the old store.

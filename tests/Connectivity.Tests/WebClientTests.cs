@@ -24,6 +24,8 @@ namespace Connectivity.Tests
         /// <summary>The site's address: run-site.sh serves it in the virtual directory /WebClient/.</summary>
         public static readonly string Address = "http://127.0.0.1:" + Port + "/WebClient/";
         private readonly string m_run = "/tmp/webclient-" + Port;
+        /// <summary>The answer to the first request, for the sign-in page by its own name.</summary>
+        public static HttpStatusCode FirstAnswer;
 
         public WebClientSite()
         {
@@ -38,13 +40,14 @@ namespace Connectivity.Tests
             using (Process script = Process.Start(start))
                 script.WaitForExit();
             // nginx answers 502 until Mono's FastCGI server listens
-            using (var client = new HttpClient())
+            using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
             {
                 for (int attempt = 0; attempt < 60; attempt++)
                 {
                     try
                     {
-                        if (client.GetAsync(Address + "login.aspx").Result.StatusCode != HttpStatusCode.BadGateway)
+                        FirstAnswer = client.GetAsync(Address + "Login.aspx").Result.StatusCode;
+                        if (FirstAnswer != HttpStatusCode.BadGateway)
                             break;
                     }
                     catch (AggregateException)
@@ -199,6 +202,7 @@ namespace Connectivity.Tests
         [Fact]
         public void APasswordLoginReachesTheItemListAndTheFilesWithTheFrame()
         {
+            Assert.Equal(HttpStatusCode.OK, WebClientSite.FirstAnswer);
             Assert.Equal("default.aspx", LogIn(""));
 
             string body;
@@ -212,7 +216,8 @@ namespace Connectivity.Tests
             Assert.Contains("f.action = \"" + m_client.BaseAddress.AbsolutePath + "fileslist.aspx?preview=true\"", body);
             Assert.Contains("File List is empty", body);
             Cookie files = m_cookies.GetCookies(m_client.BaseAddress)["idFilesBtn"];
-            Assert.EndsWith("fileslist.aspx", WebUtility.UrlDecode(files.Value));
+            // the page's address as it is served: nginx gives the lower-case name its one file
+            Assert.EndsWith("FilesList.aspx", WebUtility.UrlDecode(files.Value));
 
             Assert.DoesNotContain("PrintPreview()", Get("fileslist.aspx?preview=true"));
         }

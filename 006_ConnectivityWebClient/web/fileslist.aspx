@@ -1,1 +1,0 @@
-FilesList.aspx

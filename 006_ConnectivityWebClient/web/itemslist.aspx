@@ -1,1 +1,0 @@
-ItemsList.aspx
