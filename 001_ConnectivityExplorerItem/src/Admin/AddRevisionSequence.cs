@@ -200,10 +200,11 @@ namespace Connectivity.Explorer.Item.Admin
         private bool ProcessTextFile(string fullFileName)
         {
             // Read the values from a file
-            System.IO.StreamReader reader = new System.IO.StreamReader(fullFileName, Encoding.Default);
+            System.IO.StreamReader reader = null;
 
             try
             {
+                reader = new System.IO.StreamReader(fullFileName, Encoding.Default);
                 string line = string.Empty;
                 while((line = reader.ReadLine()) != null)
                 {
