@@ -118,7 +118,10 @@ namespace Connectivity.Explorer.Item.Admin
                     // SelectedIndexChanged is already wired by InitializeComponent, so this raises
                     // the handler, which binds the grid for the first definition. The binding
                     // below then runs again for the same name.
-                    m_defComboBox.SelectedIndex = 0;
+                    if (m_defComboBox.Items.Count > 0)
+                    {
+                        m_defComboBox.SelectedIndex = 0;
+                    }
                 }
 
 
