@@ -189,12 +189,11 @@ namespace Connectivity.Explorer.Item
 
 
                     //reverse the order of the revisions
-                    this.EffectiveRevCollection.EffectiveRevisions.Reverse();
-
-                    // The collection was just reversed in place, so a second Populate on the same
-                    // collection lists the revisions in their stored order again.
-                    foreach(BOMEffectiveRevision rev in this.EffectiveRevCollection.EffectiveRevisions)
+                    // The collection is read from the end, so the caller's collection keeps its
+                    // order and every Populate lists the revisions the same way.
+                    for (int i = this.EffectiveRevCollection.EffectiveRevisions.Count - 1; i >= 0; i--)
                     {
+                        BOMEffectiveRevision rev = this.EffectiveRevCollection.EffectiveRevisions[i];
                         item = new GeneralSliderItem(rev.RevisionDisplay);
                         item.Value = rev;
                         this.m_revSlider.Items.Add(item);
