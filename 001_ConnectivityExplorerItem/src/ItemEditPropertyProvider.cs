@@ -206,7 +206,7 @@ namespace Connectivity.Explorer.Item
                 results.Add(new Result(revision.Name, null, true, null, null, Resource.IDS_EDIT_PROPERTY_NO_CHANGES));
             }
 
-            if (newIteration == null)
+            if (newIteration == null || !string.IsNullOrEmpty(errorMessage))
                 return null;
             else
                 return newIteration;
