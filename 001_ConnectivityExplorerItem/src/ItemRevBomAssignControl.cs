@@ -184,7 +184,7 @@ namespace Connectivity.Explorer.Item
             // If there is no active view, or it is not in the combo, fall back to the first entry.
             if (!found && m_bomViewCombo.Items.Count > 0)
             {
-                m_bomViewCombo.SelectedIndex = 0;
+                itemIndex = 0;
                 m_activeView = m_bomViewCombo.Items[0] as BaseBomView;
             }
 
@@ -271,41 +271,47 @@ namespace Connectivity.Explorer.Item
         private void m_itemsTreeListOptions_CellValueChanged(BomTreeDriver sender, DevExpress.XtraTreeList.CellValueChangedEventArgs e)
         {
             // Re-entry guard: while this handler runs, any nested CellValueChanged call returns at
-            // once. The flag is cleared on both of the handler's return paths.
+            // once. The flag is cleared however the handler ends, an exception included.
             if (m_bTreeCellChanging)
             {
                 return;
             }
             m_bTreeCellChanging = true;
-            TreeListNode node = e.Node;
-            string strColumn = e.Column.FieldName;
-            object oValue = node.GetValue(strColumn);
-            ItemUIObject item = node.Tag as ItemUIObject;
-            if (item == null)
+            try
+            {
+                TreeListNode node = e.Node;
+                string strColumn = e.Column.FieldName;
+                object oValue = node.GetValue(strColumn);
+                ItemUIObject item = node.Tag as ItemUIObject;
+                if (item == null)
+                {
+                    m_bTreeCellChanging = false;
+                    return;
+                }
+                m_bomUIMgr.SetPropertyForUIObj(strColumn, item, oValue);
+
+                // Every node whose revision Id matches the edited item is refreshed, not only the
+                // edited node, so all tree rows showing the same revision stay in step.
+                foreach (TreeListNode nodeTmp in m_ItemRevBomTreeList.Nodes)
+                {
+                    UpdateAllNodeValues(item.ItemRevision.ItemRevision, nodeTmp);
+                }
+                // Only title edits are reported to listeners. The dictionary maps the item number to
+                // the new title text.
+                if (e.Column.FieldName == "Title(Item,CO)")
+                {
+                    Dictionary<string, string> changedObject = new Dictionary<string, string>();
+                    changedObject.Add(item.ItemRevision.ItemRevision.ItemNumber, oValue.ToString());
+                    if (OnItemPropertyValueChanged != null)
+                        OnItemPropertyValueChanged(changedObject, ChangedDataType.ItemTitle);
+                }
+            
+                m_itemsTreeListOptions.Apply();
+            }
+            finally
             {
                 m_bTreeCellChanging = false;
-                return;
             }
-            m_bomUIMgr.SetPropertyForUIObj(strColumn, item, oValue);
-
-            // Every node whose revision Id matches the edited item is refreshed, not only the
-            // edited node, so all tree rows showing the same revision stay in step.
-            foreach (TreeListNode nodeTmp in m_ItemRevBomTreeList.Nodes)
-            {
-                UpdateAllNodeValues(item.ItemRevision.ItemRevision, nodeTmp);
-            }
-            // Only title edits are reported to listeners. The dictionary maps the item number to
-            // the new title text.
-            if (e.Column.FieldName == "Title(Item,CO)")
-            {
-                Dictionary<string, string> changedObject = new Dictionary<string, string>();
-                changedObject.Add(item.ItemRevision.ItemRevision.ItemNumber, oValue.ToString());
-                if (OnItemPropertyValueChanged != null)
-                    OnItemPropertyValueChanged(changedObject, ChangedDataType.ItemTitle);
-            }
-            
-            m_itemsTreeListOptions.Apply();
-            m_bTreeCellChanging = false;
         }
 
         private void UpdateAllNodeValues(ItemRevision modifiedObject, TreeListNode node)
