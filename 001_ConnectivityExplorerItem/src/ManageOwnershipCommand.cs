@@ -350,7 +350,7 @@ namespace Connectivity.Explorer.Item
                             {
                                 // The result becomes m_fileMap, whose keys are used as file master
                                 // ids in the transfer groups and in GetEntityName.
-                                fileMap[file.Id] = file;
+                                fileMap[file.MasterId] = file;
                             }
                         }
                     }
