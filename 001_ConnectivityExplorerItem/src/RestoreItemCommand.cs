@@ -71,13 +71,13 @@ namespace Connectivity.Explorer.Item
 
 					//  Set FileLinks flag
 					List<ItemFileLink> fileLinks = ItemService.Instance.GetItemFileLinks(itemRevInEditMode);
-					// An empty list leaves FileLinks false. A null list would fail in the foreach
-					// below, and the catch then undoes the checkout.
+					// An empty list leaves FileLinks false. A null list is treated as empty in the
+					// foreach below.
 					if (fileLinks == null || fileLinks.Count == 0)
 					{
 						restoreItemForm.FileLinks = false;
 					}
-					foreach (ItemFileLink fileLink in fileLinks)
+					foreach (ItemFileLink fileLink in fileLinks ?? new List<ItemFileLink>())
 					{
 						// A single cloaked file stops the restore. The exception reaches the
 						// general catch, which deletes the edit iteration.
