@@ -239,6 +239,11 @@ namespace Autodesk.Revit.IO
         s.Dispose(disposing);
       }
 
+      foreach (OleStream s in mStreams)
+      {
+        s.Dispose();
+      }
+
       if (mCOMStorage != null)
       {
         //release is to find out whether this object is referenced by others
@@ -246,8 +251,8 @@ namespace Autodesk.Revit.IO
         mCOMStorage = null;
       }
 
-      // Cached streams are only dropped from the list here, not released through their own
-      // Dispose.
+      // Cached streams are released through their own Dispose above and dropped from the list
+      // here.
       if (disposing)
       {
         //release all handles of child objects
