@@ -21,9 +21,10 @@ namespace Connectivity.Application.FilestoreConsole
                 m_baseName = (string)logSetting["basefilename"];
                 m_dateFormat = (string)logSetting["dateformat"];
                 m_extension = (string)logSetting["logfileextension"];
-                // If keepnumberdays is absent or not a number, TryParse stores 0, overwriting the
-                // -1 default.
-                int.TryParse((string)logSetting["keepnumberdays"], out m_keepForDaysNumber);
+                // If keepnumberdays is absent or not a number, the -1 default is kept.
+                int keepDays;
+                if (int.TryParse((string)logSetting["keepnumberdays"], out keepDays))
+                    m_keepForDaysNumber = keepDays;
             }
         }
         #endregion
