@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.Web;
 using System.Web.SessionState;
 using System.Web.UI;
@@ -661,10 +662,10 @@ namespace Connectivity.WebClient.Application
                             valueString = calendarCombo.Value.ToShortDateString();
                     else if (numericEditBox.Visible && numericEditBox.Enabled)
                     {
-                        // The value is parsed as float and printed back, which normalises the text
+                        // The value is parsed as decimal and printed back, which normalises the text
                         // both in the condition and in the box. For example, "3.50" becomes "3.5".
                         // Non-numeric text throws here and is reported by the catch block.
-                        valueString = float.Parse(numericEditBox.Value.ToString()).ToString();
+                        valueString = decimal.Parse(numericEditBox.Value.ToString(), NumberStyles.Float | NumberStyles.AllowThousands).ToString("0.############################");
                         numericEditBox.SetText(valueString);
                     }
                     else if (valueDropDownList.Visible)
@@ -772,7 +773,7 @@ namespace Connectivity.WebClient.Application
                     numericEditBox.Enabled = true;
 
                     // Thirty decimal digits keeps the box from rounding what the user types before
-                    // float.Parse reads it.
+                    // it is parsed.
                     numericEditBox.DecimalDigits = 30;
                     numericEditBox.SetText(string.Empty);
                     break;
