@@ -151,13 +151,13 @@ public class BaseUserControl : System.Web.UI.UserControl
                 sContentDisposition = GetContentDisposition(sContentType);
                 if (sContentDisposition == "inline")
                 {
-                    sContentDisposition = sContentDisposition + ";filename*=\"UTF-8''" + Server.UrlEncode(fileName)+"\"" ;
+                    sContentDisposition = sContentDisposition + ";filename*=UTF-8''" + Uri.EscapeDataString(fileName);
                 }
             }
 
             // A plain filename parameter is always appended; inline responses also carry the RFC
             // 5987 filename* form before it.
-            sContentDisposition = sContentDisposition + ";filename=\"" + Server.UrlEncode(fileName) + "\"" ;
+            sContentDisposition = sContentDisposition + ";filename=\"" + fileName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" ;
             Response.AddHeader("Content-Disposition", sContentDisposition);
 
             int iByteUsed = 0;
