@@ -194,7 +194,7 @@ namespace Connectivity.WebClient.Application
                     }
                 }
             }
-            m_fileList.Clear();
+            if (m_fileList != null) m_fileList.Clear();
             m_fileList = null;
             // m_dataSet is a field, so binding a second time in one request would add a second
             // table to it.
