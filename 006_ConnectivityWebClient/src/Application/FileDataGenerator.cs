@@ -216,7 +216,7 @@ namespace Connectivity.WebClient.Application
 
                 if (m_propertyIdList.Contains(FileGateway.DocThumbnailPropId) &&
                     bindData.Columns[FileGateway.DocThumbnailPropId.ToString()] != null &&
-                    dataRow[value].ToString() != strUnavailable)
+                    (!bindTable.Columns.Contains(value) || dataRow[value].ToString() != strUnavailable))
                 {
                     // Tree pages need the thumbnail path one folder up. The tree passes the file
                     // version id, while the flat list passes the row key.
