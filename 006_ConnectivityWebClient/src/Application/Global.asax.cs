@@ -98,9 +98,12 @@ namespace Connectivity.WebClient.Application
                         while (totalBytes - num >= reqBytes)
                         {
                             reqBytes = wr.ReadEntityBody(bytes, bytes.Length);
+                            if (reqBytes <= 0)
+                                break;
                             num += reqBytes;
                         }
-                        reqBytes = wr.ReadEntityBody(bytes, totalBytes - num);
+                        if (reqBytes > 0)
+                            reqBytes = wr.ReadEntityBody(bytes, totalBytes - num);
                     }
                 }
 
