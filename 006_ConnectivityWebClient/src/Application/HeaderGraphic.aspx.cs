@@ -100,9 +100,17 @@ namespace Connectivity.WebClient.Application
                         m_uploadFileField.PostedFile.ContentType;
                     // ContentType is the type the browser declared for the upload. image/pjpeg is
                     // the JPEG type some browsers send.
-                    if (pstrPostFileContentType != "image/pjpeg" &&
+                    // The file's extension must also be an image extension, because the file is
+                    // saved under its own name.
+                    string strExtension = Path.GetExtension(strFileName).ToLower();
+                    if ((pstrPostFileContentType != "image/pjpeg" &&
                         pstrPostFileContentType != "image/jpeg" &&
-                        pstrPostFileContentType != "image/gif")
+                        pstrPostFileContentType != "image/gif") ||
+                        (strExtension != ".jpg" &&
+                        strExtension != ".jpeg" &&
+                        strExtension != ".jpe" &&
+                        strExtension != ".jfif" &&
+                        strExtension != ".gif"))
                     {
                         m_graphicAlert = GetLocalizedString("IDS_HEADERGRAPHIC_GRAPHICTYPE_ALERT");
                         // Returns without redirecting, so the page renders again and its markup
