@@ -742,9 +742,9 @@ namespace Connectivity.WebClient.Application
                     }
 
                     long childIterationId = 0;
+                    m_rowIdIterationDict.TryGetValue(item.Key, out childIterationId);
                     if (item.Value != null)
                     {
-                        childIterationId = item.Value.ChildItemIterationID;
                         if (item.Value.RefDesIterationID != 0)
                         {
                             // Rows that have a reference designator iteration are remembered, so
