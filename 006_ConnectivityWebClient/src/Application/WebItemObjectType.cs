@@ -182,6 +182,9 @@ namespace Connectivity.WebClient.Application
             // batch call
             explorerObjectWebPropertyItems = this.GetPropertyItems(explorerObjectIds, dbIDsToFetch);
 
+            // original dates of items whose Value has been replaced by a formatted string
+            Dictionary<WebPropertyItem, DateTime> formattedDates = new Dictionary<WebPropertyItem, DateTime>();
+
             // handle internal properties
             foreach (ItemRevision itemRev in explorerObjects)
             {
@@ -233,13 +236,15 @@ namespace Connectivity.WebClient.Application
                             propId = webProp.DependencyId;
                         }
                         // Finds the first item with this iteration and definition id; after an
-                        // earlier pass has already turned Value into a formatted string, reading
-                        // it again depends on Convert.ToDateTime parsing that string.
+                        // earlier pass has already turned Value into a formatted string, the
+                        // original date kept for that item is used instead.
                         WebPropertyItem webPropItem = explorerObjectWebPropertyItems.Find(delegate(WebPropertyItem pi) { return pi.ObjectId == itemRev.IterationID && pi.PropertyDefinitionId == propId; });
                         
                         if (webPropItem != null)
                         {
-                            DateTime dt = Convert.ToDateTime(webPropItem.Value);
+                            DateTime dt;
+                            if (!formattedDates.TryGetValue(webPropItem, out dt))
+                                dt = Convert.ToDateTime(webPropItem.Value);
                             // DateTime.MinValue marks an unset date and becomes null, so no
                             // year-one date is shown.
                             if (dt != DateTime.MinValue)
@@ -256,6 +261,7 @@ namespace Connectivity.WebClient.Application
                                 }
                                 else
                                 {
+                                    formattedDates[webPropItem] = dt;
                                     webPropItem.Value = dt.ToString(webProp.FormatString, ci.DateTimeFormat);
                                 }
                             }
