@@ -96,6 +96,7 @@ namespace Connectivity.WebClient.Application
                             break;
 
                         default:
+                            propDefs = new List<long>();
                             break;
                     }
 
