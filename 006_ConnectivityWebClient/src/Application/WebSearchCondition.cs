@@ -379,11 +379,11 @@ namespace Connectivity.WebClient.Application
                 case SearchConditionType.LastModifiedDay:
                     return System.DateTime.Today;
                 case SearchConditionType.Earlier:
-                    // Earlier parses the value, shifts it to local time, then keeps only the date.
-                    // The range covers that whole local day, from its midnight to the next
-                    // midnight.
+                    // Earlier parses the value, shifts a value with a known zone to local time,
+                    // then keeps only the date. The range covers that whole local day, from its
+                    // midnight to the next midnight.
                     System.DateTime dtParse = System.DateTime.Parse(m_value);
-                    return dtParse.ToLocalTime().Date;
+                    return (dtParse.Kind == System.DateTimeKind.Unspecified ? dtParse : dtParse.ToLocalTime()).Date;
                 default:
                     return System.DateTime.Today;
             }
@@ -414,7 +414,7 @@ namespace Connectivity.WebClient.Application
                     return System.DateTime.Today.AddDays(System.Double.Parse(m_value));
                 case SearchConditionType.Earlier:
                     System.DateTime dtParse = System.DateTime.Parse(m_value);
-                    System.DateTime dtDay = dtParse.ToLocalTime();
+                    System.DateTime dtDay = dtParse.Kind == System.DateTimeKind.Unspecified ? dtParse : dtParse.ToLocalTime();
                     return dtDay.Date.AddDays(1);
                 default:
                     return System.DateTime.Today;
