@@ -181,7 +181,8 @@ namespace Connectivity.WebClient.Application
 			}
 			// The list is emptied and dropped once the rows are built, so later use of m_fileList
 			// sees null.
-			m_fileList.Clear();
+			if(m_fileList!=null)
+				m_fileList.Clear();
 			m_fileList = null;
 			m_dataSet.Tables.Add(m_table);
 			m_associatedGrid.DataSource = m_dataSet;
