@@ -82,6 +82,10 @@ public class Forms_Prompt : Connectivity.WebClient.Application.BasePage, IRequir
         logInDiv.Visible = false;
         m_closeButton.Focus(); 
         }
+      else
+        {
+        ExplorerMessageBox.Show(myLogInResult.Exception);
+        }
       }
     catch (Exception ex)
       {
