@@ -38,7 +38,7 @@ namespace Connectivity.Tests
             string list = Follow("fileslist.aspx?FolderId=" + m_folder.Id, out body);
             list = PostBack(list, body, Actions(body)["Add File"], out body);
             PostBack(list, body, "ctl00$idContent$checkInLinkButton", out body, "ctl00$idContent$fileUpload", name, contents);
-            Match link = Regex.Match(body, "href=\"(FilePreviewPage\\.aspx\\?folderid=" + m_folder.Id + "&amp;iterationId=\\d+[^\"]*)\">" + Regex.Escape(name) + "<");
+            Match link = Regex.Match(body, "href=\"(FilePreviewPage\\.aspx\\?folderid=" + m_folder.Id + "&amp;iterationId=\\d+[^\"]*)\">" + Regex.Escape(name).Replace("\\ ", "&nbsp;") + "<");
             Assert.True(link.Success, name + " is not listed");
             return WebUtility.HtmlDecode(link.Groups[1].Value);
         }
@@ -49,12 +49,12 @@ namespace Connectivity.Tests
         }
 
         /// <summary>The answer to a post of the page's form, unfollowed.</summary>
-        private byte[] Post(string url, string page, string target)
+        private HttpResponseMessage Post(string url, string page, string target)
         {
             var fields = Fields(page);
             fields["__EVENTTARGET"] = target;
             fields["__EVENTARGUMENT"] = string.Empty;
-            return Send(url, new FormUrlEncodedContent(fields)).Content.ReadAsByteArrayAsync().Result;
+            return Send(url, new FormUrlEncodedContent(fields));
         }
 
         [Fact]
@@ -82,18 +82,20 @@ namespace Connectivity.Tests
         {
             var first = new byte[3000];
             new Random(1).NextBytes(first);
-            string detail = AddFile("block.ipt", first);
+            string detail = AddFile("block part.ipt", first);
             string page = Get(detail);
             detail = PostBack(detail, page, Actions(page)["Check Out"], out page);
-            Assert.True(Stored("block.ipt").CheckedOut);
+            Assert.True(Stored("block part.ipt").CheckedOut);
             Assert.Equal(new[] { "Check In", "Undo Check Out", "Download" }, Actions(page).Keys.Intersect(new[] { "Check In", "Undo Check Out", "Download" }));
-            Assert.Equal(first, Post(detail, page, Actions(page)["Download"]));
+            HttpResponseMessage download = Post(detail, page, Actions(page)["Download"]);
+            Assert.Equal(first, download.Content.ReadAsByteArrayAsync().Result);
+            Assert.Equal("\"block part.ipt\"", download.Content.Headers.ContentDisposition.FileName);
 
             var second = new byte[3500];
             new Random(2).NextBytes(second);
             string fileField = Regex.Match(page, "<input name=\"([^\"]+)\" type=\"file\"").Groups[1].Value;
-            detail = PostBack(detail, page, Actions(page)["Check In"], out page, fileField, "block.ipt", second);
-            File checkedIn = Stored("block.ipt");
+            detail = PostBack(detail, page, Actions(page)["Check In"], out page, fileField, "block part.ipt", second);
+            File checkedIn = Stored("block part.ipt");
             Assert.Equal(2, checkedIn.VerNum);
             Assert.Equal(3500, checkedIn.FileSize);
             Assert.False(checkedIn.CheckedOut);
@@ -101,8 +103,8 @@ namespace Connectivity.Tests
 
             detail = PostBack(detail, page, Actions(page)["Check Out"], out page);
             PostBack(detail, page, Actions(page)["Undo Check Out"], out page);
-            Assert.False(Stored("block.ipt").CheckedOut);
-            Assert.Equal(2, Stored("block.ipt").VerNum);
+            Assert.False(Stored("block part.ipt").CheckedOut);
+            Assert.Equal(2, Stored("block part.ipt").VerNum);
             Assert.Contains("Check Out", Actions(page).Keys);
         }
 
@@ -128,8 +130,11 @@ namespace Connectivity.Tests
             string prompt = Get("Forms/Prompt.aspx?fileid=" + partId);
             var login = Fields(prompt);
             login["m_userTextBox"] = "Administrator";
-            login["m_passwordInput"] = string.Empty;
             login["loginBtn"] = "Login";
+            login["m_passwordInput"] = "not the password";
+            Uri refused = Send("Forms/Prompt.aspx?fileid=" + partId, new FormUrlEncodedContent(login)).Headers.Location;
+            Assert.Contains("The user name or password is incorrect.", Text(Get(Relative(refused))));
+            login["m_passwordInput"] = string.Empty;
             Send("Forms/Prompt.aspx?fileid=" + partId, new FormUrlEncodedContent(login));
             VaultServer.JobRecord job = VaultServerFixture.Read().Jobs.Last();
             Assert.Equal("Update the view of part.ipt", job.Description);
