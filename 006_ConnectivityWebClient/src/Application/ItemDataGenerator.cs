@@ -693,7 +693,6 @@ namespace Connectivity.WebClient.Application
             // BOM-level values computed per row.
             PropertiesFilter(ref nonRefDesPdList, ref refDesPdList);
 
-            // Issue fix: IV: VLT-1603: Category Name and Category Name (Ver) columns of Bill of Materials table not populated 
             // Add "Category Name" port, if  Category Glyph column added.
             if (nonRefDesPdList.Contains(ItemGateway.CategoryGlyph) && (!nonRefDesPdList.Contains(ItemGateway.CategoryName)))
                 nonRefDesPdList.Add(ItemGateway.CategoryName);
