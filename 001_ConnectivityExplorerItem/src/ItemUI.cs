@@ -192,8 +192,7 @@ namespace Connectivity.Explorer.Item
 			if ( value == null )
 				return restrictionString;
 
-			// Upper-cased so it can be compared with the enum names; it matches only names written
-			// all in capitals.
+			// Upper-cased, and compared with the upper-cased enum names, so any case matches.
 			string upperValue = value.ToString().ToUpper();
 
 			switch( constraint.ConstraintType )
@@ -208,13 +207,13 @@ namespace Connectivity.Explorer.Item
 					break;
 
 				case PropertyConstraintType.StringCaseSensitivity:
-					if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceUpperCase.ToString())
+					if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceUpperCase.ToString().ToUpper())
 						restrictionString = String.Format(Resource.IDS_CONSTRAINT_RESTRICTION_CASE, Resource.IDS_ITEM_CONSTRAINT_UPPERCASE);
-					else if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceLowerCase.ToString())
+					else if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceLowerCase.ToString().ToUpper())
 						restrictionString = String.Format(Resource.IDS_CONSTRAINT_RESTRICTION_CASE, Resource.IDS_ITEM_CONSTRAINT_LOWERCASE);
-					else if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceSentenceCase.ToString())
+					else if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceSentenceCase.ToString().ToUpper())
 						restrictionString = String.Format(Resource.IDS_CONSTRAINT_RESTRICTION_CASE, Resource.IDS_ITEM_CONSTRAINT_SENTENCECASE);
-					else if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceNameCase.ToString())
+					else if(upperValue == CaseSensitivityConstraint.CaseSensitivity.ForceNameCase.ToString().ToUpper())
 						restrictionString = String.Format(Resource.IDS_CONSTRAINT_RESTRICTION_CASE, Resource.IDS_ITEM_CONSTRAINT_NAMECASE);
 					break;
 

@@ -107,9 +107,8 @@ namespace Connectivity.Explorer.Item
 						//	Set File IDs from restored revision
 						ItemRevision restoredItemRevision = ItemService.Instance.RestoreItem(itemRevInEditMode.IterationID, selectedRevision.IterationID, primaryId, isPrimarySubcomp, secondaryIds, standardComponentIds, secondarySubcompIds, restoreFileOnly);
 
-						// The server tip is synced to the revision that was chosen, not to the
-						// restored result.
-						itemMgr.SyncToServerTip(selectedRevision);
+						// The cache is synced to the server tip in place of the restored revision.
+						itemMgr.SyncToServerTip(restoredItemRevision);
 
 						//  Notify UI client to refresh itemRevision
 						context.ChangeList.OnUpdate(new ItemRevisionExplorerObject(restoredItemRevision), true);

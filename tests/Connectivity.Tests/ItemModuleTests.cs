@@ -168,13 +168,16 @@ namespace Connectivity.Tests
         {
             SignedIn();
             long title = new ItemObjectType().GetPropertyDefinition("Title(Item,CO)").Id;
+            long description = new ItemObjectType().GetPropertyDefinition("Description(Item,CO)").Id;
             VaultServerFixture.Edit(data => data.PropConstraints.Add(new PropConstraintRecord { Id = data.NewId(), PropDefId = title, Type = "StringMinLength", Value = "3" }));
+            VaultServerFixture.Edit(data => data.PropConstraints.Add(new PropConstraintRecord { Id = data.NewId(), PropDefId = description, Type = "StringCaseSensitivity", Value = "ForceUpperCase" }));
             try
             {
                 PropConstraintMgr.Instance.Refresh();
                 PropertyConstraint constraint = PropConstraintMgr.Instance[title][PropertyConstraintType.StringMinLength][0];
                 Assert.Same(constraint, PropConstraintMgr.Instance.GetConstraintById(constraint.ID));
                 Assert.Equal("Minimum length: 3", ItemUI.ConstraintDisplay(constraint));
+                Assert.Equal("Case: Upper case", ItemUI.ConstraintDisplay(PropConstraintMgr.Instance[description][PropertyConstraintType.StringCaseSensitivity][0]));
 
                 // a title too short, stored without the form's check: the server lists it, the form's check refuses it
                 ItemRevision revision = CreateItem("No");

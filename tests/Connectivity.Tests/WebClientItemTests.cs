@@ -240,13 +240,13 @@ namespace Connectivity.Tests
         }
 
         /// <summary>Picks a property and a condition on the advanced search page, enters the value and clicks the button given; the page it shows.</summary>
-        private string Condition(string url, string page, string property, string condition, string value, string button, string selected = "")
+        private string Condition(string url, string page, string property, string condition, string value, string button, string selected = "", string field = "m_valueTextBox")
         {
             string id = Regex.Match(page, "<option (?:selected=\"selected\" )?value=\"(\\d+)\">" + property + "</option>").Groups[1].Value;
             Click(url, page, "m_propertyDropDownList", out page, "m_propertyDropDownList", id, "m_conditionsListBox", selected);
             string code = Regex.Match(page, "<option (?:selected=\"selected\" )?value=\"(\\w+)\">" + condition + "</option>").Groups[1].Value;
             Click(url, page, "m_conditionDropDownList", out page, "m_propertyDropDownList", id, "m_conditionDropDownList", code, "m_conditionsListBox", selected);
-            Click(url, page, button, out page, "m_propertyDropDownList", id, "m_conditionDropDownList", code, "m_valueTextBox", value, "m_conditionsListBox", selected);
+            Click(url, page, button, out page, "m_propertyDropDownList", id, "m_conditionDropDownList", code, field, value, "m_conditionsListBox", selected);
             return page;
         }
 
@@ -273,8 +273,10 @@ namespace Connectivity.Tests
             Assert.Equal(new[] { "Gear" }, Titles(page));
 
             Upload("gear.ipt", new byte[1]);
+            Upload("gearbox.ipt", new byte[2]);
             url = "AdvancedSearchForm.aspx?searchtype=files";
-            Click(url, Condition(url, Get(url), "File Name", "Contains", m_tag, "m_addButton"), "m_searchButton", out page);
+            page = Condition(url, Get(url), "File Name", "Contains", m_tag, "m_addButton");
+            Click(url, Condition(url, page, "File Size", "Is Before Or Equal To", "1", "m_addButton", "", "numericEditBox"), "m_searchButton", out page);
             Assert.Equal(new[] { "gear.ipt" }, Column(page, "File Name"));
         }
 
