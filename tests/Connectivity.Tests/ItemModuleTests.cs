@@ -169,8 +169,11 @@ namespace Connectivity.Tests
             SignedIn();
             long title = new ItemObjectType().GetPropertyDefinition("Title(Item,CO)").Id;
             long description = new ItemObjectType().GetPropertyDefinition("Description(Item,CO)").Id;
-            VaultServerFixture.Edit(data => data.PropConstraints.Add(new PropConstraintRecord { Id = data.NewId(), PropDefId = title, Type = "StringMinLength", Value = "3" }));
-            VaultServerFixture.Edit(data => data.PropConstraints.Add(new PropConstraintRecord { Id = data.NewId(), PropDefId = description, Type = "StringCaseSensitivity", Value = "ForceUpperCase" }));
+            VaultServerFixture.Edit(data =>
+            {
+                data.PropConstraints.Add(new PropConstraintRecord { Id = data.NewId(), PropDefId = title, Type = "StringMinLength", Value = "3" });
+                data.PropConstraints.Add(new PropConstraintRecord { Id = data.NewId(), PropDefId = description, Type = "StringCaseSensitivity", Value = "ForceUpperCase" });
+            });
             try
             {
                 PropConstraintMgr.Instance.Refresh();
